@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no members, state or behavior.
+/// </summary>
+public class CFGAppLovinUtil
+{
+}

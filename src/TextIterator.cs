@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+
+namespace aldetor
+{
+	/// <summary>
+	/// Reveals rich text one character at a time; a whole tag counts as one step.
+	/// </summary>
+	public class TextIterator
+	{
+		private string text;
+
+		private int idx;
+
+		private List<string> commandStack = new List<string>();
+
+		private StringBuilder current = new StringBuilder();
+
+		private bool endReached;
+
+		/// <summary>
+		/// Appends closing tags for every open tag, innermost first, so partial text is always well
+		/// formed (for example "&lt;b=x&gt;ab" becomes "&lt;b=x&gt;ab&lt;/b=x&gt;").
+		/// </summary>
+		public string Current
+		{
+			get
+			{
+				StringBuilder stringBuilder = new StringBuilder();
+				for (int i = this.commandStack.Count - 1; i >= 0; i--)
+				{
+					stringBuilder.Append("</");
+					stringBuilder.Append(this.commandStack[i]);
+					stringBuilder.Append(">");
+				}
+				return this.current.ToString() + stringBuilder.ToString();
+			}
+		}
+
+		public bool EndReached
+		{
+			get
+			{
+				return this.endReached;
+			}
+		}
+
+		public TextIterator(string _text)
+		{
+			this.text = _text;
+			this.idx = 0;
+			this.endReached = false;
+		}
+
+		public bool next()
+		{
+			if (this.idx < this.text.Length)
+			{
+				string text = this.text.Substring(this.idx, 1);
+				if (text.Equals("<"))
+				{
+					if (this.text.Substring(this.idx + 1, 1).Equals("/"))
+					{
+						int num = this.text.IndexOf(">", this.idx);
+						// Takes the '>' plus one more character, so a closing tag swallows the
+						// character that follows it.
+						text = this.text.Substring(this.idx, Mathf.Min(this.text.Length, num + 2) - this.idx);
+						this.current.Append(text);
+						this.idx = num + 2;
+						this.commandStack.RemoveAt(this.commandStack.Count - 1);
+					}
+					else
+					{
+						// The tag name is read up to the next '=', so opening tags must carry a
+						// value such as color=...
+						string text2 = this.text.Substring(this.idx + 1, this.text.IndexOf("=", this.idx) - this.idx - 1);
+						this.commandStack.Add(text2);
+						int num2 = this.text.IndexOf(">", this.idx);
+						// Like the closing branch, this also consumes one character after the '>'.
+						text = this.text.Substring(this.idx, num2 - this.idx + 2);
+						this.current.Append(text);
+						this.idx = num2 + 2;
+					}
+				}
+				else
+				{
+					this.current.Append(text);
+					this.idx++;
+				}
+				this.endReached = false;
+				return true;
+			}
+			this.endReached = true;
+			return false;
+		}
+	}
+}

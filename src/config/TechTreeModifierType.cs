@@ -1,0 +1,51 @@
+namespace aldetor.config {
+    /// <summary>
+    /// None is 0, and values run without gaps up to 42. Numbering is independent of BoostQueryType.
+    /// For example, Hull is 9 here but 4 there, so the two enums cannot be cast into each other.
+    /// </summary>
+    public enum TechTreeModifierType {
+        None = 0,
+        Missile_Damage = 1,
+        Missile_Crit_Chance = 2,
+        MG_Damage = 3,
+        Laserbeam_Cooldown = 4,
+        Missile_Crit_Damage = 5,
+        MG_Firerate = 6,
+        AutoTap_Duration = 7,
+        Elite_Boss_Damage = 8,
+        Hull = 9,
+        Projectile_Resistance = 10,
+        Explosion_Resistance = 11,
+        Laser_Resistance = 12,
+        Missile_Resistance = 13,
+        Elite_Boss_Resistance = 14,
+        Absorb_Capacity = 15,
+        Evasion_Chance = 16,
+        Upgrade_Cost_Reduction = 17,
+        Credit_Drop = 18,
+        HyperDrive_Duration = 19,
+        DoubleCredit_Duration = 20,
+        DoubleDamage_Duration = 21,
+        HelpFriend_Reward = 22,
+        Scrap_Chance_Reduction = 23,
+        Idle_Time = 24,
+        HyperDrive_Damage = 25,
+        Bomb_Damage = 26,
+        MG_Crit_Chance = 27,
+        MG_Crit_Damage = 28,
+        Gattling_Duration = 29,
+        Ion_Storm_Damage = 30,
+        Laser_Drones_Cooldown = 31,
+        Deflect_Duration = 32,
+        Deflect_Cooldown = 33,
+        Vampire_Blast = 34,
+        Nightmare_Pulse = 35,
+        Apocalypse_Canon = 36,
+        Bounty_Rush_Count = 37,
+        System_Overload = 38,
+        Dimension_Jump_Progress = 39,
+        Crystalization_Device = 40,
+        EMP_Shield = 41,
+        Defragmenter = 42
+    }
+}

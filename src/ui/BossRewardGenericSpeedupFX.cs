@@ -1,0 +1,178 @@
+using System;
+using aldetor.config;
+using aldetor.util;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace aldetor.ui
+{
+    /// <summary>
+    /// Boss reward effect: Speedup.
+    /// </summary>
+    [RequireComponent(typeof(Animation))]
+    public class BossRewardGenericSpeedupFX : LoopingFX, IPoolingAware
+    {
+        /// <summary>
+        /// The count displayed while the <see cref="BossRewardsWindow"/> is open.
+        /// </summary>
+        public LocalizableText Text;
+
+        [Header("Animations")]
+        /// <summary>
+        /// The fade in animation.
+        /// </summary>
+        public AnimationClip FadeInAnim;
+
+        /// <summary>
+        /// The loop animation.
+        /// </summary>
+        public AnimationClip LoopAnim;
+
+        /// <summary>
+        /// The fade out animation.
+        /// </summary>
+        public AnimationClip FadeOutAnim;
+
+        // data
+        private Action transaction;
+        private LoopingFXState state;
+        private bool fastForwardMode;
+
+        private Animation animationComp;
+
+        /// <inheritdoc cref="LoopingPopup.StateChanged"/>
+        public override event Action<LoopingFX> StateChanged;
+
+        /// <inheritdoc cref="LoopingPopup.State"/>
+        public override LoopingFXState State
+        {
+            get { return state; }
+        }
+         
+        /// <summary>
+        /// Sets the count.
+        /// </summary>
+        /// <param name="_count">Count.</param>
+        /// <param name="_transaction">Transaction.</param>
+        public void SetCount(double _count, Action _transaction)
+        {
+            transaction = _transaction;
+ 
+            if (Text)
+            {
+                Text.SetText(GameUtil.TimeSpanToString(TimeSpan.FromSeconds(_count)));
+            }
+        }
+        private void Awake()
+        {
+            animationComp = GetComponent<Animation>();
+        }
+
+        #region IPoolingAware implementation
+
+        /// <inheritdoc cref="IPoolingAware"/>
+        public void onObjectReleased(GameObject _releasedObject)
+        {
+        }
+
+        /// <inheritdoc cref="IPoolingAware"/>
+        public void Reset()
+        {
+            state = LoopingFXState.Ended;
+            fastForwardMode = false;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Sends the state change notification.
+        /// </summary>
+        private void NotifyStateChange()
+        {
+            if (StateChanged != null)
+            {
+                StateChanged(this);
+            }
+        }
+
+        #region LoopingFX implementation
+
+        /// <inheritdoc cref="LoopingFX.StartFx()"/>
+        public override void StartFx(bool _fastMode)
+        {
+            state = LoopingFXState.FadeIn;
+
+            if (fastForwardMode)
+            {
+                playAnimation(animationComp, FadeInAnim, 3.0f);
+            }
+            else
+            {
+                playAnimation(animationComp, FadeInAnim, 1.0f);
+            }
+        }
+
+        public override void TriggerFadeOut()
+        {
+            if (transaction != null)
+            {
+                transaction();
+            }
+
+            state = LoopingFXState.FadeOut;
+
+            if (fastForwardMode)
+            {
+                playAnimation(animationComp, FadeOutAnim, 3.0f);
+            }
+            else
+            {
+                playAnimation(animationComp, FadeOutAnim, 1.0f);
+            }
+
+            NotifyStateChange();
+        }
+
+        #endregion
+
+        private void Update()
+        {
+            if (state == LoopingFXState.FadeIn && !animationComp.isPlaying)
+            {
+                state = LoopingFXState.Loop;
+
+                if (fastForwardMode)
+                {
+                    TriggerFadeOut();
+                }
+                else
+                {
+                    playAnimation(animationComp, LoopAnim, 1.0f);
+                    NotifyStateChange();
+                }
+            }
+
+            if (state == LoopingFXState.FadeOut && !animationComp.isPlaying)
+            {
+                state = LoopingFXState.Ended;
+                NotifyStateChange();
+
+                state = LoopingFXState.Destroy;
+                NotifyStateChange();
+            }
+        }
+
+        public override void SetFastForwardMode()
+        {
+            if (!fastForwardMode)
+            {
+                fastForwardMode = true;
+
+                foreach (AnimationState state in animationComp)
+                {
+                    state.speed = 3.0f;
+                }
+            }
+        }
+    }
+}

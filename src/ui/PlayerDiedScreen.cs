@@ -1,0 +1,78 @@
+using System;
+using UnityEngine;
+
+namespace aldetor.ui
+{
+    /// <summary>
+    /// Player-death screen. FadeIn completes only when StartAnim stops playing.
+    /// </summary>
+    [RequireComponent(typeof(Animation))]
+    public class PlayerDiedScreen : IScreen, IPoolingAware
+    {
+        public class Config
+        {
+            public Action<bool> EndedCallback;
+        }
+
+        [Header("Animations")]
+        public AnimationClip StartAnim;
+
+        private Animation animationComp;
+        private Config config;
+        private Action AnimEndedCallback;
+
+        void Awake()
+        {
+            animationComp = GetComponent<Animation>();
+        }
+
+        public void onObjectReleased(GameObject _releasedObject)
+        {
+        }
+
+        public void Reset()
+        {
+            config = null;
+            AnimEndedCallback = null;
+        }
+
+        public override void Init(object _data)
+        {
+            config = _data as Config;
+        }
+
+        public override void Show(bool _firstTime)
+        {
+        }
+
+        void Update()
+        {
+            // The stored callback stays set and is called on every frame after the clip ends,
+            // until Reset clears it.
+            if (!animationComp.isPlaying && AnimEndedCallback != null)
+            {
+                AnimEndedCallback();
+            }
+        }
+
+        public override void FadeIn(Action _callback)
+        {
+            AnimEndedCallback = _callback;
+            animationComp.Play(StartAnim.name);
+        }
+
+        public override void FadeOut(Action _callback)
+        {
+            _callback();
+        }
+
+        public override SerializableData Serialize()
+        {
+            return new SerializableData(1);
+        }
+
+        public override void Deserialize(SerializableData _data)
+        {
+        }
+    }
+}
