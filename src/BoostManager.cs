@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Text;
 using System.Collections.Generic;
-using GameDataConfigEntities;
 using aldetor.config;
 using aldetor.savegame;
 using aldetor.tracking;

@@ -1,5 +1,4 @@
 using aldetor;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 
 namespace aldetor

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using aldetor.util;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace aldetor
 {

@@ -6,7 +6,6 @@ using aldetor.config;
 using aldetor.transaction;
 using aldetor.ui;
 using aldetor.util;
-using UnityEngine.Assertions;
 
 namespace aldetor {
     public class EventContext : MonoBehaviour

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using aldetor;
 using System;
-using anecdote;
-using AssetLoadingSystem;
 using aldetor.config;
 
 namespace aldetor

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using aldetor.config;
-using JetBrains.Annotations;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using aldetor.util;
-using JetBrains.Annotations;
 using UnityEngine;
 
 namespace aldetor {

@@ -2,7 +2,6 @@ using aldetor.util;
 using UnityEngine;
 using UnityEngine.UI;
 
-using aldetor.components;
 using aldetor.config;
 using aldetor.statemachine;
 using aldetor.ui;

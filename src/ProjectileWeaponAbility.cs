@@ -1,5 +1,4 @@
 using aldetor;
-using aldetor.math;
 using aldetor.config;
 using UnityEngine;
 using aldetor.debug;

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using aldetor.savegame;
 using aldetor.util;
 using aldetor.config;
-using aldetor.unlocks;
 using aldetor.transaction;
 
 namespace aldetor {

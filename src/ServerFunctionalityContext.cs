@@ -1,7 +1,5 @@
 using System;
 using aldetor.ui;
-using aldetor.ui.cycles;
-using aldetor.ui.hud;
 using UnityEngine;
 
 namespace aldetor {

@@ -2,7 +2,6 @@ using UnityEngine;
 using aldetor.savegame;
 using aldetor.config;
 using aldetor.util;
-using aldetor.audio;
 using aldetor.transaction;
 using System;
 

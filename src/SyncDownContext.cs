@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using aldetor.config;
-using aldetor.objectPooling;
 using aldetor.ui;
 using aldetor.gpsm;
 using aldetor.brabemex;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using aldetor;
-using anecdote;
-using AssetLoadingSystem;
 
 namespace aldetor
 {

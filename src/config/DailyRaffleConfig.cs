@@ -1,8 +1,6 @@
 using UnityEngine;
-using UnityEngine.Purchasing;
 using System.Collections.Generic;
 using System;
-using aldetor.providers;
 using aldetor.transaction;
 using aldetor.transaction.db;
 

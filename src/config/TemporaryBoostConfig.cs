@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Purchasing;
 
 namespace aldetor.config {
 	[CreateAssetMenu(menuName ="AldeTor/Temporary Boost")]

@@ -1,5 +1,4 @@
 using aldetor.config;
-using LitJson;
 using UnityEngine;
 
 namespace aldetor.data {

@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using aldetor.transaction.actions;
-using aldetor.transaction.actions.tutorial;
 using aldetor.transaction;
-using aldetor.transaction.modifier;
 using aldetor;
 
 namespace aldetor.debug {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using aldetor.transaction;
-using aldetor.screens;
 using UnityEngine.UI;
-using aldetor.transaction.msg;
 
 namespace aldetor.debug {
 

@@ -1,5 +1,3 @@
-using aldetor.platform;
-using aldetor.store;
 using aldetor.ui;
 using UnityEngine;
 

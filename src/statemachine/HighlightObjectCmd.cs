@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using aldetor.ui;
-using aldetor.utility;
 using aldetor.config;
 
 namespace aldetor.statemachine

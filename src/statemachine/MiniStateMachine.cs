@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using aldetor.conditions;
-using aldetor.utility;
-using aldetor.stats;
 
 namespace aldetor.statemachine
 {

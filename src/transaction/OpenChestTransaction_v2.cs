@@ -3,7 +3,6 @@ using aldetor.config;
 using aldetor.transaction.db;
 using aldetor.tracking;
 using aldetor.util;
-using aldetor.widget;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,7 +1,6 @@
 using System;
 using aldetor.tracking;
 using aldetor.util;
-using SharedVariables.VariableTypes;
 using UnityEngine;
 
 namespace aldetor.transaction

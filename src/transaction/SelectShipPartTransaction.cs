@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using aldetor.editorUtility;
 using aldetor.config;
 
 namespace aldetor.transaction {

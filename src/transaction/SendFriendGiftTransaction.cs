@@ -3,7 +3,6 @@ using System;
 using aldetor.transaction;
 using aldetor.util;
 using aldetor.tracking;
-using aldetor.storage.progress;
 
 namespace aldetor.transaction {
 	/// <summary>

@@ -1,7 +1,6 @@
 using aldetor.transaction;
 using aldetor.util;
 using aldetor.tracking;
-using aldetor.storage.progress;
 
 namespace aldetor.transaction {
 	/// <summary>

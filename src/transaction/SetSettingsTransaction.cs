@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using aldetor.editorUtility;
 
 namespace aldetor.transaction {
 	/// <summary>

@@ -1,8 +1,6 @@
 using System;
 
 using aldetor.transaction;
-using aldetor.storage;
-using aldetor.storage.progress;
 
 namespace aldetor.transaction {
 	/// <summary>

@@ -1,9 +1,7 @@
 using UnityEngine;
 
 using aldetor.transaction;
-using aldetor.storage;
 using aldetor.tracking;
-using aldetor.storage.inventory;
 
 namespace aldetor.transaction
 {

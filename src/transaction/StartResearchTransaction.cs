@@ -3,12 +3,9 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using aldetor.editorUtility;
 using aldetor.transaction;
 using aldetor.util;
 using aldetor.tracking;
-using aldetor.storage;
-using aldetor.storage.inventory;
 
 namespace aldetor.transaction {
 	/// <summary>

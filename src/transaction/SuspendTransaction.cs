@@ -1,6 +1,5 @@
 using System;
 
-using aldetor.editorUtility;
 using aldetor.transaction;
 
 namespace aldetor.transaction {

@@ -4,7 +4,6 @@ using aldetor.ui;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using UnityEngine.UI;
 
 namespace aldetor.ui

@@ -2,7 +2,6 @@ using aldetor.config;
 using aldetor.util;
 using System;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using UnityEngine.UI;
 
 namespace aldetor.ui

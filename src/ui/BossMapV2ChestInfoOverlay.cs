@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using aldetor.config;
-using aldetor.json;
 using aldetor.transaction;
 using Object = UnityEngine.Object;
 

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using aldetor.balancing;
 using aldetor.config;
-using aldetor.json;
 using aldetor.statemachine;
 using aldetor.transaction;
 using aldetor.transaction.db;

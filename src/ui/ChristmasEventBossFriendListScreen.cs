@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using aldetor.util;
 using aldetor.config;
-using aldetor.storage;
 using aldetor.transaction;
 using aldetor.transaction.db;
 using UnityEngine;

@@ -4,7 +4,6 @@ using aldetor.config;
 using aldetor.transaction;
 using aldetor.transaction.db;
 using aldetor.util;
-using Facebook.Unity;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using UnityEngine.UI;

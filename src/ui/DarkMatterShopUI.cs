@@ -5,7 +5,6 @@ using aldetor.config;
 using aldetor.transaction;
 using aldetor.util;
 using aldetor.statistics;
-using aldetor.signaling;
 using aldetor.balancing;
 using aldetor.tracking;
 

@@ -7,7 +7,6 @@ using UnityEngine.Events;
 
 using aldetor;
 
-using aldetor.resources;
 using aldetor.config;
 
 namespace aldetor.ui

@@ -4,7 +4,6 @@ using aldetor;
 using aldetor.util;
 using System;
 using UnityEngine.EventSystems;
-using aldetor.progress;
 
 namespace aldetor.ui
 {

@@ -1,10 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using aldetor.combat;
 using aldetor.transaction;
-using aldetor.transaction.lottery;
-using aldetor.transaction.raffle;
-using aldetor.transaction.daily;
 using aldetor.ui;
 using aldetor.util;
 using TMPro;

@@ -1,5 +1,4 @@
 using aldetor.transaction;
-using aldetor.transaction.mail;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

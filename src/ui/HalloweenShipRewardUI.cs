@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using aldetor.basic;
 using aldetor.config;
 
 namespace aldetor.ui

@@ -1,4 +1,3 @@
-using aldetor.components;
 using aldetor.config;
 using aldetor.brabemex;
 using aldetor.savegame;

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using aldetor.tracking;
 using aldetor.transaction;
 using aldetor.util;
-using aldetor.builder;
 using aldetor.balancing;
 
 namespace aldetor.ui

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using aldetor.basetypes;
 using aldetor.transaction;
 using aldetor.util;
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using aldetor.basetypes;
 using aldetor.config;
 using aldetor.util;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using aldetor.basetypes;
 using aldetor.config;
 using aldetor.util;
 using aldetor.transaction;

@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using aldetor.balancing;
-using aldetor.basetypes;
-using aldetor.builder;
 using aldetor.config;
 using aldetor.util;
 

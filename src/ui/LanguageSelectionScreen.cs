@@ -1,6 +1,4 @@
 using aldetor;
-using aldetor.progress;
-using aldetor.share;
 using aldetor.ui;
 using UnityEngine;
 using UnityEngine.UI;

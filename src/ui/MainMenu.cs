@@ -1,10 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using DG.Tweening;
 using aldetor;
 using aldetor.ui;
-using aldetor.simulation;
 using aldetor.transaction;
 using aldetor.config;
 using aldetor.util;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using UnityEngine.SocialPlatforms;
 using System;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using LtUnityRuntime;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

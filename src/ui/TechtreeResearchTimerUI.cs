@@ -4,9 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using aldetor.config;
-using aldetor.structs;
 using aldetor.transaction;
-using aldetor.transaction.action;
 using aldetor.transaction.db;
 using aldetor.util;
 

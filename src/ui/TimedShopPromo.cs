@@ -2,7 +2,6 @@ using System;
 using aldetor.config;
 using aldetor.tracking;
 using UnityEngine;
-using UnityEngine.Purchasing;
 
 namespace aldetor.ui
 {

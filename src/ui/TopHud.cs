@@ -1,6 +1,4 @@
-using Analytics;
 using aldetor.config;
-using aldetor.json;
 using aldetor.transaction;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
-using Analytics;
 using aldetor.config;
-using aldetor.json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

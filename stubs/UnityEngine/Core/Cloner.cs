@@ -1,0 +1,188 @@
+// Stand-in for Unity's Instantiate: copies a GameObject with its components and children (or a ScriptableObject)
+// through its serialized fields, and points references inside the copy at the copy's own objects.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class Cloner
+    {
+        private static readonly object skip = new object();
+        private static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
+
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldSpace = false)
+        {
+            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+            if (source == null)
+            {
+                Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                copyFields(original, copy, new Dictionary<Object, Object>());
+                copy.name = original.name + "(Clone)";
+                Engine.SendMessage(copy, "Awake");
+                return copy;
+            }
+            Dictionary<Object, Object> map = new Dictionary<Object, Object>();
+            GameObject root = cloneObject(source, map);
+            root.name = source.name + "(Clone)";
+            foreach (KeyValuePair<Object, Object> pair in new List<KeyValuePair<Object, Object>>(map))
+            {
+                if (pair.Key is GameObject)
+                {
+                    continue;
+                }
+                copyFields(pair.Key, pair.Value, map);
+            }
+            Transform t = root.transform;
+            if (parent != null && !worldSpace)
+            {
+                t.SetParent(parent, false);
+            }
+            else
+            {
+                t.position = source.transform.position;
+                t.rotation = source.transform.rotation;
+                t.localScale = source.transform.lossyScale;
+                if (parent != null)
+                {
+                    t.SetParent(parent, true);
+                }
+            }
+            if (position.HasValue)
+            {
+                t.position = position.Value;
+                t.rotation = rotation.Value;
+            }
+            Engine.ActivateNew(root);
+            return original is GameObject ? root : map[original];
+        }
+
+        private static GameObject cloneObject(GameObject source, Dictionary<Object, Object> map)
+        {
+            GameObject copy = new GameObject(source.name, false);
+            copy.activeFlag = source.activeFlag;
+            copy.layer = source.layer;
+            copy.tag = source.tag;
+            map[source] = copy;
+            foreach (Component c in source.components)
+            {
+                if (c == null)
+                {
+                    continue;
+                }
+                Component cc = Engine.CreateComponent(copy, c.GetType());
+                if (cc is Transform ct)
+                {
+                    copy.transform = ct;
+                    Transform st = (Transform)c;
+                    ct.localPosition = st.localPosition;
+                    ct.localRotation = st.localRotation;
+                    ct.localScale = st.localScale;
+                }
+                if (cc is Behaviour cb)
+                {
+                    cb.enabledFlag = ((Behaviour)c).enabledFlag;
+                }
+                map[c] = cc;
+            }
+            foreach (Transform child in source.transform.children)
+            {
+                GameObject childCopy = cloneObject(child.gameObject, map);
+                childCopy.transform.parentTransform = copy.transform;
+                copy.transform.children.Add(childCopy.transform);
+            }
+            return copy;
+        }
+
+        // The fields Unity serializes: public or [SerializeField], not static, const, readonly or [NonSerialized].
+        internal static List<FieldInfo> SerializedFields(Type type)
+        {
+            if (fieldCache.TryGetValue(type, out List<FieldInfo> cached))
+            {
+                return cached;
+            }
+            List<FieldInfo> fields = new List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                if (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(Transform))
+                {
+                    continue;
+                }
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+                    {
+                        continue;
+                    }
+                    if (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
+                    {
+                        fields.Add(f);
+                    }
+                }
+            }
+            fieldCache[type] = fields;
+            return fields;
+        }
+
+        private static void copyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)
+        {
+            foreach (FieldInfo f in SerializedFields(from.GetType()))
+            {
+                object value = copyValue(f.GetValue(from), map, depth);
+                if (value != skip)
+                {
+                    f.SetValue(to, value);
+                }
+            }
+        }
+
+        private static object copyValue(object value, Dictionary<Object, Object> map, int depth)
+        {
+            if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum)
+            {
+                return value;
+            }
+            if (value is Object uo)
+            {
+                return map.TryGetValue(uo, out Object mapped) ? mapped : uo;
+            }
+            Type type = value.GetType();
+            if (depth > 10)
+            {
+                return skip;
+            }
+            if (value is Array array)
+            {
+                Array copy = Array.CreateInstance(type.GetElementType(), array.Length);
+                for (int i = 0; i < array.Length; i++)
+                {
+                    object item = copyValue(array.GetValue(i), map, depth + 1);
+                    copy.SetValue(item == skip ? null : item, i);
+                }
+                return copy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                IList list = (IList)Activator.CreateInstance(type);
+                foreach (object item in (IList)value)
+                {
+                    object copied = copyValue(item, map, depth + 1);
+                    list.Add(copied == skip ? null : copied);
+                }
+                return list;
+            }
+            if (type.IsValueType)
+            {
+                return value;
+            }
+            if (!type.IsSerializable || type.IsGenericType || type.Namespace == "System" || typeof(Delegate).IsAssignableFrom(type))
+            {
+                return skip;
+            }
+            object inner = Activator.CreateInstance(type, true);
+            copyFields(value, inner, map, depth + 1);
+            return inner;
+        }
+    }
+}
