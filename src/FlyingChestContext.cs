@@ -147,7 +147,7 @@ namespace aldetor
         /// </summary>
         private string getDescription(FlyingChestConfig _config)
         {
-            if (_config.Type == FlyingChestType.OneTimeReward)
+            if (_config.Type == FlyingChestType.Currency)
             {
                 if (_config.CurrencyType == WalletManager.Currency.Credits)
                 {
@@ -252,7 +252,7 @@ namespace aldetor
                             // Amounts are recomputed at close with the current levels, credits and
                             // shop list, so they can differ from the description if those changed
                             // while the screen was open.
-                            if (chestConfig.Type == FlyingChestType.OneTimeReward)
+                            if (chestConfig.Type == FlyingChestType.Currency)
                             {
                                 if (chestConfig.CurrencyType == WalletManager.Currency.Credits)
                                 {

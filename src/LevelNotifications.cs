@@ -258,7 +258,7 @@ namespace aldetor
                 // UseCloud starts with the time factor back at 1.
                 TimeManager.Instance.SetTimeFactor(1.0f);
 
-                if (_resolution == FacebookConflictScreen.FacebookConflictResolution.Abort)
+                if (_resolution == FacebookConflictScreen.FacebookConflictResolution.Logout)
                 {
                     FacebookManager.Instance.LogOut();
                     BrabeMexFacebookService.Instance.ClearAccountConflict();
@@ -296,7 +296,7 @@ namespace aldetor
                 Notifications.RemoveNotification(NotificationsPanelUI.NotificationType.SyncNotification);
                 TimeManager.Instance.SetTimeFactor(1.0f);
 
-                if (_resolution == FacebookConflictScreen.FacebookConflictResolution.Abort)
+                if (_resolution == FacebookConflictScreen.FacebookConflictResolution.Logout)
                 {
                     GooglePlayPlugin.Instance.SignOut();
                     BrabeMexGooglePlayService.Instance.ClearAccountConflict();

@@ -197,7 +197,7 @@ public class Lifecycle : MonoBehaviour
       ScreenController.MenuInstance.PopScreen();
 
       Debug.Log(_choice);
-      if (_choice == DSGVOScreen.DSVGOChoice.DataNo)
+      if (_choice == DSGVOScreen.DSVGOChoice.Denied)
       {
         var denyConfig = new DSGVODeclinedScreen.Config();
         denyConfig.ClosedCallback = () =>

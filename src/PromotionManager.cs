@@ -306,7 +306,7 @@ namespace aldetor {
                 // config is never null here because ActivePromotions keeps only ids that have a
                 // config.
                 PromotionConfig     config   = GetById(this.ActivePromotions[i].PromotionId);
-                if (config.Group != PromotionGroup.NONE) {
+                if (config.Group != PromotionGroup.None) {
                     activeGroups.Add(config.Group);
                 }
                 activeIds.Add(this.ActivePromotions[i].PromotionId);
@@ -347,7 +347,7 @@ namespace aldetor {
             activeIds.Clear();
             for(int i = 0; i < this.ActivePromotions.Count; ++i) {
                 PromotionConfig     config   = GetById(this.ActivePromotions[i].PromotionId);
-                if (config.Group != PromotionGroup.NONE) {
+                if (config.Group != PromotionGroup.None) {
                     activeGroups.Add(config.Group);
                 }
                 activeIds.Add(this.ActivePromotions[i].PromotionId);

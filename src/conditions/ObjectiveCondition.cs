@@ -23,8 +23,8 @@ namespace aldetor.conditions
 		public ObjectiveConditionType ConditionType = ObjectiveConditionType.ObjectiveCompletd;
 		public ObjectiveConfig.ObjectiveType ObjectiveType = ObjectiveConfig.ObjectiveType.None;
         public int Value = 0;
-		public GameConditionBooleanComparator BooleanComp = GameConditionBooleanComparator.Equal;
-		public GameConditionNumericComparator NumericComp = GameConditionNumericComparator.Equal;
+		public GameConditionBooleanComparator BooleanComp = GameConditionBooleanComparator.isTrue;
+		public GameConditionNumericComparator NumericComp = GameConditionNumericComparator.equals;
 
 		public ObjectiveCondition()
 		{

@@ -12,11 +12,11 @@ namespace aldetor.conditions
 	/// </summary>
 	public class PromoCondition : IGameCondition
 	{
-		public PromoConditionType Type = PromoConditionType.PromotionCount;
+		public PromoConditionType Type = PromoConditionType.PromoCount;
 		public PromotionConfig Promotion = null;
-		public GameConditionNumericComparator Comp = GameConditionNumericComparator.Equal;
+		public GameConditionNumericComparator Comp = GameConditionNumericComparator.equals;
 		public double Value = 0;
-		public GameConditionBooleanComparator BoolComp = GameConditionBooleanComparator.Equal;
+		public GameConditionBooleanComparator BoolComp = GameConditionBooleanComparator.isTrue;
 		public List<PromotionConfig> PromotionList = new List<PromotionConfig>();
 
 		public PromoCondition()
@@ -29,7 +29,7 @@ namespace aldetor.conditions
         {
 			double count = 0;
 
-			if (this.Type == PromoConditionType.PromotionCount)
+			if (this.Type == PromoConditionType.PromoCount)
 			{
 				if (this.Promotion != null)
 				{

@@ -14,7 +14,7 @@ namespace aldetor.conditions
 	{
 		public ScreenController.ScreenType ScreenType = ScreenController.ScreenType.Menu;
         public WeakPrefetchableReference ScreenReference = new WeakPrefetchableReference();
-        public GameConditionBooleanComparator Comp = GameConditionBooleanComparator.Equal;
+        public GameConditionBooleanComparator Comp = GameConditionBooleanComparator.isTrue;
         
 		public ScreenCondition()
 		{

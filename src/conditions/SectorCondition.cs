@@ -10,7 +10,7 @@ namespace aldetor.conditions
 	/// </summary>
 	public class SectorCondition : IGameCondition
 	{
-		public SectorConditionType Type = SectorConditionType.EnemiesLeftInSector;
+		public SectorConditionType Type = SectorConditionType.EnemiesLeft;
 		/// <summary>
 		/// No initializer, so Comp takes the enum's first member until it is loaded.
 		/// </summary>
@@ -44,7 +44,7 @@ namespace aldetor.conditions
 				return this.Comp.eval(highestSector, Value);
 			}
 
-			if (Type == SectorConditionType.EnemiesLeftInSector)
+			if (Type == SectorConditionType.EnemiesLeft)
 			{
 				int enemyCount = aldetor.balancing.SectorBalancing.Instance.GetEnemyCountForSector(sector);
 				int killed = GameProgressManager.Instance.KilledEnemiesInSector;

@@ -20,9 +20,9 @@ namespace aldetor.conditions
 		}
 
 		public ShipConditionType ConditionType = ShipConditionType.PropertyLevel;
-        public ShipPropertyType ShipProperty = ShipPropertyType.Damage;
-		public GameConditionNumericComparator NumericComp = GameConditionNumericComparator.Equal;
-		public GameConditionBooleanComparator BoolComp = GameConditionBooleanComparator.Equal;
+        public ShipPropertyType ShipProperty = ShipPropertyType.MachineGun;
+		public GameConditionNumericComparator NumericComp = GameConditionNumericComparator.equals;
+		public GameConditionBooleanComparator BoolComp = GameConditionBooleanComparator.isTrue;
 		public ShipPartConfig ShipPart = null;
         public int IntValue = 0;
 

@@ -13,7 +13,7 @@ namespace aldetor.conditions
 	{
 		public bool LocalTime = false;
 		public DateTime Time;
-		public GameConditionNumericComparator Comp = GameConditionNumericComparator.Equal;
+		public GameConditionNumericComparator Comp = GameConditionNumericComparator.equals;
 
 		public TimeCondition()
 		{

@@ -13,8 +13,8 @@ namespace aldetor.conditions
 	/// </summary>
 	public class TutorialCondition : IGameCondition
 	{
-        public TutorialConditionType Type = TutorialConditionType.TutorialKeyExists;
-		public GameConditionBooleanComparator BoolComp = GameConditionBooleanComparator.Equal;
+        public TutorialConditionType Type = TutorialConditionType.KeyExists;
+		public GameConditionBooleanComparator BoolComp = GameConditionBooleanComparator.isTrue;
 		/// <summary>
 		/// No initializer, so Comp takes the enum's first member until version 2 data sets it.
 		/// </summary>
@@ -31,7 +31,7 @@ namespace aldetor.conditions
 
 		public bool Evaluate(StateMachineContext _ctx)
 		{
-			if (this.Type == TutorialConditionType.TutorialKeyExists)
+			if (this.Type == TutorialConditionType.KeyExists)
 			{
 				bool exists = TutorialManager.Instance.ExistsTutorialKey(this.Key);
 				return this.BoolComp.eval(exists);

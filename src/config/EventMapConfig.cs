@@ -61,7 +61,7 @@ namespace aldetor.config
 			for (int i = 0; i < MapStructure.Count; i++)
 			{
 				EventMapEntry entry = MapStructure[i];
-				if (entry.Type == EventMapEntryTypes.BossFight)
+				if (entry.Type == EventMapEntryTypes.Boss)
 				{
 					ret.Add(entry.BossGroup);
 				}

@@ -62,7 +62,7 @@ namespace aldetor.config
 					{
 						switch (entry.ShipPart.Type)
 						{
-							case ShipPartType.Hull:
+							case ShipPartType.Cockpit:
 								entry.ShipPart = ConfigHelper.Instance.shipParts.GetById("c58c5a3a-f18f-4d52-860a-e8e8d1248ae9");
 								break;
 							case ShipPartType.Wing:

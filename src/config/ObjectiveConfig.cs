@@ -23,7 +23,8 @@ namespace aldetor.config
             UseLaserBeam,
             UseIonStorm,
             UseAbsorb,
-            UseDeflect
+            UseDeflect,
+            None
         }
 
         [UUID] public string Id;

@@ -123,7 +123,7 @@ namespace aldetor.objectives {
 		/// Each ability objective type is advanced by exactly one ability type.
 		/// </summary>
 		private bool matchObjectiveToAbility (ObjectiveConfig.ObjectiveType _type, ShipAbilityType _abilityType) {
-			if (_type == ObjectiveConfig.ObjectiveType.UseScreenBomb && _abilityType == ShipAbilityType.Bomb_Screenbomb) {
+			if (_type == ObjectiveConfig.ObjectiveType.UseScreenBomb && _abilityType == ShipAbilityType.Bomb_Bomb) {
 				return true;
 			}
 			if (_type == ObjectiveConfig.ObjectiveType.UseAbsorb && _abilityType == ShipAbilityType.Shield_Absorb) {
@@ -225,7 +225,7 @@ namespace aldetor.objectives {
 			}
 			for (int i = 0; i < activeObjectives.Count; ++i) {
 				ObjectiveState state = activeObjectives[i];
-				if (state.Type == ObjectiveConfig.ObjectiveType.DestroyEnemyShips) {
+				if (state.Type == ObjectiveConfig.ObjectiveType.DefeatEnemies) {
 					state.Increment (1);
 				}
 			}

@@ -68,7 +68,7 @@ namespace aldetor.transaction
 			// NOT NEEDED
 		}
 
-		public override bool CheckPreConditions(transaction.db.TransactionDB _db)
+		public override bool CheckPreConditions(TransactionDB _db)
 		{
 			return true;
 		}
@@ -76,7 +76,7 @@ namespace aldetor.transaction
 		/// <summary>
 		/// Clears both the outgoing invite and any friendship with this user.
 		/// </summary>
-		public override void Apply(transaction.db.TransactionDB _db, bool _reapply)
+		public override void Apply(TransactionDB _db, bool _reapply)
 		{
 			_db.Inventory.friends.RemoveOutgoingInvite(userId);
 			_db.Inventory.friends.RemoveFriend(userId);

@@ -65,12 +65,12 @@ namespace aldetor.transaction
 			// NOT NEEDED
 		}
 
-		public override bool CheckPreConditions(transaction.db.TransactionDB _db)
+		public override bool CheckPreConditions(TransactionDB _db)
 		{
 			return true;
 		}
 
-		public override void Apply(transaction.db.TransactionDB _db, bool _reapply)
+		public override void Apply(TransactionDB _db, bool _reapply)
 		{
 			_db.Inventory.friends.AcceptIncomingInvite(userId);
 		}

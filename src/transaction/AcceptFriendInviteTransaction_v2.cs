@@ -70,7 +70,7 @@ namespace aldetor.transaction
 			// NOT NEEDED
 		}
 
-		public override bool CheckPreConditions(transaction.db.TransactionDB _db)
+		public override bool CheckPreConditions(TransactionDB _db)
 		{
 			return true;
 		}
@@ -78,7 +78,7 @@ namespace aldetor.transaction
 		/// <summary>
 		/// Stores the message id with the acceptance, so both change together on apply.
 		/// </summary>
-		public override void Apply(transaction.db.TransactionDB _db, bool _reapply)
+		public override void Apply(TransactionDB _db, bool _reapply)
 		{
 			_db.Inventory.friends.AcceptIncomingInvite(userId);
 			_db.MQMessages.AddMsgId(messageId);

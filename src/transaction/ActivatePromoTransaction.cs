@@ -77,7 +77,7 @@ namespace aldetor.transaction
             // NOT NEEDED
         }
 
-        public override bool CheckPreConditions(transaction.db.TransactionDB _db)
+        public override bool CheckPreConditions(TransactionDB _db)
         {
             return true;
         }
@@ -85,7 +85,7 @@ namespace aldetor.transaction
         /// <summary>
         /// Activates the promo with the stored window whether or not _reApply is set.
         /// </summary>
-        public override void Apply(transaction.db.TransactionDB _db, bool _reApply)
+        public override void Apply(TransactionDB _db, bool _reApply)
         {
             _db.Inventory.promo.ActivatePromo(promoId, startTime, endTime);
         }

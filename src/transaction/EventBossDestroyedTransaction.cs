@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using static WalletManager;
+using static aldetor.WalletManager;
 
 using aldetor.transaction.db;
 using aldetor.util;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using static WalletManager;
+using static aldetor.WalletManager;
 
 using aldetor.transaction.db;
 using aldetor.util;

@@ -152,7 +152,7 @@ public class OpenChestTransaction_v2 : TransactionV1
 
         if (this.rewardType == 0)                                         // Currency
         {
-            if (this.currency == WalletManager.Currency.Cash) // wir koennen nur erhalten
+            if (this.currency == WalletManager.Currency.Credits) // wir koennen nur erhalten
             {
                 _db.Inventory.Currencies.Credits += this.amount;
                 _db.Statistics.currencies.Credits.AddSectorValue(this.amount);

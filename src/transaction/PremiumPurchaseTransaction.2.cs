@@ -5,7 +5,7 @@ using UnityEngine.Purchasing.Security;
 using aldetor.transaction.db;
 using aldetor.config;
 using aldetor.util;
-using WalletManager;
+using static aldetor.WalletManager;
 
 namespace aldetor.transaction {
 
@@ -361,7 +361,7 @@ namespace aldetor.transaction {
 				if (darkMatter > 0) {
 					_db.Inventory.Currencies.DarkMatter += darkMatter;
 				}
-				if (premiumBoost != PermanentPremiumBoostType.none) {
+				if (premiumBoost != PermanentPremiumBoostType.None) {
 					_db.ShipData.boosts.SetPremiumBoost(premiumBoost);
 				}
 
@@ -815,7 +815,7 @@ namespace aldetor.transaction {
 				if (darkMatter > 0) {
 					_db.Inventory.Currencies.DarkMatter += darkMatter;
 				}
-				if (premiumBoost != PermanentPremiumBoostType.none) {
+				if (premiumBoost != PermanentPremiumBoostType.None) {
 					_db.ShipData.boosts.SetPremiumBoost(premiumBoost);
 				}
 

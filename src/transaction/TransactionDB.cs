@@ -197,15 +197,15 @@ namespace aldetor.transaction
         public void ResetDB()
         {
             Debug.Log("Resetting DB");
-            // These paths are built without the store name, unlike GetDBFilePath.
-            if (File.Exists(Application.persistentDataPath + "/"+"a.db"))
+            // The same paths that Save writes and TryLoad reads, so a restart does not load the old DB.
+            if (File.Exists(GetDBFilePath(Name, 0)))
             {
-                File.Delete(Application.persistentDataPath + "/"+"a.db");
+                File.Delete(GetDBFilePath(Name, 0));
             }
 
-            if (File.Exists(Application.persistentDataPath + "/"+"b.db"))
+            if (File.Exists(GetDBFilePath(Name, 1)))
             {
-                File.Delete(Application.persistentDataPath + "/"+"b.db");
+                File.Delete(GetDBFilePath(Name, 1));
             }
 
             User = new aldetor.transaction.db.UserData();

@@ -53,7 +53,7 @@ namespace aldetor.ui
 			{
 				Prefetchable icn = null;
 				
-				if (typeValue == BoostManager.TemporaryBoostType.CreditedBounty)
+				if (typeValue == BoostManager.TemporaryBoostType.Credits_x2)
 					icn = Credits_x2_Icon;
 				else if (typeValue == BoostManager.TemporaryBoostType.HyperDrive)
 					icn = HyperDrive_Icon;

@@ -12,7 +12,7 @@ namespace aldetor.ui
 	/// Full-screen promo hosting several sub UIs; any sub UI closing or the back button runs the
 	/// close callback once.
 	/// </summary>
-	public class BigPromoScreen : aldetor.ui.IScreen, aldetor.ui.IPoolingAware
+	public class BigPromoScreen : aldetor.ui.IScreen, IPoolingAware
 	{
 		[Header("UI")]
 		public TutorialAwareButton Closebutton = null;

@@ -295,7 +295,7 @@ namespace aldetor.ui {
 			if (boxInstance != null) {
 				ChristmasBox3D box = boxInstance.GetComponent<ChristmasBox3D>();
 				if (box != null) {
-					if (box.State == ChristmasBox3D.BoxState.Locked) {
+					if (box.State == ChristmasBox3D.BoxState.Closed) {
 						box.Open();
 					}
 					

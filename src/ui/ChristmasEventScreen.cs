@@ -126,7 +126,7 @@ namespace aldetor.ui
         {
             ChristmasBox3D box = boxInstance.GetComponent<ChristmasBox3D>();
 
-            if (box != null && box.State == ChristmasBox3D.BoxState.Locked)
+            if (box != null && box.State == ChristmasBox3D.BoxState.Closed)
             {
                 int takenReward = TransactionDBManager.Instance.Statistics.events.GetTakenReward(config.EventConfig.Id);
                 EventReward reward = config.EventConfig.GetReward(takenReward);
@@ -182,7 +182,7 @@ namespace aldetor.ui
 
         private void onBoxStateChanged(ChristmasBox3D.BoxState _state)
         {
-            if (_state == ChristmasBox3D.BoxState.Locked)
+            if (_state == ChristmasBox3D.BoxState.Closed)
             {
                 // Returning to Locked means the previous opening finished, so price and unlock
                 // state are recomputed for the next tier.

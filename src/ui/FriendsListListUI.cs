@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using aldetor.transaction;
+using aldetor.config;
 
 namespace aldetor.ui
 {

@@ -7,6 +7,7 @@ using aldetor.tracking;
 using aldetor.transaction;
 using aldetor.util;
 using aldetor.balancing;
+using aldetor.config;
 
 namespace aldetor.ui
 {

@@ -1,5 +1,7 @@
 using System;
 using UnityEngine;
+using aldetor.transaction;
+using aldetor.util;
 
 namespace aldetor.ui
 {
@@ -96,7 +98,7 @@ namespace aldetor.ui
                         // other boost types do nothing but still close the screen.
                         if (BoostManager.Instance.LookupConsumbaleBoostTypeAndDuration(_item, out boostType, out duration))
                         {
-                            if (boostType == BoostManager.TemporaryBoostType.DoubleCredits)
+                            if (boostType == BoostManager.TemporaryBoostType.Credits_x2)
                             {
                                 // Stocked items use their raw duration, unlike ad rewards, which
                                 // are passed through the time boost.
@@ -145,7 +147,7 @@ namespace aldetor.ui
             {
                 var duration = TimeSpan.FromMinutes(boostConfig.WatchDurationMinutes);
 
-                if (this.BoostType == BoostManager.TemporaryBoostType.DoubleCredits)
+                if (this.BoostType == BoostManager.TemporaryBoostType.Credits_x2)
                 {
                     double boostedSeconds = BoostHelper.CalculateBoostedValue(duration.TotalSeconds, BoostQueryType.DoubleCreditTime);
                     float swapTime = BrabeMexGameDBService.Instance.SwapTimePassed();
@@ -177,7 +179,7 @@ namespace aldetor.ui
         {
             var walletManager = WalletManager.Instance;
 
-            if (this.BoostType == BoostManager.TemporaryBoostType.DoubleCredits)
+            if (this.BoostType == BoostManager.TemporaryBoostType.Credits_x2)
             {
                 return walletManager.GetItemCount(WalletManager.ConsumableItemType.Credits_x2_20min) +
                        walletManager.GetItemCount(WalletManager.ConsumableItemType.Credits_x2_4h) +

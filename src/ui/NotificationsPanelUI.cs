@@ -23,6 +23,7 @@ namespace aldetor.ui
             RaffleWheel,
             Mailbox,
             NewVersionDetected,
+            SilverMine1PopUp,
         }
 
         public Transform Content;

@@ -44,6 +44,7 @@ namespace aldetor.ui
 			EP,
 			EPCircle,
 			Speedup,
+			Opening,
 			Done
 		};
 

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using aldetor.config;
 
 namespace aldetor.ui
 {

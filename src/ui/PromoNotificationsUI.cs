@@ -80,7 +80,7 @@ namespace aldetor.ui
 			if (state == State.FadeOut)
 			{
 				var pn = getFromBannerList(bannerIdx);
-				if (pn == null || pn.FadeState == PromoNotification.State.Hidden)
+				if (pn == null || pn.FadeState == PromoNotification.State.Off)
 				{
 					// When the current banner is hidden or gone, advance with wraparound, e.g.
 					// index 2 of 3 wraps to 0.

@@ -115,7 +115,7 @@ namespace aldetor.ui
 			ChristmasBox3D box = boxInstance.GetComponent<ChristmasBox3D>();
 			// Only a box in ReadyToOpen can be taken, so repeated taps during the open animation
 			// cannot claim twice.
-			if(box != null && box.State == ChristmasBox3D.BoxState.ReadyToOpen)
+			if(box != null && box.State == ChristmasBox3D.BoxState.Closed)
 			{
 				int takenReward = TransactionDBManager.Instance.Statistics.events.GetTakenReward(config.EventConfig.Id);
 				EventReward eventReward = config.EventConfig.GetReward(takenReward);
@@ -167,7 +167,7 @@ namespace aldetor.ui
 		{
 			// ReadyToOpen is reached again after the box closes, so the price and lock state are
 			// refreshed for the next reward tier.
-			if(_state == ChristmasBox3D.BoxState.ReadyToOpen)
+			if(_state == ChristmasBox3D.BoxState.Closed)
 			{
 				updateUI();
 			}

@@ -81,7 +81,7 @@ namespace aldetor.ui
 			if (state == State.FadeOut)
 			{
 				var pn = getFromBannerList(bannerIdx);
-				if (pn == null || pn.FadeState == PromoNotification.State.Hidden)
+				if (pn == null || pn.FadeState == PromoNotification.State.Off)
 				{
 					// Advance past the hidden banner, wrapping to 0 at the end of the list.
 					bannerIdx++;

@@ -148,7 +148,7 @@ namespace aldetor.ui
         /// </summary>
         private bool isChestUnlocked()
         {
-            TransactionStatistics statistics = TransactionDBManager.Instance.Statistics;
+            aldetor.transaction.db.Statistics statistics = TransactionDBManager.Instance.Statistics;
             if (statistics.eventProgress.HasEventProgress)
                 return true;
 

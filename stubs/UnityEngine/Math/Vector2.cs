@@ -52,6 +52,11 @@ namespace UnityEngine
             return new Vector2(a.x * d, a.y * d);
         }
 
+        public static Vector2 operator *(float d, Vector2 a)
+        {
+            return new Vector2(a.x * d, a.y * d);
+        }
+
         // Approximate, like Unity: equal when the difference is shorter than 1e-5.
         public static bool operator ==(Vector2 lhs, Vector2 rhs)
         {
