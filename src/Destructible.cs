@@ -227,7 +227,7 @@ namespace aldetor {
 		/// Continuous heals are summed and shown as one text per 0.1 s tick in Update. One-off
 		/// heals above 0 show at once.
 		/// </summary>
-		public void AddHealth(double _val,  bool _isContinous) {
+		public void AddHealth(double _val,  bool _isContinous = false) {
 			damage -= _val;
 			if (damage < 0) {
 				damage = 0;

@@ -158,7 +158,7 @@ namespace aldetor
                     sim.SetCredits(WalletManager.Instance.Credits);
                     // Credits needed for the next CreditsUpgradeCount upgrades, simulated from the
                     // current weapon, missile, ability and hull levels and the current balance.
-                    double creditsNeeded = sim.GetCreditsForNextUpgrades(_config.CreditsUpgradeCount);
+                    double creditsNeeded = sim.GetCreditsForNextUpgrades((int)_config.CreditsUpgradeCount);
 
                     return _config.Description.LocalizedText.Replace("##1##", GameUtil.DoubleToFormatedString(creditsNeeded));
                 }
@@ -260,7 +260,7 @@ namespace aldetor
                                     ShipManager s = ShipManager.Instance;
                                     sim.SetLevel(s.GetLevel(ShipPropertyType.MachineGun), s.GetLevel(ShipPropertyType.Missile), s.GetLevel(ShipPropertyType.Abilities), s.GetLevel(ShipPropertyType.Hull));
                                     sim.SetCredits(WalletManager.Instance.Credits);
-                                    double creditsNeeded = sim.GetCreditsForNextUpgrades(chestConfig.CreditsUpgradeCount);
+                                    double creditsNeeded = sim.GetCreditsForNextUpgrades((int)chestConfig.CreditsUpgradeCount);
 
                                     trans.SetCurrencyReward(WalletManager.Currency.Credits, creditsNeeded);
                                     rewardConfig.SetCredits(creditsNeeded, () => {

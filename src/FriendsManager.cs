@@ -55,13 +55,13 @@ namespace aldetor
             List<BrabeMexMQService.MessageQueueMessage> msgs = BrabeMexMQService.Instance.GetMessages(MQCategory.Friends_Mgmt);
             for (int i = 0; i < msgs.Count; ++i) {
                 BrabeMexMQService.MessageQueueMessage m = msgs[i];
-                if (m.cmd == (byte) MQFriendsMgmtAction.INVITE_ACCEPTED) {
+                if (m.cmd == (byte) MQFriendsMgmtCmd.InviteAccepted) {
                     handleInviteAccepted(m);
-                } else if (m.cmd == (byte) MQFriendsMgmtAction.INVITE_DENIED) {
+                } else if (m.cmd == (byte) MQFriendsMgmtCmd.InviteDenied) {
                     handleInviteDenied(m);
-                } else if (m.cmd == (byte) MQFriendsMgmtAction.INVITE_ABORTED) {
+                } else if (m.cmd == (byte) MQFriendsMgmtCmd.InviteAborted) {
                     handleInviteAborted(m);
-                } else if (m.cmd == (byte) MQFriendsMgmtAction.FRIENDSHIP_CANCELED) {
+                } else if (m.cmd == (byte) MQFriendsMgmtCmd.FriendshipCanceled) {
                     handleFriendshipCanceled(m);
                 }
             }

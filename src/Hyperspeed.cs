@@ -128,7 +128,7 @@ namespace aldetor {
     /// The fade continues from the current alpha when a fade is in progress, so interrupting a
     /// fade-out does not flash back to zero.
     /// </summary>
-    public void FadeIn(bool _fastMode, Action _callback = null) {
+    public void FadeIn(bool _fastMode = false, Action _callback = null) {
       active = true;
       for (int i = 0; i < Planes.Count; i++) {
         Planes[i].gameObject.SetActive(true);
@@ -181,7 +181,7 @@ namespace aldetor {
     /// The planes are hidden and Active turns false only after the fade-out finishes, and before
     /// that only if it is not interrupted.
     /// </summary>
-    public void FadeOut(bool _fastMode, Action _callback = null) {
+    public void FadeOut(bool _fastMode = false, Action _callback = null) {
       float from = 1f;
       if (alphaEasing != null) {
         from = alphaEasing.Current;

@@ -62,8 +62,8 @@ namespace aldetor
         private Vector3 pos;
         private Quaternion rotation;
 
-        public LazySplineIterator(List<Vector3> _supportPoints, int _loopIdx,
-            float _segmentLength, float _tau)
+        public LazySplineIterator(List<Vector3> _supportPoints, int _loopIdx = -1,
+            float _segmentLength = 1f, float _tau = 0.5f)
         {
             supportPoints = _supportPoints;
             loopIdx = _loopIdx;

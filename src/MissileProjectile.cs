@@ -349,7 +349,7 @@ namespace aldetor {
 							if(PlayerShipHelper.PlayerShip != null)
 								PlayerShipHelper.PlayerShip.Destructible.AddHealth(appliedDmg * HealthFactor); 
 						}
-						tmp.AddDamage(damage, damageContext.Clone(), wasPrefetched: true, isCrit: isCriticalHit);
+						tmp.AddDamage(damage, damageContext.Clone(), _reduceFutureDamage: true, _isCrit: isCriticalHit);
 					}
 
 					if (OnHitExplosion != null) {

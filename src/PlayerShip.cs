@@ -133,49 +133,49 @@ public class PlayerShip : MonoBehaviour, IPoolingAware
 		PooledObjectManager.Instance.ReleaseObject(this.gameObject);
 	}
 
-	private void onShipPropertyUpgraded(aldetor.config.ShipPropertyType _shipPropertyType)
+	private void onShipPropertyUpgraded(aldetor.ShipPropertyType _shipPropertyType)
 	{
-		if (_shipPropertyType == aldetor.config.ShipPropertyType.Missile)
+		if (_shipPropertyType == aldetor.ShipPropertyType.Missile)
 		{
 			if (this.missileLauncher != null)
 			{
                 double val = ShipManager.Instance.GetShipPropertyValue(ShipPropertyType.Missile);
-                double boostedValue = aldetor.objectives.BoostHelper.CalculateBoostedValue(val, aldetor.objectives.BoostQueryType.MissileDamage);
+                double boostedValue = aldetor.BoostHelper.CalculateBoostedValue(val, aldetor.BoostQueryType.MissileDamage);
                 missileLauncher.SetDamge(boostedValue);
 
-                double critChance = aldetor.objectives.BoostHelper.CalculateBoostedValue(missileLauncher.GetDefaultCritChance(), aldetor.objectives.BoostQueryType.MissileCritChance);
-                double critFfactor = aldetor.objectives.BoostHelper.CalculateBoostedValue(missileLauncher.GetDefaultCritFactor(), aldetor.objectives.BoostQueryType.MissileCritFactor);
+                double critChance = aldetor.BoostHelper.CalculateBoostedValue(missileLauncher.GetDefaultCritChance(), aldetor.BoostQueryType.MissileCritChance);
+                double critFfactor = aldetor.BoostHelper.CalculateBoostedValue(missileLauncher.GetDefaultCritFactor(), aldetor.BoostQueryType.MissileCritFactor);
                 missileLauncher.SetCritStats(critChance, critFfactor);
                 // The launcher shows its boost state only while a temporary MissileDamage boost is
                 // on.
-                missileLauncher.SetBoostActive(aldetor.objectives.BoostManager.Instance.HasTemporaryBoost(aldetor.objectives.BoostQueryType.MissileDamage));
+                missileLauncher.SetBoostActive(aldetor.BoostManager.Instance.HasTemporaryBoost(aldetor.BoostQueryType.MissileDamage));
 			}
 		}
 
-		if (_shipPropertyType == aldetor.config.ShipPropertyType.Hull)
+		if (_shipPropertyType == aldetor.ShipPropertyType.Hull)
         {
-			double health = ShipManager.Instance.GetShipPropertyValue(aldetor.config.ShipPropertyType.Hull);
-            double boostedHealth = aldetor.objectives.BoostHelper.CalculateBoostedValue(health, aldetor.objectives.BoostQueryType.Hull);
+			double health = ShipManager.Instance.GetShipPropertyValue(aldetor.ShipPropertyType.Hull);
+            double boostedHealth = aldetor.BoostHelper.CalculateBoostedValue(health, aldetor.BoostQueryType.Hull);
 			this.destructible.SetMaxHealth(boostedHealth);
 		}
 
-		if (_shipPropertyType == aldetor.config.ShipPropertyType.MachineGun)
+		if (_shipPropertyType == aldetor.ShipPropertyType.MachineGun)
 		{
             // A locked machine gun is switched off instead of configured.
             if (ShipManager.Instance.IsShipPropertyUnlocked(ShipPropertyType.MachineGun))
             {
-                double dps = ShipManager.Instance.GetShipPropertyValue(aldetor.config.ShipPropertyType.MachineGun);
-                double boostedDps = aldetor.objectives.BoostHelper.CalculateBoostedValue(dps, aldetor.objectives.BoostQueryType.MachineGunDamage);
+                double dps = ShipManager.Instance.GetShipPropertyValue(aldetor.ShipPropertyType.MachineGun);
+                double boostedDps = aldetor.BoostHelper.CalculateBoostedValue(dps, aldetor.BoostQueryType.MachineGunDamage);
                 // The speed boost is worked out from a base of 1, so the result is the factor
                 // itself.
-                double booestedSpeed = aldetor.objectives.BoostHelper.CalculateBoostedValue(1, aldetor.objectives.BoostQueryType.MachineGunSpeed);
-                bool isBoosted = aldetor.objectives.BoostManager.Instance.HasTemporaryBoost(aldetor.objectives.BoostQueryType.MachineGunSpeed) || aldetor.objectives.BoostManager.Instance.HasTemporaryBoost(aldetor.objectives.BoostQueryType.MachineGunDamage);
+                double booestedSpeed = aldetor.BoostHelper.CalculateBoostedValue(1, aldetor.BoostQueryType.MachineGunSpeed);
+                bool isBoosted = aldetor.BoostManager.Instance.HasTemporaryBoost(aldetor.BoostQueryType.MachineGunSpeed) || aldetor.BoostManager.Instance.HasTemporaryBoost(aldetor.BoostQueryType.MachineGunDamage);
                 this.MachineGun.SetSpeedFactor(booestedSpeed);
                 this.MachineGun.SetDPS(boostedDps);
                 this.MachineGun.SetBoost(isBoosted);
 
-                double critChance = aldetor.objectives.BoostHelper.CalculateBoostedValue(this.MachineGun.GetDefaultCritChance(), aldetor.objectives.BoostQueryType.MachineGunCritChance);
-                double critFfactor = aldetor.objectives.BoostHelper.CalculateBoostedValue(this.MachineGun.GetDefaultCritFactor(), aldetor.objectives.BoostQueryType.MachineGunCritFactor);
+                double critChance = aldetor.BoostHelper.CalculateBoostedValue(this.MachineGun.GetDefaultCritChance(), aldetor.BoostQueryType.MachineGunCritChance);
+                double critFfactor = aldetor.BoostHelper.CalculateBoostedValue(this.MachineGun.GetDefaultCritFactor(), aldetor.BoostQueryType.MachineGunCritFactor);
                 this.MachineGun.SetCritStats(critChance, critFfactor);
                 this.MachineGun.ActivateWeapon();
             }
@@ -185,7 +185,7 @@ public class PlayerShip : MonoBehaviour, IPoolingAware
             }
 		}
 
-		if (_shipPropertyType == aldetor.config.ShipPropertyType.Abilities)
+		if (_shipPropertyType == aldetor.ShipPropertyType.Abilities)
 			 {
 			// currently we hav no "per use" modifications for our abilities
 		}

@@ -112,7 +112,7 @@ namespace aldetor
         {
             for (int i = 0; i < abilityConfigs.Length; i++)
             {
-                if (abilityConfigs[i].UnlockType == AbilityUnlockType.Sector)
+                if (abilityConfigs[i].UnlockType == PlayerShipAbilityConfig.TechUnlockTypes.Sector)
                 {
                     if (abilityConfigs[i].UnlockSector == _sector)
                     {

@@ -163,7 +163,7 @@ namespace aldetor
 				purchaseTransaction.AddDarkMatter(upgradeCount);
 			}
 
-			if (shopItemConfig.GetPremiumBoostType() != PremiumBoostType.None)
+			if (shopItemConfig.GetPremiumBoostType() != PermanentPremiumBoostType.None)
 			{
 				purchaseTransaction.SetPremiumBoost(shopItemConfig.GetPremiumBoostType());
 			}

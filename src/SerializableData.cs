@@ -22,7 +22,7 @@ namespace aldetor
         public List<float> Floats = new List<float>();
         public List<double> Doubles = new List<double>();
 
-        public SerializableData(int _version)
+        public SerializableData(int _version = 1)
         {
             version = _version;
         }

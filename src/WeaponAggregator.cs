@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using static aldetor.config.ShipConfig;
+using static aldetor.config.PlayerShipConfig;
 using aldetor;
 
 namespace aldetor

@@ -27,7 +27,7 @@ namespace aldetor.statemachine
 
         public event Action<MiniStateMachine> CommandCompleted;
 
-        public void Activate(Transform _transform)
+        public void Activate(Transform _transform = null)
         {
             // Handlers are wired before the first command runs, since that command may jump or
             // spawn a group at once.

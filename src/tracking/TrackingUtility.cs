@@ -100,7 +100,7 @@ namespace aldetor.tracking
             FacebookManager.Instance.TrackPurchase(_amount, _currency, _pid, _isSandbox);
         }
 
-        public static void TrackEvent(string _name, Dictionary<string, object> _params, float _value)
+        public static void TrackEvent(string _name, Dictionary<string, object> _params = null, float _value = 0f)
         {
             FacebookManager.Instance.TrackEvent(getEventName(_name), _params, _value);
         }

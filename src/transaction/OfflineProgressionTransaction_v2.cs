@@ -321,7 +321,7 @@ namespace aldetor.transaction
             if(!_reApply)
             {
 	            aldetor.tracking.TrackingUtility.TrackItemGiven(
-		            _sourceName: "Offline_Progression",
+		            _context: "Offline_Progression",
 		            _item: WalletManager.ConsumableItemType.Scrap,
 		            _amount: this.scrap);
             }
@@ -348,7 +348,7 @@ namespace aldetor.transaction
 			    if (!_reApply)
 			    {
                     aldetor.tracking.TrackingUtility.TrackItemSpent(
-                        _sourceName: "Offline_Progression",
+                        _context: "Offline_Progression",
                         _item: this.timeWarpItem,
                         _amount: 1d);
 			    }

@@ -108,6 +108,11 @@ namespace aldetor.transaction
 			get { return current.Statistics; }
 		}
 
+		public TutorialData TutorialData
+		{
+			get { return current.TutorialData; }
+		}
+
 		public Messages Messages
 		{
 			get { return current.Messages; }

@@ -70,7 +70,7 @@ namespace aldetor.ui
 			}
 		}
 
-		public override void StartFx(bool _fastMode)
+		public override void StartFx(bool _fastMode = false)
 		{
 			state = LoopingFXState.FadeIn;
 			// Only the fast-forward mode set earlier decides the speed; the _fastMode argument is

@@ -69,7 +69,7 @@ namespace aldetor.ui
 			}
 		}
 
-		public override void StartFx(bool _fastMode)
+		public override void StartFx(bool _fastMode = false)
 		{
 			// Only the fast-forward mode set earlier decides the speed; the _fastMode argument is
 			// not read.

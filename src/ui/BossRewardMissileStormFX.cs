@@ -83,7 +83,7 @@ namespace aldetor.ui
 		#region LoopingFX implementation
 
 		/// <inheritdoc cref="LoopingFX.StartFx()"/>
-		public override void StartFx(bool _fastMode)
+		public override void StartFx(bool _fastMode = false)
 		{
 			state = LoopingFXState.FadeIn;
 

@@ -77,7 +77,7 @@ namespace aldetor.ui
         }
 
 
-        public override void StartFx(bool _fastMode)
+        public override void StartFx(bool _fastMode = false)
         {
             state = LoopingFXState.FadeIn;
             if (fastForwardMode)

@@ -176,7 +176,7 @@ namespace aldetor.ui
 					{
 						var _medKitFxGO = PooledObjectManager.Instance.GetObject(RewardMedKit);
 						var _bossRewardMedKitFx = _medKitFxGO.GetComponent<BossRewardMedKitFX>();
-						ItemConfig _config = ItemManager.Instance.GetConfigByType(config.Reward.Item);
+						ItemConfig _config = ItemManager.Instance.GetConfigByType(WalletManager.ConsumableItemType.RepairKit);
 						_bossRewardMedKitFx.SetItem(_config, config.Reward.Amount, config.RewardTransaction);
 						_bossRewardMedKitFx.transform.SetParent(null, false);
 						_bossRewardMedKitFx.transform.SetParent(Content, false);

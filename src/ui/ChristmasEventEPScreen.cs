@@ -41,13 +41,13 @@ namespace aldetor.ui
             Image inactiveImage = EPDoublerInactive.GetComponent<Image>();
             if (inactiveImage != null)
             {
-                inactiveImage.sprite = config.EventConfig.XPDoublerIconGrey;
+                inactiveImage.sprite = ItemManager.Instance.GetConfigByType(config.EventConfig.EPDoubler).GreyImage;
             }
 
             Image activeImage = EPDoublerActive.GetComponent<Image>();
             if (activeImage != null)
             {
-                activeImage.sprite = config.EventConfig.XPDoublerIcon;
+                activeImage.sprite = ItemManager.Instance.GetConfigByType(config.EventConfig.EPDoubler).SmallImage;
             }
 
             ItemConfig tokenConfig = ItemManager.Instance.GetConfigByType(config.EventConfig.Token);

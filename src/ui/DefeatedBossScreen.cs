@@ -101,7 +101,7 @@ namespace aldetor.ui
 
 				if (_reward.RewardType == SectorBossConfig.BossRewardType.Item)
 				{
-					aldetor.config.ItemConfig _itemConfig = ItemManager.Instance.GetConfigByType(_reward.Item);
+					aldetor.config.ItemConfig _itemConfig = ItemManager.Instance.GetConfigByType(_reward.Item == items.ItemType.MedKit ? WalletManager.ConsumableItemType.RepairKit : WalletManager.ConsumableItemType.HyperDrive_120sec);
 					ItemImage.sprite = _itemConfig.Image;
 					ItemName.SetText(_itemConfig.Name.LocalizedText);
 					ItemDescription.text = _itemConfig.Description.LocalizedText;

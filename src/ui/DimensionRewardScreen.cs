@@ -158,7 +158,7 @@ namespace aldetor.ui
 				var _bossRewardMissileStorm = _missileStormGO.GetComponent<BossRewardMissileStormFX>();
 				// The missile storm amount comes from config as a double and is passed through
 				// unchanged.
-				_bossRewardMissileStorm.SetItem(ItemManager.Instance.GetConfigByType(ItemType.MissileStorm), config.MissileStorms, config.MissileStormTransaction);
+				_bossRewardMissileStorm.SetItem(ItemManager.Instance.GetConfigByType(WalletManager.ConsumableItemType.HyperDrive_120sec), config.MissileStorms, config.MissileStormTransaction);
 				_bossRewardMissileStorm.transform.SetParent(null, false);
 				_bossRewardMissileStorm.transform.SetParent(Content, false);
 				_bossRewardMissileStorm.StateChanged += missileStormFxStateChanged;

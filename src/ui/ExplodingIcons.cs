@@ -32,7 +32,7 @@ namespace aldetor.ui
 		/// </summary>
 		public void Explode(Action _callback)
 		{
-			HudParticleManager.Instance.SpawnParticles(Icon, transform.position, Count, IconType, UIType, null, null);
+			HudParticleManager.Instance.SpawnParticles(Icon, transform.position, Count, UIType, null, null);
 			if (_callback != null)
 			{
 				_callback();

@@ -11,7 +11,7 @@ namespace aldetor.ui
 		public abstract event Action<LoopingFX> StateChanged;
 		public abstract LoopingFXState State { get; }
 
-		public abstract void StartFx(bool _fastMode);
+		public abstract void StartFx(bool _fastMode = false);
 		public abstract void TriggerFadeOut();
 		public abstract void SetFastForwardMode();
 

@@ -253,7 +253,7 @@ namespace aldetor.ui
 		
 		public override SerializableData Serialize()
 		{
-			return new global::SerializableData(1);
+			return new global::aldetor.SerializableData(1);
 		}
 
 		public override void Deserialize(SerializableData _data)

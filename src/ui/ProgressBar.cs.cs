@@ -28,7 +28,7 @@ namespace aldetor.ui
             SetProgress(_progress, 0.2f, SplineEasing.Linear, null);
         }
 
-        public void SetProgress(float _progress, float _duration, SplineEasing _easing, System.Action _callback)
+        public void SetProgress(float _progress, float _duration, SplineEasing _easing, System.Action _callback = null)
         {
             callback = _callback;
             // Each new tween starts from the currently eased value, so retargeting mid-tween does

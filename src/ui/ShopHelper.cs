@@ -239,7 +239,7 @@ namespace aldetor.ui
         /// The toggle flag picks the tracking banner context: true for the session start banner,
         /// false for the in-game one.
         /// </summary>
-        public void OpenPromoShop(bool _closeOnToggle, bool _withoutFading, Action _callback)
+        public void OpenPromoShop(bool _closeOnToggle = false, bool _withoutFading = true, Action _callback = null)
         {
             if (_closeOnToggle)
             {
@@ -342,7 +342,7 @@ namespace aldetor.ui
         /// <summary>
         /// The callback may be null; the overlay is popped before it runs.
         /// </summary>
-        public void ShowPurchaseFailed(PurchaseFailureReason _reason, Action _callback)
+        public void ShowPurchaseFailed(PurchaseFailureReason _reason, Action _callback = null)
         {
             PurchaseFailedScreen.Config config = new PurchaseFailedScreen.Config();
             config.Reason = _reason;

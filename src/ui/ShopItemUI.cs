@@ -90,7 +90,7 @@ namespace aldetor.ui
             if (Config.ItemType == ShopItemConfig.ShopItemType.IdleCreditHour)
             {
                 // ItemAmount is in hours, converted to seconds, e.g. 2 hours gives 7200.
-                double credits = aldetor.util.GameUtil.CalculateIdleCredits(Config.ItemAmount * 60 * 60);
+                double credits = OfflineProgressionHelper.GetTimedCredits(GameProgressManager.Instance.CurrentSector, Config.ItemAmount * 60 * 60);
                 this.IdleCreditsAmount.text = aldetor.util.GameUtil.DoubleToFormatedString(credits);
             }
         }
