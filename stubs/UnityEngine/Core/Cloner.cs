@@ -95,6 +95,38 @@ namespace UnityEngine
             return copy;
         }
 
+        // As Unity's serializer leaves none null: serialized fields of [Serializable] classes, lists and arrays get an
+        // empty instance when an object is created.
+        internal static void FillDefaults(object target, int depth = 0)
+        {
+            if (depth > 7)
+            {
+                return;
+            }
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                Type type = f.FieldType;
+                if (f.GetValue(target) != null || type.IsValueType || type == typeof(string) || typeof(Object).IsAssignableFrom(type))
+                {
+                    continue;
+                }
+                if (type.IsArray && type.GetArrayRank() == 1)
+                {
+                    f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                }
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    f.SetValue(target, Activator.CreateInstance(type));
+                }
+                else if (type.IsSerializable && !type.IsAbstract && !type.IsInterface && !type.IsGenericType && type.Namespace != "System" && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    object inner = Activator.CreateInstance(type, true);
+                    FillDefaults(inner, depth + 1);
+                    f.SetValue(target, inner);
+                }
+            }
+        }
+
         // The fields Unity serializes: public or [SerializeField], not static, const, readonly or [NonSerialized].
         internal static List<FieldInfo> SerializedFields(Type type)
         {

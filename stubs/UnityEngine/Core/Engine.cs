@@ -212,6 +212,7 @@ namespace UnityEngine
         internal static Component CreateComponent(GameObject go, Type type, Transform replacing = null)
         {
             Component c = (Component)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(c);
             c.owner = go;
             if (replacing != null)
             {

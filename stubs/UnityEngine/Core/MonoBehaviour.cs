@@ -39,6 +39,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(System.Type type)
         {
             ScriptableObject so = (ScriptableObject)System.Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(so);
             Engine.SendMessage(so, "Awake");
             Engine.SendMessage(so, "OnEnable");
             return so;
