@@ -1,5 +1,7 @@
 // The start: stands in for the Unity player. It registers what each scene holds, loads the boot scene and runs
 // the frame loop until the game quits or the given number of frames (default 300) has run.
+// Lines on standard input stand in for a person at the screen: `tap <objectName>`, `back`, `wait N`, `show`.
+using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -12,10 +14,16 @@ namespace Player
         public static int Main(string[] args)
         {
             int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
+            Prefabs.Register();
             Scenes.Register();
             SceneManager.LoadScene(BootScene);
-            Engine.RunFrames(frames);
-            Debug.Log("Player stopped after " + Time.frameCount + " frames" + (Engine.QuitRequested ? " (quit)" : ""));
+            string line;
+            while (!Engine.QuitRequested && Time.frameCount < frames && (line = Console.In.ReadLine()) != null)
+            {
+                Person.Do(line.Trim());
+            }
+            Engine.RunFrames(frames - Time.frameCount);
+            Debug.Log("Player stopped after " + Time.frameCount + " frames" + (Engine.QuitRequested ? " (quit)" : "") + Person.Status());
             return 0;
         }
     }

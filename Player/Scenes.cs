@@ -1,4 +1,8 @@
 // What each scene of the game holds, built in code as the scene files would hold it.
+using System.Collections.Generic;
+using aldetor;
+using aldetor.ui;
+using aldetor.util;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -9,15 +13,140 @@ namespace Player
     {
         public static void Register()
         {
-            SceneManager.Register(Program.BootScene, buildBoot);
+            SceneManager.Register(Program.BootScene, Build.Scene(buildBoot));
+            SceneManager.Register("clearScene", Build.Scene(() => Build.Obj<ClearScene>("ClearScene")));
+            SceneManager.Register("main", Build.Scene(buildMain));
         }
 
         private static void buildBoot()
         {
-            GameObject camera = new GameObject("Main Camera");
+            camera();
+            Lifecycle lifecycle = Build.Obj<Lifecycle>("Lifecycle");
+            lifecycle.ExitGameScreen = Build.Screen<ExitGameScreen>();
+            lifecycle.DSVGOScreen = Build.Screen<DSGVOScreen>();
+            lifecycle.DSVGODeniedScreen = Build.Screen<DSGVODeclinedScreen>();
+
+            Build.Wire(Build.Obj<CanvasFader>("CanvasFader"));
+            Build.Wire(Build.Obj<LoadingCanvas>("LoadingCanvas"));
+            screenControllers();
+            Build.Wire(Build.Obj<LoadingBar>("LoadingBar"));
+            Build.Obj<GameDBContext>("GameDBContext").ServerError = Build.Screen<ServerSyncErrorScreen>();
+        }
+
+        private static void buildMain()
+        {
+            camera();
+            screenControllers();
+            LevelContext level = Build.Obj<LevelContext>("LevelContext");
+            level.HyperDrive = Build.Obj<HyperDriveContext>("HyperDriveContext");
+            level.HyperDrive.CreditParticles = Prefabs.Explosion;
+            level.HyperDrive.Explosions = new List<Prefetchable> { Prefabs.Explosion };
+            level.GameDBCtx = Build.Obj<GameDBContext>("GameDBContext");
+            level.GameDBCtx.ServerError = Build.Screen<ServerSyncErrorScreen>();
+            level.ProgressUI = Build.Wire(Build.Obj<GameProgressUI>("GameProgressUI"));
+
+            mainMenu();
+            InGameTransitionManager transitions = Build.Obj<InGameTransitionManager>("InGameTransitionManager");
+            transitions.BossIntroduction = Build.Screen<IncommingBossScreen>();
+            transitions.BossEscaped = Build.Screen<IncommingBossScreen>("BossEscapedScreen");
+            transitions.PlayerDiedFX = Build.Screen<PlayerDiedScreen>();
+            transitions.PlayerDied = Build.Screen<DeathWarningScreen>();
+            transitions.PlayerRespawn = Build.Screen<PlayerRespawnScreen>();
+            transitions.PremiumPurchase = Build.Screen<PremiumPurchaseScreen>();
+
+            NotificationsPanelUI notifications = Build.Wire(Build.Obj<NotificationsPanelUI>("NotificationsPanel"));
+            LevelNotifications levelNotifications = Build.Obj<LevelNotifications>("LevelNotifications");
+            levelNotifications.Notifications = notifications;
+            levelNotifications.DevMessageScreen = Build.Screen<DevMessageScreen>();
+            levelNotifications.FBConflictScreen = Build.Screen<FacebookConflictScreen>();
+            levelNotifications.GoogleConflictScreen = Build.Screen<FacebookConflictScreen>("GoogleConflictScreen");
+            levelNotifications.NewSavegameScreen = Build.Screen<NewSavegameScreen>();
+            levelNotifications.FacebookIntroScreen = Build.Screen<FacebookIntroScreen>();
+            levelNotifications.DailyRaffleScreen = Build.Screen<DailyRaffleScreen>();
+            levelNotifications.RaffleWheelScreen = Build.Screen<WheelOfFortuneScreen>();
+            levelNotifications.OutdatedClientScreen = Build.Screen<OutdatedClientScreen>();
+            levelNotifications.FreeCrytsalsMultiAd = Build.Screen<FreeCrystalScreen>();
+            levelNotifications.NewVersionDetected = Build.Screen<OutdatedClientScreen>("NewVersionScreen");
+
+            ShopHelper shop = Build.Obj<ShopHelper>("ShopHelper");
+            shop.BoosterShop = Build.ScreenRef<BoosterShopScreen>();
+            shop.PremiumShop = Build.ScreenRef<PremiumShopScreen>();
+            shop.DarkMatterShop = Build.ScreenRef<DarkMatterShopScreen>();
+            shop.MineralShop = Build.ScreenRef<MineralsShopScreen>();
+            shop.PromoScreen = Build.ScreenRef<PromoScreen>();
+            shop.PurchaseFailed = Build.ScreenRef<PurchaseFailedScreen>();
+            shop.PremiumPurchaseFX = Build.ScreenRef<PremiumRewardScreen>();
+            shop.NotEnoughCrystals = Build.ScreenRef<NotEnoughCrystalsOverlay>();
+            shop.NoMorePurchases = Build.ScreenRef<NoMorePurchasesOverlay>();
+            shop.CrystalConfirm = Build.ScreenRef<ConfirmCrystalPurchaseUI>();
+            shop.DarkMatterConfirm = Build.ScreenRef<ConfirmDarkMatterPurchaseUI>();
+
+            Build.Obj<TouchController>("TouchController");
+            Build.Obj<InGameUIController>("InGameUIController");
+            Build.Obj<AchievementContext>("AchievementContext").AchievementNotification = Build.Screen<AchievementUnlockedScreen>();
+            EventContext events = Build.Obj<EventContext>("EventContext");
+            events.EliteBossSelection = Build.Screen<EliteBossSelectionScreen>();
+            events.Notifications = notifications;
+            Build.Obj<FlyingChestContext>("FlyingChestContext").ChestScreen = Build.Screen<FlyingChestScreen>();
+            ServerFunctionalityContext server = Build.Obj<ServerFunctionalityContext>("ServerFunctionalityContext");
+            server.FriendsScreen = Build.Screen<FriendListScreen>();
+            server.FriendsLoadingOverlay = Build.Screen<PleaseWaitFriendsOverlay>();
+            server.MailboxScreen = Build.Screen<MailboxScreen>();
+            server.MailboxLoadingOverlay = Build.Screen<PleaseWaitMailboxOverlay>();
+            Build.Obj<DeepLinkContext>("DeepLinkContext").InviteScreen = Build.Screen<DeepLinkInviteScreen>();
+            Build.Obj<RatingPopupContext>("RatingPopupContext").RatingScreen = Build.Screen<RatingPopupScreen>();
+            FacebookHelper facebook = Build.Obj<FacebookHelper>("FacebookHelper");
+            facebook.FBConflictScreen = Build.Screen<FacebookConflictScreen>();
+            facebook.FBSettingsScreen = Build.Screen<FacebookLoginScreen>();
+            facebook.OutdatedClientScreen = Build.Screen<OutdatedClientScreen>();
+            Build.Obj<HudParticleManager>("HudParticleManager");
+            Build.Obj<BossEventHudUI>("BossEventHudUI");
+            Build.Wire(Build.Obj<TutorialGrayOut>("TutorialGrayOut"));
+            Build.Obj<CameraShake>("CameraShake");
+        }
+
+        // The HUD: the main menu buttons at the bottom and the top bar.
+        private static void mainMenu()
+        {
+            MainMenu menu = Build.Obj<MainMenu>("MainMenu");
+            menu.GameMenu = Build.Screen<GameMenuScreen>();
+            menu.UpgradeMenu = Build.Screen<UpgradeMenuScreen>();
+            menu.UpgradeMenuWOHull = Build.Screen<UpgradeMenuScreen>("UpgradeMenuWOHullScreen");
+            Prefetchable upgradeEntry = Build.UiPrefab<UpgradePropertyEntryUI>("UpgradePropertyEntry").GetComponent<Prefetchable>();
+            ((UpgradeMenuScreen)menu.UpgradeMenu).UpgradePropertyEntry = upgradeEntry;
+            ((UpgradeMenuScreen)menu.UpgradeMenuWOHull).UpgradePropertyEntry = upgradeEntry;
+            menu.AbilityMenu = Build.Screen<AbilityMenuScreen>();
+            menu.ResearchScreen = Build.Screen<ResearchScreen>();
+            menu.EliteBossScreen = Build.Screen<EliteBossSelectionScreen>();
+            Build.Wire(menu);
+
+            TopHud hud = Build.Obj<TopHud>("TopHud");
+            hud.MainMenu = menu;
+            hud.EliteBossWarning = Build.Screen<GenericWarningOverlay>("EliteBossWarning");
+            hud.ResearchWarning = Build.Screen<GenericWarningOverlay>("ResearchWarning");
+            hud.MineralShopWarning = Build.Screen<GenericWarningOverlay>("MineralShopWarning");
+            hud.DDriveWarning = Build.Screen<GenericWarningOverlay>("DDriveWarning");
+            hud.BoosterWarning = Build.Screen<GenericWarningOverlay>("BoosterWarning");
+            Build.Wire(hud);
+        }
+
+        private static void camera()
+        {
+            GameObject camera = Build.Obj("Main Camera");
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
-            new GameObject("EventSystem").AddComponent<EventSystem>();
+            Build.Obj<EventSystem>("EventSystem");
+        }
+
+        // One canvas per UI layer, each with its ScreenController.
+        private static void screenControllers()
+        {
+            foreach (ScreenController.ScreenType type in new[] { ScreenController.ScreenType.Menu, ScreenController.ScreenType.UiFx, ScreenController.ScreenType.UiFxOverlay, ScreenController.ScreenType.Tutorial })
+            {
+                GameObject canvas = Build.Obj(type + "Canvas");
+                canvas.AddComponent<RectTransform>();
+                Build.Add<ScreenController>(canvas).Type = type;
+            }
         }
     }
 }

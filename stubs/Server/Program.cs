@@ -54,13 +54,10 @@ namespace Server
 
             Backend backend = new Backend(devMsgFile, broadcastFile, appVersion, appLink);
 
-            // Both names of the loopback address: the listener matches a request on its Host header.
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + portNumber + "/");
-            listener.Prefixes.Add("http://localhost:" + portNumber + "/");
+            HttpListener listener;
             try
             {
-                listener.Start();
+                listener = Listen(portNumber);
             }
             catch (HttpListenerException e)
             {
@@ -69,11 +66,42 @@ namespace Server
             }
             Console.WriteLine("Backend stand-in listening on http://localhost:" + portNumber + "/");
 
-            // One request at a time: the game sends one at a time per queue, and the state needs no locking.
-            while (true)
+            Serve(listener, backend);
+            Console.Error.WriteLine("The listener on port " + portNumber + " stopped");
+            return 1;
+        }
+
+        /// <summary>
+        /// Starts listening on the port under both names of the loopback address (the listener matches a request on its
+        /// Host header); throws HttpListenerException when the port cannot be taken.
+        /// </summary>
+        public static HttpListener Listen(int _port)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + _port + "/");
+            listener.Prefixes.Add("http://localhost:" + _port + "/");
+            listener.Start();
+            return listener;
+        }
+
+        /// <summary>
+        /// Answers the listener's requests until it is stopped or fails. One request at a time: the game sends one at a
+        /// time per queue, and the state needs no locking.
+        /// </summary>
+        public static void Serve(HttpListener _listener, Backend _backend)
+        {
+            while (_listener.IsListening)
             {
-                HttpListenerContext context = listener.GetContext();
-                serve(backend, context);
+                HttpListenerContext context;
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+                {
+                    return;
+                }
+                serve(_backend, context);
             }
         }
 
@@ -95,11 +123,11 @@ namespace Server
             // HttpListener sends a Date header with every answer; the game reads its clock offset from it.
             HttpListenerResponse response = _context.Response;
             byte[] body = Encoding.UTF8.GetBytes(reply.Body);
-            response.StatusCode = reply.Status;
-            response.ContentType = reply.ContentType;
-            response.ContentLength64 = body.Length;
             try
             {
+                response.StatusCode = reply.Status;
+                response.ContentType = reply.ContentType;
+                response.ContentLength64 = body.Length;
                 response.OutputStream.Write(body, 0, body.Length);
                 response.Close();
             }

@@ -26,22 +26,17 @@ namespace Game.Tests
         [Fact]
         public void AnAbilityAssignedToASlotIsInThatSlotAfterARestart()
         {
-            // The ability config as the game's data holds it in Resources.
-            PlayerShipAbilityConfig beam = ScriptableObject.CreateInstance<PlayerShipAbilityConfig>();
-            beam.Id = "test-ability-laser-beam";
-            beam.Type = ShipAbilityType.Laser_Beam;
-            Resources.Register("config/abilities/TestLaserBeam", beam);
-
             GameRestart.FreshDataFolder();
             boot(TransactionDBManager.Instance.Initialize());
             boot(PlayerShipConfigManager.Instance.InitCo());
+            PlayerShipAbilityConfig beam = PlayerShipConfigManager.Instance.GetAbilityConfigById("ability-laser-beam");
             AbilityManager.Instance.AssignAbility(0, beam, true);
 
             GameRestart.Restart();
             boot(TransactionDBManager.Instance.Initialize());
             boot(PlayerShipConfigManager.Instance.InitCo());
 
-            Assert.Equal("test-ability-laser-beam", AbilityManager.Instance.GetAbilityInSlot(0).Id);
+            Assert.Equal("ability-laser-beam", AbilityManager.Instance.GetAbilityInSlot(0).Id);
             Assert.Null(AbilityManager.Instance.GetAbilityInSlot(1));
             Assert.Equal(1, AbilityManager.Instance.GetFreeTechSlot());
             Assert.Empty(Engine.Exceptions);

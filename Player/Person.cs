@@ -1,0 +1,129 @@
+// A person at the screen, as lines of text: `tap <objectName>` clicks the button of that name in the active screens
+// (else anywhere active, as the HUD), `back` presses the back key, `touch N` taps the play field N times (one tap a
+// frame), `wait N` lets N frames pass, `show` prints what the active screens show.
+using System;
+using System.Collections.Generic;
+using aldetor;
+using aldetor.transaction;
+using aldetor.ui;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Person
+    {
+        public static void Do(string line)
+        {
+            string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return;
+            }
+            switch (words[0])
+            {
+                case "tap":
+                    tap(words.Length > 1 ? words[1] : "");
+                    Engine.Frame();
+                    break;
+                case "back":
+                    Input.PressKey(KeyCode.Escape);
+                    Engine.Frame();
+                    break;
+                case "wait":
+                    Engine.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1);
+                    break;
+                case "touch":
+                    for (int i = words.Length > 1 ? int.Parse(words[1]) : 1; i > 0; i--)
+                    {
+                        Input.AddTouch(new Touch { position = new Vector2(Screen.width / 2, Screen.height / 2), phase = TouchPhase.Began });
+                        Engine.Frame();
+                    }
+                    break;
+                case "show":
+                    show();
+                    break;
+                default:
+                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show)");
+                    break;
+            }
+        }
+
+        // The screens on show: the active children of every ScreenController, layer by layer.
+        private static List<GameObject> activeScreens()
+        {
+            List<GameObject> screens = new List<GameObject>();
+            foreach (ScreenController.ScreenType type in Enum.GetValues(typeof(ScreenController.ScreenType)))
+            {
+                ScreenController controller = ScreenController.GetByType(type);
+                if (controller == null)
+                {
+                    continue;
+                }
+                foreach (IScreen screen in controller.GetComponentsInChildren<IScreen>())
+                {
+                    screens.Add(screen.gameObject);
+                }
+            }
+            return screens;
+        }
+
+        private static void tap(string name)
+        {
+            List<Button> found = new List<Button>();
+            foreach (GameObject screen in activeScreens())
+            {
+                found.AddRange(Array.FindAll(screen.GetComponentsInChildren<Button>(), b => b.gameObject.name == name));
+            }
+            if (found.Count == 0)
+            {
+                found.AddRange(Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.gameObject.name == name));
+            }
+            if (found.Count == 0)
+            {
+                Console.WriteLine("> no button " + name);
+                return;
+            }
+            Console.WriteLine("> tap " + name);
+            try
+            {
+                found[found.Count - 1].onClick.Invoke();
+            }
+            catch (Exception e)
+            {
+                // As Unity's event system does: the click handler's exception is logged and the game goes on.
+                Engine.Exceptions.Add(e);
+                Debug.LogException(e);
+            }
+        }
+
+        // Where the game stands: the lifecycle state, the sector, the kills and the credits.
+        public static string Status()
+        {
+            if (Lifecycle.Instance == null || !TransactionDBManager.Instance.IsReady)
+            {
+                return "";
+            }
+            return " (" + Lifecycle.Instance.State + ", sector " + TransactionDBManager.Instance.Statistics.progress.CurrentSector
+                + ", enemies " + EnemyManager.Instance.GetAll().Count + ", kills " + TransactionDBManager.Instance.Statistics.kills.enemies
+                + ", credits " + TransactionDBManager.Instance.Inventory.Currencies.Credits + ")";
+        }
+
+        private static void show()
+        {
+            Console.WriteLine(">" + Status());
+            foreach (GameObject screen in activeScreens())
+            {
+                Console.WriteLine("> screen " + screen.name);
+                foreach (Text text in screen.GetComponentsInChildren<Text>())
+                {
+                    Console.WriteLine(">   text " + text.gameObject.name + ": " + text.text);
+                }
+                foreach (Button button in screen.GetComponentsInChildren<Button>())
+                {
+                    Console.WriteLine(">   button " + button.gameObject.name);
+                }
+            }
+        }
+    }
+}

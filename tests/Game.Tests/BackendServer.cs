@@ -1,0 +1,74 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using aldetor;
+using aldetor.brabemex;
+using aldetor.transaction;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    // The game's backend stand-in (stubs/Server) in this process, on a free port of this machine; the game's
+    // ".example" requests go to it until it is disposed.
+    public sealed class BackendServer : IDisposable
+    {
+        public readonly global::Server.Backend Backend = new global::Server.Backend(null, null, "0.0.0", null);
+        private readonly HttpListener listener;
+        private readonly Thread thread;
+
+        public BackendServer()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            listener = global::Server.Program.Listen(port);
+            thread = new Thread(() => global::Server.Program.Serve(listener, Backend)) { IsBackground = true };
+            thread.Start();
+            WWW.BackendUrl = "http://localhost:" + port;
+        }
+
+        // The server's latest transaction id for the player.
+        public ulong LatestTransaction(string _userId)
+        {
+            return Backend.Accounts.ById(_userId).LatestTransaction;
+        }
+
+        // Starts the game's backend services on the current data folder as Lifecycle's boot does (registering a player
+        // when none is stored) and waits for the session.
+        public static void StartGame()
+        {
+            MonoBehaviour boot = new GameObject("boot").AddComponent<MonoBehaviour>();
+            boot.StartCoroutine(TransactionDBManager.Instance.Initialize());
+            FrameLoop.RunUntil(() => TransactionDBManager.Instance.IsReady);
+            BrabeMexService.Instance.SetURL("https://backend.example/live");
+            BrabeMexUserService.Instance.Initialize();
+            if (!BrabeMexUserService.Instance.HasCredentials)
+            {
+                BrabeMexUserService.Instance.Register();
+            }
+            BrabeMexGameDBService.Instance.Initialize();
+            BrabeMexMQService.Instance.Initialize();
+            BrabeMexMQService.Instance.ResetCachedData();
+            FriendsManager.Instance.Initialize();
+            MailboxManager.Instance.Initialize();
+            FrameLoop.RunUntil(() => BrabeMexUserService.Instance.HasSessionId);
+        }
+
+        // Runs frames until the server holds every transaction of the game and the game has acknowledged them.
+        public void WaitForSync()
+        {
+            TransactionDBManager db = TransactionDBManager.Instance;
+            FrameLoop.RunUntil(() => LatestTransaction(BrabeMexUserService.Instance.UserId) == db.LatestLiveTransaction
+                && db.LatestAckTransaction == db.LatestLiveTransaction);
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            thread.Join();
+            listener.Close();
+        }
+    }
+}
