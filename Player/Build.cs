@@ -11,7 +11,6 @@ namespace Player
 {
     public static class Build
     {
-        private static GameObject prefabRoot;
         private static readonly Dictionary<string, IScreen> screens = new Dictionary<string, IScreen>();
         private static List<GameObject> sceneRoots;
 
@@ -53,7 +52,7 @@ namespace Player
             return Add<T>(Obj(name, parent));
         }
 
-        // Adds the component after those it requires, as Unity's AddComponent does.
+        // The object's component of that type, added if it has none.
         public static T Add<T>(GameObject go) where T : Component
         {
             return (T)Add(go, typeof(T));
@@ -61,16 +60,6 @@ namespace Player
 
         public static Component Add(GameObject go, Type type)
         {
-            foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
-            {
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (t != null && go.GetComponent(t) == null)
-                    {
-                        Add(go, t);
-                    }
-                }
-            }
             return go.GetComponent(type) ?? go.AddComponent(type);
         }
 
@@ -82,17 +71,12 @@ namespace Player
             return typeof(T) == typeof(RectTransform) || typeof(T) == typeof(Transform) ? go.GetComponent<T>() : Add<T>(go);
         }
 
-        // A prefab: an object outside every scene, held under an inactive root so that it never wakes;
-        // Instantiate and the pools copy it. With an id it is a Prefetchable.
+        // A prefab: an asset outside every scene that never wakes; Instantiate and the pools copy it. With an id it is a
+        // Prefetchable.
         public static T Prefab<T>(string name, string id = null) where T : Component
         {
-            if (prefabRoot == null)
-            {
-                prefabRoot = new GameObject("Prefabs");
-                prefabRoot.SetActive(false);
-                UnityEngine.Object.DontDestroyOnLoad(prefabRoot);
-            }
-            GameObject go = Obj(name, prefabRoot.transform);
+            GameObject go = new GameObject(name);
+            Engine.MakePrefab(go);
             if (id != null)
             {
                 go.AddComponent<Prefetchable>().Id = id;

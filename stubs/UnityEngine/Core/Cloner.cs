@@ -32,7 +32,9 @@ namespace UnityEngine
                 {
                     continue;
                 }
+                (pair.Key as ISerializationCallbackReceiver)?.OnBeforeSerialize();
                 copyFields(pair.Key, pair.Value, map);
+                (pair.Value as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             }
             Transform t = root.transform;
             if (parent != null && !worldSpace)
@@ -212,8 +214,12 @@ namespace UnityEngine
             {
                 return skip;
             }
-            object inner = Activator.CreateInstance(type, true);
+            object inner = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            (value as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             copyFields(value, inner, map, depth + 1);
+            (inner as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return inner;
         }
     }

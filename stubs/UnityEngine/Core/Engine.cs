@@ -21,9 +21,18 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
+        // The scene objects: prefabs are left out.
         internal static List<GameObject> GameObjects
         {
-            get { return new List<GameObject>(gameObjects); }
+            get { return gameObjects.FindAll(go => !go.IsAsset); }
+        }
+
+        // For the start: makes a built object a prefab, an asset that Instantiate copies. It stays across scene loads,
+        // gets no messages, and lookups inside it (GetComponentsInChildren) see it as active.
+        public static void MakePrefab(GameObject root)
+        {
+            root.asset = true;
+            root.dontDestroyOnLoad = true;
         }
 
         public static void RunFrames(int count)
@@ -56,6 +65,7 @@ namespace UnityEngine
                     }
                 }
             }
+            Physics.SimulateTriggers();
             callAll(snapshot, "Update");
             stepCoroutines(false);
             callAll(snapshot, "LateUpdate");
@@ -102,6 +112,7 @@ namespace UnityEngine
             Exceptions.Clear();
             QuitRequested = false;
             Time.Reset();
+            Physics.ResetContacts();
             SceneManagement.SceneManager.Reset();
         }
 
@@ -231,7 +242,7 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
-            if (!c.gameObject.activeInHierarchy)
+            if (!c.gameObject.activeInHierarchy || c.gameObject.IsAsset)
             {
                 return;
             }
@@ -255,7 +266,7 @@ namespace UnityEngine
         internal static void ActivationChanged(GameObject go, bool wasActive)
         {
             bool nowActive = go.activeInHierarchy;
-            if (nowActive == wasActive)
+            if (nowActive == wasActive || go.IsAsset)
             {
                 return;
             }
@@ -311,7 +322,7 @@ namespace UnityEngine
 
         internal static void EnabledChanged(Behaviour b)
         {
-            if (!(b is MonoBehaviour mb && !mb.awoken) && b.gameObject.activeInHierarchy)
+            if (!(b is MonoBehaviour mb && !mb.awoken) && b.gameObject.activeInHierarchy && !b.gameObject.IsAsset)
             {
                 SendMessage(b, b.enabled ? "OnEnable" : "OnDisable");
             }

@@ -10,6 +10,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool activeFlag = true;
         internal bool dontDestroyOnLoad;
+        internal bool asset;
         internal string sceneName;
         private Transform transformComponent;
 
@@ -64,12 +65,29 @@ namespace UnityEngine
             get { return activeFlag; }
         }
 
+        // A prefab (Engine.MakePrefab) counts as active from its own root, as Unity's assets do for lookups.
         public bool activeInHierarchy
         {
             get
             {
                 Transform parent = transform != null ? transform.parent : null;
-                return activeFlag && !destroyed && (parent == null || parent.gameObject.activeInHierarchy);
+                return activeFlag && !destroyed && (asset || parent == null || parent.gameObject.activeInHierarchy);
+            }
+        }
+
+        // Part of a prefab: it gets no messages and no finder sees it.
+        internal bool IsAsset
+        {
+            get
+            {
+                for (Transform t = transform; t != null; t = t.parent)
+                {
+                    if (t.gameObject.asset)
+                    {
+                        return true;
+                    }
+                }
+                return false;
             }
         }
 
@@ -104,6 +122,17 @@ namespace UnityEngine
                 components.Remove(old);
                 transformComponent = replacement;
                 return replacement;
+            }
+            // The components it requires come first, as in Unity.
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                {
+                    if (t != null && GetComponent(t) == null)
+                    {
+                        AddComponent(t);
+                    }
+                }
             }
             Component added = Engine.CreateComponent(this, componentType);
             Engine.ComponentAdded(added);

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Collider, BoxCollider and SphereCollider: shapes held as plain values that Physics' ray queries test;
-// nothing collides, so no trigger or collision messages are sent.
+// Stand-in for Unity's Collider, BoxCollider and SphereCollider: shapes held as plain values that Physics' ray queries
+// and trigger contacts test.
 using System;
 
 namespace UnityEngine

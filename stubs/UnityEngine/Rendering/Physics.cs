@@ -1,5 +1,6 @@
-// Stand-in for Unity's Physics ray queries: a ray is tested against the shapes of the enabled colliders on active objects
-// (by layer mask; triggers count, as with Unity's default queriesHitTriggers). No bodies move and nothing collides.
+// Stand-in for Unity's Physics: ray queries test the shapes of the enabled colliders on active objects (by layer mask;
+// triggers count, as with Unity's default queriesHitTriggers), and trigger contacts are found once a frame by their
+// boxes. No bodies move.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -56,6 +57,92 @@ namespace UnityEngine
                 sorted.Add(pair.Value);
             }
             return sorted;
+        }
+
+        // The project's layer collision matrix: the pairs of layers whose colliders meet.
+        private static readonly string[][] collidingLayers =
+        {
+            new[] { "Projectile", "Enemy" },
+            new[] { "EnemyProjectile", "Player" },
+        };
+
+        private static readonly HashSet<long> touching = new HashSet<long>();
+
+        // Called by Engine each frame: a pair of enabled colliders on active objects, one of them a trigger and one with
+        // a Rigidbody, on layers that collide, gets OnTriggerEnter on both objects when their boxes start to overlap.
+        internal static void SimulateTriggers()
+        {
+            List<Collider> colliders = new List<Collider>();
+            foreach (GameObject go in Engine.GameObjects)
+            {
+                if (go != null && go.activeInHierarchy)
+                {
+                    colliders.AddRange(System.Array.FindAll(go.GetComponents<Collider>(), c => c != null && c.enabled));
+                }
+            }
+            HashSet<long> now = new HashSet<long>();
+            for (int i = 0; i < colliders.Count; i++)
+            {
+                for (int j = i + 1; j < colliders.Count; j++)
+                {
+                    Collider a = colliders[i];
+                    Collider b = colliders[j];
+                    if (!(a.isTrigger || b.isTrigger) || !layersCollide(a.gameObject.layer, b.gameObject.layer) || (a.GetComponentInParent<Rigidbody>() == null && b.GetComponentInParent<Rigidbody>() == null) || !overlap(a.bounds, b.bounds))
+                    {
+                        continue;
+                    }
+                    long key = ((long)System.Math.Min(a.GetInstanceID(), b.GetInstanceID()) << 32) | (uint)System.Math.Max(a.GetInstanceID(), b.GetInstanceID());
+                    now.Add(key);
+                    if (!touching.Contains(key))
+                    {
+                        sendTrigger(a.gameObject, b);
+                        sendTrigger(b.gameObject, a);
+                    }
+                }
+            }
+            touching.Clear();
+            touching.UnionWith(now);
+        }
+
+        internal static void ResetContacts()
+        {
+            touching.Clear();
+        }
+
+        private static bool layersCollide(int a, int b)
+        {
+            foreach (string[] pair in collidingLayers)
+            {
+                int x = LayerMask.NameToLayer(pair[0]);
+                int y = LayerMask.NameToLayer(pair[1]);
+                if ((a == x && b == y) || (a == y && b == x))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static bool overlap(Bounds a, Bounds b)
+        {
+            Vector3 d = a.center - b.center;
+            Vector3 e = a.extents + b.extents;
+            return System.Math.Abs(d.x) <= e.x && System.Math.Abs(d.y) <= e.y && System.Math.Abs(d.z) <= e.z;
+        }
+
+        private static void sendTrigger(GameObject target, Collider other)
+        {
+            if (target == null || !target.activeInHierarchy)
+            {
+                return;
+            }
+            foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
+            {
+                if (mb != null && mb.isActiveAndEnabled)
+                {
+                    Engine.SendMessage(mb, "OnTriggerEnter", other);
+                }
+            }
         }
 
         private static RaycastHit withCollider(RaycastHit hit, Collider collider)
