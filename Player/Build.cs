@@ -84,11 +84,12 @@ namespace Player
             return Add<T>(go);
         }
 
-        // A screen prefab: a Prefetchable whose id is its name, with its UI fields wired to children. Built once.
+        // A screen prefab: a Prefetchable whose id is its name, with its UI fields wired to children. Built once (again after
+        // Engine.Reset, which destroys it).
         public static T Screen<T>(string name = null) where T : IScreen
         {
             name = name ?? typeof(T).Name;
-            if (!screens.TryGetValue(name, out IScreen screen))
+            if (!screens.TryGetValue(name, out IScreen screen) || screen == null)
             {
                 screen = UiPrefab<T>(name);
                 screens[name] = screen;
@@ -100,8 +101,19 @@ namespace Player
         // UI fields wired to children.
         public static T UiPrefab<T>(string name) where T : Component
         {
-            T prefab = Prefab<T>(name, name);
+            return (T)UiPrefab(typeof(T), name);
+        }
+
+        public static Component UiPrefab(Type type, string name)
+        {
+            Component prefab = Add(Prefab<Prefetchable>(name, name).gameObject, type);
             prefab.gameObject.AddComponent<RectTransform>();
+            Animation animation = prefab.GetComponent<Animation>();
+            if (animation != null)
+            {
+                // Missing art: a blank default clip, played when the screen shows.
+                animation.clip = new AnimationClip { name = name };
+            }
             return Wire(prefab);
         }
 
@@ -138,6 +150,19 @@ namespace Player
                     // An abstract part (a Highlight) gets the first of its kinds.
                     Type kind = t.IsAbstract ? Array.Find(t.Assembly.GetTypes(), k => t.IsAssignableFrom(k) && !k.IsAbstract) : t;
                     f.SetValue(component, Wire(Ui(f.Name, component, kind), depth + 1));
+                }
+            }
+            // Missing art: a blank clip for each clip field, held by the Animations of the component, as the editor adds them.
+            foreach (FieldInfo f in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (f.FieldType == typeof(AnimationClip) && f.GetValue(component) == null)
+                {
+                    AnimationClip clip = new AnimationClip { name = f.Name };
+                    f.SetValue(component, clip);
+                    foreach (Animation animation in component.GetComponentsInChildren<Animation>(true))
+                    {
+                        animation.AddClip(clip, clip.name);
+                    }
                 }
             }
             return component;

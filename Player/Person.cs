@@ -1,6 +1,7 @@
-// A person at the screen, as lines of text: `tap <objectName>` clicks the button of that name in the active screens
-// (else anywhere active, as the HUD), `back` presses the back key, `touch N` taps the play field N times (one tap a
-// frame), `wait N` lets N frames pass, `show` prints what the active screens show.
+// A person at the screen, as lines of text: `tap <objectName> [N]` clicks the button of that name in the active screens
+// (else anywhere active, as the HUD; the Nth of several), `back` presses the back key, `touch N` taps the play field N
+// times (one tap a frame), `wait N` lets N frames pass, `show` prints the balances on the HUD and what the active
+// screens show.
 using System;
 using System.Collections.Generic;
 using aldetor;
@@ -68,8 +69,12 @@ namespace Player
             return screens;
         }
 
+        // `tap <objectName> N` picks the Nth button of that name in the order that `show` lists them; without N, the last.
         private static void tap(string name)
         {
+            string[] words = name.Split(' ');
+            int n = words.Length > 1 ? int.Parse(words[1]) : 0;
+            name = words[0];
             List<Button> found = new List<Button>();
             foreach (GameObject screen in activeScreens())
             {
@@ -84,10 +89,10 @@ namespace Player
                 Console.WriteLine("> no button " + name);
                 return;
             }
-            Console.WriteLine("> tap " + name);
+            Console.WriteLine("> tap " + name + (n > 0 ? " " + n : ""));
             try
             {
-                found[found.Count - 1].onClick.Invoke();
+                found[n > 0 ? n - 1 : found.Count - 1].onClick.Invoke();
             }
             catch (Exception e)
             {
@@ -112,6 +117,15 @@ namespace Player
         private static void show()
         {
             Console.WriteLine(">" + Status());
+            TopHud hud = UnityEngine.Object.FindObjectOfType<TopHud>();
+            if (hud != null)
+            {
+                // The balances in the top bar of the HUD.
+                foreach (CreditsUI balance in hud.GetComponentsInChildren<CreditsUI>())
+                {
+                    Console.WriteLine("> hud " + balance.Currency + ": " + balance.CreditsLabel.text);
+                }
+            }
             foreach (GameObject screen in activeScreens())
             {
                 Console.WriteLine("> screen " + screen.name);

@@ -12,14 +12,21 @@ namespace Player
     {
         public static Prefetchable Explosion;
         public static Prefetchable Missile;
+        public static Prefetchable Bullet;
+        public static Prefetchable EnemyMissile;
         public static Prefetchable PlayerShip;
+        public static ScrollingBackgroundPlane BackgroundPlane;
 
         public static void Register()
         {
             Resources.Register("Materials/ShipPart", new Material(Shader.Find("Standard")));
+            Resources.Register("Materials/Background", new Material(Shader.Find("Standard")));
+            Resources.Register("Backgrounds/Stars", Build.Prefab<ScrollingBackground>("Stars"));
+            BackgroundPlane = backgroundPlane();
             Explosion = Build.Prefab<Explosion>("Explosion", "Explosion").GetComponent<Prefetchable>();
-            Missile = Build.Prefab<MissileProjectile>("Missile", "Missile").GetComponent<Prefetchable>();
-            Missile.GetComponent<MissileProjectile>().OnHitExplosion = Explosion;
+            Missile = projectile("Missile", "Projectile");
+            Bullet = projectile("Bullet", "Projectile");
+            EnemyMissile = projectile("EnemyMissile", "EnemyProjectile");
             PlayerShip = playerShip();
             Resources.Register("Enemies/Fighter", enemy("Fighter", false));
             Resources.Register("Enemies/Boss", enemy("Boss", true));
@@ -32,11 +39,34 @@ namespace Player
             }
         }
 
+        // A projectile: a trigger box on a kinematic body in the given layer (Projectile hits enemies, EnemyProjectile the ship).
+        private static Prefetchable projectile(string name, string layer)
+        {
+            MissileProjectile projectile = Build.Prefab<MissileProjectile>(name, name);
+            projectile.OnHitExplosion = Explosion;
+            body(projectile, layer, new Vector3(1, 1, 1)).isTrigger = true;
+            return projectile.GetComponent<Prefetchable>();
+        }
+
+        // The layer, a box collider of that size and a kinematic Rigidbody without gravity.
+        private static BoxCollider body(Component c, string layer, Vector3 size)
+        {
+            c.gameObject.layer = LayerMask.NameToLayer(layer);
+            Rigidbody rigidbody = Build.Add<Rigidbody>(c.gameObject);
+            rigidbody.isKinematic = true;
+            rigidbody.useGravity = false;
+            BoxCollider collider = Build.Add<BoxCollider>(c.gameObject);
+            collider.size = size;
+            return collider;
+        }
+
         private static Prefetchable enemy(string name, bool boss)
         {
             Enemy enemy = Build.Prefab<Enemy>(name, name);
-            enemy.gameObject.AddComponent<BoxCollider>();
+            body(enemy, "Enemy", boss ? new Vector3(8, 2, 6) : new Vector3(4, 2, 3));
             enemy.Explosion = Explosion;
+            WeaponAggregator weapons = Build.Add<WeaponAggregator>(enemy.gameObject);
+            weapons.Weapons.Add(new WeaponDPSDEntry { Weapon = gun(enemy, EnemyMissile, 20, new Vector3(0, 0, -2), 2), Factor = 1 });
             enemy.IsBoss = boss;
             enemy.HealthFactor = 1;
             enemy.CreditsFactor = 1;
@@ -44,46 +74,83 @@ namespace Player
             return enemy.GetComponent<Prefetchable>();
         }
 
-        // The enemy waves and bosses: command groups whose state machines spawn an enemy, fly it in and let it fight
-        // until it dies. The enemy block (Config/Enemies) lists them by sector.
+        // The enemy waves and bosses: command groups with a state machine for each enemy, which spawns it, flies it to
+        // its place and lets it fight until it dies. The enemy block (Config/Enemies) lists them by sector.
         private static void enemyGroups()
         {
-            CommandGroup wave = commandGroup("EnemyWave", CommandGroup.CommandGroupType.Default, "Fighter", 3);
-            CommandGroup boss = commandGroup("BossGroup", CommandGroup.CommandGroupType.Boss, "Boss", 1);
+            CommandGroup wave = commandGroup("EnemyWave", CommandGroup.CommandGroupType.Default, "Fighter", new Vector3(-6, 0, 14), new Vector3(0, 0, 18), new Vector3(6, 0, 14));
+            CommandGroup boss = commandGroup("BossGroup", CommandGroup.CommandGroupType.Boss, "Boss", new Vector3(0, 0, 16));
             EnemyBlockConfig block = Resources.Load<EnemyBlockConfig>("Config/Enemies/Block");
-            block.EnemyBlocks.Entries[0].Groups.Add(wave);
+            block.EnemyBlocks.Entries[0].Groups = new List<CommandGroup> { wave };
             block.BossList.Entries[0].BossGroups = new List<CommandGroup> { boss };
             Resources.Load<EnemyGroupsConfig>("Config/Enemies/Level").EnemyBlocks[0].EnemyBlock = block;
         }
 
-        private static CommandGroup commandGroup(string name, CommandGroup.CommandGroupType type, string enemy, int count)
+        private static CommandGroup commandGroup(string name, CommandGroup.CommandGroupType type, string enemy, params Vector3[] places)
         {
             CommandGroup group = Build.Prefab<CommandGroup>(name);
             group.Type = type;
-            StateMachine machine = Build.Obj<StateMachine>("StateMachine", group);
-            machine.Repeat = true;
-            machine.RepeatCount = count;
-            machine.RepeatDelay = 1;
-            machine.CommandList.Commands.Add(new SpawnCmd { PrefabReference = new WeakPrefetchableReference("enemy-" + enemy, "Enemies/" + enemy, enemy) });
-            machine.CommandList.Commands.Add(new TweenToCmd { Position = new Vector3(0, 0, 12), Duration = 2 });
-            machine.CommandList.Commands.Add(new WaitCmd { Infinite = true });
+            for (int i = 0; i < places.Length; i++)
+            {
+                StateMachine machine = Build.Obj<StateMachine>("StateMachine", group);
+                machine.CommandList.Commands.Add(new WaitCmd { Duration = i * 0.5f });
+                machine.CommandList.Commands.Add(new SpawnCmd { PrefabReference = new WeakPrefetchableReference("enemy-" + enemy, "Enemies/" + enemy, enemy) });
+                machine.CommandList.Commands.Add(new TweenToCmd { Position = places[i], Duration = 2 });
+                if (type == CommandGroup.CommandGroupType.Boss)
+                {
+                    // The boss's share of the boss DPS goes to the weapons that its script switches on.
+                    machine.CommandList.Commands.Add(new BossActionCmd { ActionType = BossActionCmd.BossActionType.ActivateWeapon, Identifier = "Gun" });
+                }
+                machine.CommandList.Commands.Add(new WaitCmd { Infinite = true });
+            }
             Resources.Register("CommandGroups/" + name, group);
             return group;
+        }
+
+        // The level background (Config/LevelBackgrounds): four planes that scroll past under the level.
+        private static ScrollingBackgroundPlane backgroundPlane()
+        {
+            ScrollingBackgroundPlane plane = Build.Prefab<ScrollingBackgroundPlane>("ScrollingBackgroundPlane");
+            plane.Plane1 = Build.Obj<MeshRenderer>("Plane1", plane);
+            plane.Plane2 = Build.Obj<MeshRenderer>("Plane2", plane);
+            plane.Plane3 = Build.Obj<MeshRenderer>("Plane3", plane);
+            plane.Plane4 = Build.Obj<MeshRenderer>("Plane4", plane);
+            plane.PositionPerspective = new Vector3(0, -20, 0);
+            plane.MinZ = -40;
+            plane.DistZ = 40;
+            return plane;
+        }
+
+        // A gun in the owner's layer: a script that fires a projectile from the muzzle (facing away from the owner) every
+        // few seconds, again and again.
+        private static ProjectileWeapon gun(Component owner, Prefetchable projectile, float speed, Vector3 muzzle, float every)
+        {
+            ProjectileWeapon gun = Build.Obj<ProjectileWeapon>("Gun", owner);
+            gun.Identifier = "Gun";
+            gun.gameObject.layer = owner.gameObject.layer;
+            gun.Projectile = projectile;
+            gun.Speed = speed;
+            Transform launch = Build.Obj("Muzzle", gun).transform;
+            launch.localPosition = muzzle;
+            launch.localRotation = Quaternion.LookRotation(muzzle, Vector3.up);
+            gun.Commands.Commands.Add(new LabelCmd { Label = "fire" });
+            gun.Commands.Commands.Add(new WaitCmd { Duration = every });
+            gun.Commands.Commands.Add(new LaunchProjectileCmd { LaunchTransform = launch });
+            gun.Commands.Commands.Add(new JumpCmd { JumpLabel = "fire" });
+            return gun;
         }
 
         private static Prefetchable playerShip()
         {
             PlayerShip ship = Build.Prefab<PlayerShip>("PlayerShip", "PlayerShip");
+            body(ship, "Player", new Vector3(4, 2, 3));
             ship.ShipPartContainer = Build.Obj("ShipPartContainer", ship).transform;
             ship.Explosion = Explosion;
             ship.missileLauncher = Build.Obj<MissileLauncher>("MissileLauncher", ship);
             ship.missileLauncher.Projectile = Missile;
             ship.missileLauncher.BoostedProjectile = Missile;
             ship.missileLauncher.ControlPoints = new List<Vector3> { new Vector3(0, 0, 2), new Vector3(0, 0, 6) };
-            ProjectileWeapon gun = Build.Obj<ProjectileWeapon>("MachineGun", ship);
-            gun.Projectile = Missile;
-            gun.Speed = 40;
-            ship.MachineGun = gun;
+            ship.MachineGun = gun(ship, Bullet, 60, new Vector3(0, 0, 2), 0.2f);
             return ship.GetComponent<Prefetchable>();
         }
     }

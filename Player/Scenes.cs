@@ -1,5 +1,7 @@
 // What each scene of the game holds, built in code as the scene files would hold it.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using aldetor;
 using aldetor.ui;
 using aldetor.util;
@@ -44,6 +46,10 @@ namespace Player
             level.GameDBCtx = Build.Obj<GameDBContext>("GameDBContext");
             level.GameDBCtx.ServerError = Build.Screen<ServerSyncErrorScreen>();
             level.ProgressUI = Build.Wire(Build.Obj<GameProgressUI>("GameProgressUI"));
+            Build.Obj<LevelBackgroundManager>("LevelBackgroundManager").ScrollingBackgroundPlane = Prefabs.BackgroundPlane;
+            Hyperspeed hyperspeed = Build.Obj<Hyperspeed>("Hyperspeed");
+            hyperspeed.Planes.Add(Build.Obj<MeshRenderer>("Plane", hyperspeed));
+            hyperspeed.FadeSpeed = 1;
 
             mainMenu();
             InGameTransitionManager transitions = Build.Obj<InGameTransitionManager>("InGameTransitionManager");
@@ -76,6 +82,7 @@ namespace Player
             shop.PromoScreen = Build.ScreenRef<PromoScreen>();
             shop.PurchaseFailed = Build.ScreenRef<PurchaseFailedScreen>();
             shop.PremiumPurchaseFX = Build.ScreenRef<PremiumRewardScreen>();
+            rewardEffects(Build.Screen<PremiumRewardScreen>());
             shop.NotEnoughCrystals = Build.ScreenRef<NotEnoughCrystalsOverlay>();
             shop.NoMorePurchases = Build.ScreenRef<NoMorePurchasesOverlay>();
             shop.CrystalConfirm = Build.ScreenRef<ConfirmCrystalPurchaseUI>();
@@ -128,12 +135,49 @@ namespace Player
             hud.DDriveWarning = Build.Screen<GenericWarningOverlay>("DDriveWarning");
             hud.BoosterWarning = Build.Screen<GenericWarningOverlay>("BoosterWarning");
             Build.Wire(hud);
+            foreach (WalletManager.Currency currency in Enum.GetValues(typeof(WalletManager.Currency)))
+            {
+                // The balances in the top bar: the label (CreditsLabel) of each currency.
+                Build.Wire(Build.Obj<CreditsUI>(currency + "UI", hud)).Currency = currency;
+            }
         }
+
+        // The effects that the reward screen shows (boss rewards, purchases ...): pooled UI prefabs, each of the kind the
+        // screen reads from that field, with the HUD particle they send flying.
+        private static void rewardEffects(PremiumRewardScreen screen)
+        {
+            Prefetchable particle = Build.UiPrefab<HudParticle>("HudParticle").GetComponent<Prefetchable>();
+            foreach (FieldInfo f in typeof(PremiumRewardScreen).GetFields())
+            {
+                if (f.FieldType == typeof(Prefetchable))
+                {
+                    Type kind = rewardKinds.TryGetValue(f.Name, out Type k) ? k : typeof(BossRewardGenericItemFX);
+                    Component fx = Build.UiPrefab(kind, f.Name + "FX");
+                    kind.GetField("Particle")?.SetValue(fx, particle);
+                    f.SetValue(screen, fx.GetComponent<Prefetchable>());
+                }
+            }
+        }
+
+        private static readonly Dictionary<string, Type> rewardKinds = new Dictionary<string, Type>
+        {
+            { "PurchaseSucceeded", typeof(PurchaseSucceededFX) }, { "DailyRaffle", typeof(PurchaseSucceededFX) },
+            { "BossDefeated", typeof(PurchaseSucceededFX) }, { "IdleLoot", typeof(PurchaseSucceededFX) },
+            { "DimensionJump", typeof(PurchaseSucceededFX) }, { "GenericReward", typeof(PurchaseSucceededFX) },
+            { "Crystals", typeof(BossRewardCrystalsFX) }, { "Credits", typeof(BossRewardCreditsFX) },
+            { "DarkMatter", typeof(BossRewardDarkMatterFX) }, { "Ability", typeof(BossRewardUnlockAbilityFX) },
+            { "ShipPart", typeof(BossRewardShipPartFX) }, { "EventToken", typeof(BossRewardGenericTokenFX) },
+            { "Scrap", typeof(BossRewardScrapFX) }, { "EPCircle", typeof(BossRewardEPCircleFX) },
+            { "Speedup", typeof(BossRewardGenericSpeedupFX) },
+        };
 
         private static void camera()
         {
             GameObject camera = Build.Obj("Main Camera");
             camera.tag = "MainCamera";
+            // Looking down on the level plane (y = 0): the ship near the bottom of the screen, enemies ahead (+z).
+            camera.transform.position = new Vector3(0, 40, 12);
+            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
             camera.AddComponent<Camera>();
             Build.Obj<EventSystem>("EventSystem");
         }
