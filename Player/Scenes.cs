@@ -8,6 +8,7 @@ using aldetor.util;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -18,6 +19,7 @@ namespace Player
             SceneManager.Register(Program.BootScene, Build.Scene(buildBoot));
             SceneManager.Register("clearScene", Build.Scene(() => Build.Obj<ClearScene>("ClearScene")));
             SceneManager.Register("main", Build.Scene(buildMain));
+            OtherScenes.Register();
         }
 
         private static void buildBoot()
@@ -115,6 +117,7 @@ namespace Player
         // The HUD: the main menu buttons at the bottom and the top bar.
         private static void mainMenu()
         {
+            Build.Obj<CanvasScaler>("MainMenuCanvas").gameObject.AddComponent<CanvasContext>().Type = CanvasContextType.MainMenu;
             MainMenu menu = Build.Obj<MainMenu>("MainMenu");
             menu.GameMenu = Build.Screen<GameMenuScreen>();
             menu.UpgradeMenu = Build.Screen<UpgradeMenuScreen>();

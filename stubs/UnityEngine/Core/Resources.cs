@@ -126,6 +126,7 @@ namespace UnityEngine
                 return null;
             }
             Object asset = (Object)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(asset);
             JsonUtility.FromJsonOverwrite(json, asset);
             asset.name = Path.GetFileNameWithoutExtension(file);
             Engine.SendMessage(asset, "Awake");
