@@ -37,6 +37,7 @@ namespace Player
             {
                 part.Prefab = Build.Prefab<Prefetchable>(part.Id, part.Id);
             }
+            DataPrefabs.Register();
         }
 
         // A projectile: a trigger box on a kinematic body in the given layer (Projectile hits enemies, EnemyProjectile the ship).

@@ -1,0 +1,449 @@
+// The references of the data assets (items, techtree, shop, boosts, events, promotions, chests, backgrounds, music)
+// to art, prefabs and other configs, which the asset files (JSON) cannot hold, and the prefabs and screen entries
+// that show them. Art is left blank.
+using System.Collections.Generic;
+using System.Reflection;
+using aldetor;
+using aldetor.config;
+using aldetor.data;
+using aldetor.ui;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class DataPrefabs
+    {
+        public static Sprite Blank;
+        public static Prefetchable Spinner;
+
+        public static void Register()
+        {
+            Blank = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            Resources.Register("Sprites/Blank", Blank);
+            Resources.Register("Materials/EventBackground", new Material(Shader.Find("Standard")));
+            Resources.Register("Backgrounds/EventStars", Build.Prefab<ScrollingBackground>("EventStars"));
+            Spinner = Build.UiPrefab<RectTransform>("ShopLoadingSpinner").GetComponent<Prefetchable>();
+
+            items();
+            techtree();
+            shop();
+            boosts();
+            events();
+            promotions();
+            foreach (FlyingChestConfig chest in Resources.LoadAll<FlyingChestConfig>("Config/FlyingChests"))
+            {
+                chest.Icon = Blank;
+            }
+            foreach (ObjectiveConfig objective in Resources.LoadAll<ObjectiveConfig>("Config/Objectives"))
+            {
+                objective.Image = Blank;
+            }
+            foreach (MusicTrackConfig track in Resources.LoadAll<MusicTrackConfig>("Config/Music"))
+            {
+                track.Music = AudioClip.Create(track.Id, 44100, 1, 44100, false);
+            }
+
+            premiumShop();
+            boosterShop();
+            darkMatterShop();
+            mineralShop();
+            research();
+            eventScreens();
+            inventory();
+            wheel();
+        }
+
+        private static void items()
+        {
+            Prefetchable particle = Build.UiPrefab<HudParticle>("HudParticle").GetComponent<Prefetchable>();
+            foreach (ItemConfig item in Resources.LoadAll<ItemConfig>("Config/Items"))
+            {
+                item.Image = Blank;
+                item.SmallImage = Blank;
+                item.GreyImage = Blank;
+                item.HudParticle = particle;
+            }
+        }
+
+        // Each category's third research needs the first at level 1.
+        private static void techtree()
+        {
+            parent("Missile_Crit_Chance", "MG_Damage");
+            parent("Evasion_Chance", "Hull");
+            parent("Upgrade_Cost_Reduction", "Credit_Drop");
+        }
+
+        private static void parent(string name, string parent)
+        {
+            TechtreeEntryConfig entry = Resources.Load<TechtreeEntryConfig>("Config/Techtree/" + name);
+            entry.Levels[0].Parents = new List<TechtreeParentsEntry> { new TechtreeParentsEntry { Parent = Resources.Load<TechtreeEntryConfig>("Config/Techtree/" + parent), Level = 1 } };
+        }
+
+        private static void shop()
+        {
+            Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/Crystals_3_Promo").Original = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/Crystals_3");
+        }
+
+        private static void boosts()
+        {
+            foreach (BoostDefinitionConfig definition in Resources.LoadAll<BoostDefinitionConfig>("Config/Boosts/Definitions"))
+            {
+                definition.Image = Blank;
+            }
+        }
+
+        // The events with their reward lists, bosses or map, background and notification, and the prefabs and screens
+        // they name by path.
+        private static void events()
+        {
+            LevelBackgroundConfig background = Resources.Load<LevelBackgroundConfig>("Config/LevelBackgrounds/EventSpace");
+            LocalNotificationConfig notification = Resources.Load<LocalNotificationConfig>("Config/Notifications/EventStarted");
+            FieldInfo localNotification = typeof(EventConfig).GetField("localNotification", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (string name in new[] { "Supernova", "DarkMoon" })
+            {
+                EventConfig config = Resources.Load<EventConfig>("Config/Events/" + name);
+                config.Rewards = Resources.Load<EventRewardListConfig>("Config/Events/" + name + "_Rewards");
+                config.ExtraRewards = Resources.Load<EventRewardListConfig>("Config/Events/" + name + "_ExtraRewards");
+                config.BossRewards = Resources.Load<EventRewardListConfig>("Config/Events/" + name + "_BossRewards");
+                localNotification.SetValue(config, notification);
+            }
+            EventBossConfig bosses = Resources.Load<EventBossConfig>("Config/Events/DarkMoon_Bosses");
+            bosses.Background = background;
+            Resources.Load<EventConfig>("Config/Events/DarkMoon").EventBossConfig = bosses;
+            EventMapConfig map = Resources.Load<EventMapConfig>("Config/Events/Supernova_Map");
+            map.Background = background;
+            map.Rewards = Resources.Load<EventRewardListConfig>("Config/Events/Supernova_BossRewards");
+            Resources.Load<EventConfig>("Config/Events/Supernova").EventMapConfig = map;
+        }
+
+        // The promotions with the crystal pack they swap and the banner and notification they name by path.
+        private static void promotions()
+        {
+            StarterPack starterPack = Build.UiPrefab<StarterPack>("StarterPackBanner");
+            starterPack.PremiumItem = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/StarterPack");
+            starterPack.PurchaseFailed = Build.Screen<PurchaseFailedScreen>();
+            starterPack.LoadingSpinner = Spinner;
+            starterPack.BuyButton.name = "BuyStarterPack";
+            Resources.Register("Promotions/StarterPackBanner", starterPack.GetComponent<Prefetchable>());
+            Resources.Register("Promotions/PromoNotification", Build.UiPrefab<PromoNotification>("PromoNotification").GetComponent<Prefetchable>());
+            PremiumItemExchangeConfig exchange = Resources.Load<PromotionConfig>("Config/Promotions/CrystalPromo").ExchangedPremiumItems[0];
+            exchange.Original = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/Crystals_3");
+            exchange.Replacement = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/Crystals_3_Promo");
+        }
+
+        // The crystal packs, one entry each.
+        private static void premiumShop()
+        {
+            PremiumShopScreen screen = Build.Screen<PremiumShopScreen>();
+            screen.PurchaseFailed = Build.Screen<PurchaseFailedScreen>();
+            for (int i = 1; i <= 6; i++)
+            {
+                PremiumShopEntryUI entry = ui<PremiumShopEntryUI>("Crystals_" + i + "Entry", screen.Content);
+                entry.PurchaseButton.name = "Crystals_" + i;
+                entry.PremiumShopItem = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/Crystals_" + i);
+                entry.LoadingSpinner = Spinner;
+                screen.entries.Add(entry);
+            }
+        }
+
+        // The item tab lists the bundles (Config/Shop/Bundles); the ship part tab the token boosters and the scrap converter.
+        private static void boosterShop()
+        {
+            BoosterShopScreen screen = Build.Screen<BoosterShopScreen>();
+            screen.ItemsTab = replace(screen.ItemsTab, ui<BoosterShopTabUI>("ItemsTab", screen));
+            screen.ShipPartTab = replace(screen.ShipPartTab, ui<BoosterShopTabUI>("ShipPartTab", screen));
+            BoosterShopTabUI items = (BoosterShopTabUI)screen.ItemsTab;
+            foreach (ShopBundleConfig bundle in Resources.LoadAll<ShopBundleConfig>("Config/Shop/Bundles"))
+            {
+                BoosterShopItemBundleUI entry = ui<BoosterShopItemBundleUI>(bundle.name + "Entry", items.ScrollView);
+                entry.Button.name = bundle.name;
+                entry.ShopItem = bundle;
+                entry.DefaultButtonSprite = Blank;
+                entry.ConfirmButtonSprite = Blank;
+                entry.ConfirmScale = new Vector2(1.1f, 1.1f);
+                entry.CurrencyImage.sprite = Blank;
+                items.UIList.Add(entry);
+            }
+            BoosterShopTabUI parts = (BoosterShopTabUI)screen.ShipPartTab;
+            tokenBooster(parts, "AdvancedBooster", ShipPartTokenBoosterUI.ShipPartBoosterType.Advanced, WalletManager.ConsumableItemType.ShipToken_Advanced);
+            tokenBooster(parts, "EliteBooster", ShipPartTokenBoosterUI.ShipPartBoosterType.Elite, WalletManager.ConsumableItemType.ShipToken_Ultimate);
+            ScrapConverterButton scrap = ui<ScrapConverterButton>("ScrapConverterEntry", parts.ScrollView);
+            scrap.Button.name = "ScrapConverter";
+            scrap.Overlay = Build.Screen<ScrapConverterScreen>();
+            parts.UIList.Add(scrap);
+        }
+
+        private static void tokenBooster(BoosterShopTabUI tab, string name, ShipPartTokenBoosterUI.ShipPartBoosterType type, WalletManager.ConsumableItemType token)
+        {
+            ShipPartTokenBoosterUI booster = ui<ShipPartTokenBoosterUI>(name, tab.ScrollView);
+            booster.Button1.name = name + "1";
+            booster.Button10.name = name + "10";
+            booster.Type = type;
+            booster.Token = token;
+            booster.SingleCost = 1;
+            booster.MultiDrawCount = 10;
+            booster.MultiDrawCost = 9;
+            booster.EnabledButtonSprite = Blank;
+            booster.DisabledButtonSprite = Blank;
+            tab.UIList.Add(booster);
+        }
+
+        // Six slots for the permanent boosts on offer (BoostManager.GetShopList) and the entry that shows one.
+        private static void darkMatterShop()
+        {
+            DarkMatterShopUI shop = Build.Screen<DarkMatterShopScreen>().DarkMatterShop;
+            shop.Slots = new Transform[6];
+            for (int i = 0; i < shop.Slots.Length; i++)
+            {
+                shop.Slots[i] = Build.Ui<RectTransform>("Slot" + (i + 1), shop);
+            }
+            DarkMatterShopEntryUI entry = Build.Prefab<DarkMatterShopEntryUI>("DarkMatterShopEntry");
+            entry.gameObject.AddComponent<RectTransform>();
+            Build.Add<Animation>(entry.gameObject);
+            Build.Wire(entry);
+            Object.DestroyImmediate(shop.EntryUI);
+            shop.EntryUI = entry.gameObject;
+            shop.ConfirmJumpScreen = Build.Screen<ConfirmDimensionJumpUI>();
+            shop.BoosterInfoScreen = Build.Screen<BoosterInfoScreen>();
+        }
+
+        // The mineral chests: a key buys dust, shards and cores.
+        private static void mineralShop()
+        {
+            ConfirmableShopUI list = Build.Screen<MineralsShopScreen>().ShopList;
+            Prefetchable box = box3D("MineralBox3D");
+            mineralChest(list, box, "SmallMineralChest", WalletManager.ConsumableItemType.MineralKey_1, 1, 30, 3, 0);
+            mineralChest(list, box, "BigMineralChest", WalletManager.ConsumableItemType.MineralKey_2, 1, 60, 8, 1);
+            mineralChest(list, box, "ResearchChest", WalletManager.ConsumableItemType.Techtree_Event_Keys, 100, 100, 15, 3);
+        }
+
+        private static void mineralChest(ConfirmableShopUI list, Prefetchable box, string name, WalletManager.ConsumableItemType key, int cost, int tier1, int tier2, int tier3)
+        {
+            MineralChestUI chest = ui<MineralChestUI>(name + "Entry", list.ScrollView);
+            chest.Button.name = name;
+            chest.TrackingId = name;
+            chest.CostItem = key;
+            chest.CostAmount = cost;
+            chest.Tier1 = tier1;
+            chest.Tier2 = tier2;
+            chest.Tier3 = tier3;
+            chest.DefaultButtonSprite = Blank;
+            chest.ConfirmButtonSprite = Blank;
+            chest.ConfirmScale = new Vector2(1.1f, 1.1f);
+            chest.NotEnoughKeys = Build.Screen<NotEnoughKeysOverlay>();
+            chest.RewardScreen = Build.Screen<ChestRewardScreen>();
+            chest.Box = box;
+            list.UIList.Add(chest);
+        }
+
+        // The three research trees (Config/Techtree): each category's entries in two tiers, the third entry behind the
+        // first.
+        private static void research()
+        {
+            ResearchScreen screen = Build.Screen<ResearchScreen>();
+            screen.UpgradeScreen = Build.Screen<TechtreeUpgradeScreen>();
+            screen.ResourceConverterScreen = Build.Screen<ResourceConverterScreen>();
+            Prefetchable researching = Build.UiPrefab<TechtreeResearchTimerUI>("TechtreeResearchingUI").GetComponent<Prefetchable>();
+            Prefetchable completed = Build.UiPrefab<RectTransform>("TechtreeCompletedUI").GetComponent<Prefetchable>();
+            screen.DefenseTree.Category = TechtreeEntryConfig.ResearchCategory.DefenseResearch;
+            screen.LeadershipTreee.Category = TechtreeEntryConfig.ResearchCategory.LeadershipResearch;
+            foreach (TechtreeUI tree in new[] { screen.DamageTree, screen.DefenseTree, screen.LeadershipTreee })
+            {
+                TechtreeTierUI first = ui<TechtreeTierUI>("Tier1", tree.Content);
+                TechtreeTierUI second = ui<TechtreeTierUI>("Tier2", tree.Content);
+                foreach (TechtreeEntryConfig config in Resources.LoadAll<TechtreeEntryConfig>("Config/Techtree"))
+                {
+                    if (config.Category != tree.Category)
+                    {
+                        continue;
+                    }
+                    TechtreeTierUI tier = config.Levels[0].Parents.Count == 0 ? first : second;
+                    TechtreeEntryUI entry = ui<TechtreeEntryUI>(config.name + "Entry", tier);
+                    entry.Button.name = config.name;
+                    entry.Config = config;
+                    entry.ResearchingUI = researching;
+                    entry.CompletedUI = completed;
+                    tier.Entries.Add(entry);
+                }
+                tree.Tiers.Add(first);
+                tree.Tiers.Add(second);
+            }
+        }
+
+        // What the events (Config/Events) name by path: their banners, notification, chest box and screens.
+        private static void eventScreens()
+        {
+            foreach (string name in new[] { "Supernova", "DarkMoon" })
+            {
+                EventEliteBossButtonUI banner = Build.UiPrefab<EventEliteBossButtonUI>(name + "Banner");
+                banner.Button.name = name;
+                Resources.Register("Events/" + name + "Banner", banner.GetComponent<Prefetchable>());
+                EventChestBannerButton chestBanner = Build.UiPrefab<EventChestBannerButton>(name + "ChestBanner");
+                chestBanner.Button.name = name + "Chest";
+                chestBanner.NotenoughKeys = Build.Screen<NotEnoughKeysOverlay>();
+                Resources.Register("Events/" + name + "ChestBanner", chestBanner.GetComponent<Prefetchable>());
+                EventNotificationUI notification = Build.UiPrefab<EventNotificationUI>(name + "Notification");
+                notification.Button.name = name + "Notification";
+                Resources.Register("Events/" + name + "Notification", notification.GetComponent<Prefetchable>());
+            }
+            Resources.Register("Events/EventBox3D", box3D("EventBox3D"));
+            Build.ScreenRef<EventNotificationScreen>();
+            Build.ScreenRef<RegularEventEPScreen>();
+            Build.ScreenRef<RegularEventChestScreen>();
+            Build.Screen<RegularEventChestScreen>().MultiRewardFX = Build.Screen<MultiRewardFX>();
+
+            ChristmasEventBossFriendListScreen friends = Build.Screen<ChristmasEventBossFriendListScreen>();
+            friends.PlayerDefaultSprite = Blank;
+            friends.FriendEntry = Build.UiPrefab<ChristmasEventBossFriendListEntryUI>("EventFriendEntry").GetComponent<Prefetchable>();
+
+            // The map event (Supernova): one entry for each step of its map.
+            Build.ScreenRef<BossMapV2Screen>();
+            BossMapV2Screen map = Build.Screen<BossMapV2Screen>();
+            map.ResetWarning = Build.Screen<YesNoWarningOverlay>();
+            map.NotEnoughEnergy = Build.Screen<NotEnoughEnergyOverlay>();
+            map.RefillCrystals = 20;
+            map.RefillEnergy = 5;
+            map.FriendsScreen = friends;
+            map.ChestInfoOverlay = Build.Screen<BossMapV2ChestInfoOverlay>();
+            map.BossInfoOverlay = Build.Screen<BossMapV2BossInfoOverlay>();
+            map.ContentHeight = 1000;
+            map.ViewportHeight = 400;
+            EventMapConfig mapConfig = Resources.Load<EventMapConfig>("Config/Events/Supernova_Map");
+            for (int i = 0; i < mapConfig.MapStructure.Count; i++)
+            {
+                map.Entries.Add(ui<BossMapV2EntryUI>("MapEntry" + (i + 1), map.ScrollRect));
+            }
+
+            // The boss list event (Dark Moon): a row for each boss.
+            Build.ScreenRef<RegularEventBossScreen>();
+            RegularEventBossScreen bosses = Build.Screen<RegularEventBossScreen>();
+            bosses.ResetWarning = map.ResetWarning;
+            bosses.NotEnoughEnergy = map.NotEnoughEnergy;
+            bosses.RefillCrystals = 20;
+            bosses.RefillEnergy = 5;
+            bosses.FriendsScreen = friends;
+            RegularEventBossEntryUI row = Build.UiPrefab<RegularEventBossEntryUI>("EventBossEntry");
+            row.XPIcon.sprite = Blank;
+            bosses.MissionEntry = row.GetComponent<Prefetchable>();
+        }
+
+        // The items that can be used: time warps, the x2 boosts, hyper drives and bounty rushes, each with its confirm overlay.
+        private static void inventory()
+        {
+            InventoryScreen screen = Build.Screen<InventoryScreen>();
+            InventoryShopWarning shopWarning = Build.Screen<InventoryShopWarning>();
+            SimpleWarningOverlay notStackable = Build.Screen<SimpleWarningOverlay>("NotStackableWarning");
+
+            InventoryTimeWarpUI timeWarp = ui<InventoryTimeWarpUI>("TimeWarp", screen);
+            timeWarp.UseButton.name = "UseTimeWarp";
+            timeWarp.ConfirmScreen = Build.Screen<InventoryConfirmTimeWarpOverlay>();
+            timeWarp.ShopWarning = shopWarning;
+            timeWarp.EnabledButtonSprite = Blank;
+            timeWarp.DisabledButtonSprite = Blank;
+            screen.SubUIList.Add(timeWarp);
+
+            temporaryBoost(screen, "DoubleCredits", BoostManager.TemporaryBoostType.Credits_x2, shopWarning, WalletManager.ConsumableItemType.Credits_x2_20min, WalletManager.ConsumableItemType.Credits_x2_4h, WalletManager.ConsumableItemType.Credits_x2_12h);
+            temporaryBoost(screen, "DoubleDamage", BoostManager.TemporaryBoostType.MGDamage_x2, shopWarning, WalletManager.ConsumableItemType.MG_Damage_x2_20min, WalletManager.ConsumableItemType.MG_Damage_x2_4h, WalletManager.ConsumableItemType.MG_Damage_x2_12h);
+
+            InventoryHyperDriveUI hyperDrive = ui<InventoryHyperDriveUI>("HyperDrive", screen);
+            hyperDrive.UseButton.name = "UseHyperDrive";
+            hyperDrive.ConfirmScreen = confirmOverlay("ConfirmHyperDriveOverlay", shopWarning, WalletManager.ConsumableItemType.HyperDrive_30sec, WalletManager.ConsumableItemType.HyperDrive_120sec, WalletManager.ConsumableItemType.HyperDrive_4min);
+            hyperDrive.ButtonEnabledSprite = Blank;
+            hyperDrive.ButtonDisabledSprite = Blank;
+            hyperDrive.NotStackableWarning = notStackable;
+            hyperDrive.ShopWarning = shopWarning;
+            screen.SubUIList.Add(hyperDrive);
+
+            InventoryBountyRushUI bountyRush = ui<InventoryBountyRushUI>("BountyRush", screen);
+            bountyRush.UseButton.name = "UseBountyRush";
+            bountyRush.ConfirmScreen = confirmOverlay("ConfirmBountyRushOverlay", shopWarning, WalletManager.ConsumableItemType.BountyRush_x5);
+            bountyRush.ButtonEnabledSprite = Blank;
+            bountyRush.ButtonDisabledSprite = Blank;
+            bountyRush.NotStackableWarning = notStackable;
+            bountyRush.ShopWarning = shopWarning;
+            screen.SubUIList.Add(bountyRush);
+        }
+
+        private static void temporaryBoost(InventoryScreen screen, string name, BoostManager.TemporaryBoostType type, IScreen shopWarning, params WalletManager.ConsumableItemType[] items)
+        {
+            InventoryTemporaryBoostUI boost = ui<InventoryTemporaryBoostUI>(name, screen);
+            boost.UseButton.name = "Use" + name;
+            boost.WatchButton.name = "Watch" + name;
+            boost.BoostType = type;
+            boost.ConfirmScreen = confirmOverlay("Confirm" + name + "Overlay", shopWarning, items);
+            boost.ShopWarning = shopWarning;
+            boost.EnabledButtonSprite = Blank;
+            boost.DisabledButtonSprite = Blank;
+            boost.LoadingSpinner = Spinner;
+            screen.SubUIList.Add(boost);
+        }
+
+        // The overlay that asks which of the items to use: one button for each.
+        private static IScreen confirmOverlay(string name, IScreen shopWarning, params WalletManager.ConsumableItemType[] items)
+        {
+            InventoryConfirmTemporaryBoostOverlay overlay = Build.Screen<InventoryConfirmTemporaryBoostOverlay>(name);
+            overlay.EnabledButtonSprite = Blank;
+            overlay.DisabledButtonSprite = Blank;
+            overlay.ShopWarning = shopWarning;
+            foreach (WalletManager.ConsumableItemType item in items)
+            {
+                InventoryConfirmTemporaryBoostOverlay.Entry entry = new InventoryConfirmTemporaryBoostOverlay.Entry();
+                entry.Type = item;
+                entry.Button = Build.Add<TutorialAwareButton>(Build.Ui<Image>(item.ToString(), overlay).gameObject);
+                entry.Amount = Build.Ui<LocalizableText>("Amount", entry.Button);
+                overlay.Buttons.Add(entry);
+            }
+            return overlay;
+        }
+
+        // The wheel of fortune: its id, its cost and what it can land on (currencies and items), each with its spin clip.
+        private static void wheel()
+        {
+            WheelOfFortuneScreen screen = Build.Screen<WheelOfFortuneScreen>();
+            screen.Id = "DefaultWOF";
+            screen.CostItemType = WalletManager.ConsumableItemType.Friend_Token;
+            screen.CostItemAmount = 1;
+            screen.CostItemAmount_v2 = 1;
+            WheelUI wheel = screen.Wheel;
+            wheelEntry(wheel, 3, GenericRewardType.Currency, WalletManager.Currency.Crystals, WalletManager.ConsumableItemType.None, 10);
+            wheelEntry(wheel, 1, GenericRewardType.Currency, WalletManager.Currency.Crystals, WalletManager.ConsumableItemType.None, 50);
+            wheelEntry(wheel, 3, GenericRewardType.Items, WalletManager.Currency.Credits, WalletManager.ConsumableItemType.RepairKit, 2);
+            wheelEntry(wheel, 3, GenericRewardType.Items, WalletManager.Currency.Credits, WalletManager.ConsumableItemType.HyperDrive_30sec, 1);
+            wheelEntry(wheel, 2, GenericRewardType.Items, WalletManager.Currency.Credits, WalletManager.ConsumableItemType.Credits_x2_20min, 1);
+            wheelEntry(wheel, 2, GenericRewardType.Items, WalletManager.Currency.Credits, WalletManager.ConsumableItemType.MG_Damage_x2_20min, 1);
+            wheelEntry(wheel, 1, GenericRewardType.Items, WalletManager.Currency.Credits, WalletManager.ConsumableItemType.ShipToken_Advanced, 1);
+            wheelEntry(wheel, 1, GenericRewardType.Items, WalletManager.Currency.Credits, WalletManager.ConsumableItemType.TimeWarp_4h, 1);
+        }
+
+        private static void wheelEntry(WheelUI wheel, float chance, GenericRewardType type, WalletManager.Currency currency, WalletManager.ConsumableItemType item, double amount)
+        {
+            WheelOfFortuneEntry entry = new WheelOfFortuneEntry();
+            entry.Chance = chance;
+            entry.AnimationClip = new AnimationClip { name = "WheelSpin" + (wheel.Entries.Entries.Count + 1), length = 3 };
+            entry.Reward = new GenericRewardEntry { Type = type, Currency = currency, ItemType = item, Amount = amount };
+            wheel.Entries.Entries.Add(entry);
+        }
+
+        // A chest box shown by its own camera.
+        private static Prefetchable box3D(string name)
+        {
+            ChristmasBox3D box = Build.Prefab<ChristmasBox3D>(name, name);
+            box.Cam = Build.Obj<Camera>("Camera", box);
+            return box.GetComponent<Prefetchable>();
+        }
+
+        // A UI part under the parent, with its UI fields wired.
+        private static T ui<T>(string name, Component parent) where T : Component
+        {
+            return Build.Wire(Build.Ui<T>(name, parent));
+        }
+
+        // Puts the part built here in the place of the one that Build.Wire gave the field.
+        private static T replace<T>(T wired, T part) where T : Component
+        {
+            Object.DestroyImmediate(wired.gameObject);
+            return part;
+        }
+    }
+}
