@@ -10,7 +10,7 @@ dotnet stubs/Server/bin/Debug/net10.0/Server.dll --port "$PORT" &
 SERVER_PID=$!
 trap 'kill "$SERVER_PID" 2>/dev/null || true' EXIT
 for _ in $(seq 50); do
-    (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null && break
+    (exec 3<>"/dev/tcp/localhost/$PORT") 2>/dev/null && break
     sleep 0.2
 done
 BACKEND_URL="http://localhost:$PORT" dotnet run --project Player -- "$@"
