@@ -1,9 +1,11 @@
 // A person at the screen, as lines of text: `tap <objectName> [N]` clicks the button of that name in the active screens
 // (else anywhere active, as the HUD; the Nth of several), `back` presses the back key, `touch N` taps the play field N
 // times (one tap a frame), `wait N` lets N frames pass, `show` prints the balances on the HUD and what the active
-// screens show.
+// screens show, `pause` sends the app to the background, `resume N` brings it back after N seconds away (real seconds:
+// the game reads the wall clock), `log` prints the transaction log (the entries the server has not acknowledged yet).
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using aldetor;
 using aldetor.transaction;
 using aldetor.ui;
@@ -44,16 +46,39 @@ namespace Player
                 case "show":
                     show();
                     break;
+                case "pause":
+                    Console.WriteLine("> pause");
+                    Engine.SetPaused(true);
+                    Engine.Frame();
+                    break;
+                case "resume":
+                    Thread.Sleep(words.Length > 1 ? int.Parse(words[1]) * 1000 : 0);
+                    Console.WriteLine("> resume");
+                    Engine.SetPaused(false);
+                    Engine.Frame();
+                    break;
+                case "log":
+                    foreach (TransactionV1 t in TransactionManager.Instance.ReadTransactions(0))
+                    {
+                        Console.WriteLine("> log " + t.DBVersion + " " + t.GetType().Name);
+                    }
+                    break;
                 default:
-                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show)");
+                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show, pause, resume N, log)");
                     break;
             }
         }
 
-        // The screens on show: the active children of every ScreenController, layer by layer.
+        // The screens on show: the idle reward screen (a scene object of its own), then the active children of every
+        // ScreenController, layer by layer.
         private static List<GameObject> activeScreens()
         {
             List<GameObject> screens = new List<GameObject>();
+            IdleRewardScreen idleReward = UnityEngine.Object.FindObjectOfType<IdleRewardScreen>();
+            if (idleReward != null)
+            {
+                screens.Add(idleReward.gameObject);
+            }
             foreach (ScreenController.ScreenType type in Enum.GetValues(typeof(ScreenController.ScreenType)))
             {
                 ScreenController controller = ScreenController.GetByType(type);
@@ -86,6 +111,11 @@ namespace Player
             }
             if (found.Count == 0)
             {
+                // A HUD button is often a "Button" child of the object that the HUD's field names.
+                found.AddRange(Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.transform.parent != null && b.transform.parent.name == name));
+            }
+            if (found.Count == 0)
+            {
                 Console.WriteLine("> no button " + name);
                 return;
             }
@@ -102,7 +132,7 @@ namespace Player
             }
         }
 
-        // Where the game stands: the lifecycle state, the sector, the kills and the credits.
+        // Where the game stands: the lifecycle state, the sector, the kills, the credits and the game's time factor.
         public static string Status()
         {
             if (Lifecycle.Instance == null || !TransactionDBManager.Instance.IsReady)
@@ -111,7 +141,7 @@ namespace Player
             }
             return " (" + Lifecycle.Instance.State + ", sector " + TransactionDBManager.Instance.Statistics.progress.CurrentSector
                 + ", enemies " + EnemyManager.Instance.GetAll().Count + ", kills " + TransactionDBManager.Instance.Statistics.kills.enemies
-                + ", credits " + TransactionDBManager.Instance.Inventory.Currencies.Credits + ")";
+                + ", credits " + TransactionDBManager.Instance.Inventory.Currencies.Credits + ", time " + TimeManager.Instance.TimeFactor + ")";
         }
 
         private static void show()

@@ -31,6 +31,9 @@ namespace Player
             Resources.Register("Enemies/Fighter", enemy("Fighter", false));
             Resources.Register("Enemies/Boss", enemy("Boss", true));
             enemyGroups();
+            chestGroup("SilverChestGroup", CommandGroup.CommandGroupType.SilverChest);
+            chestGroup("GoldChestGroup", CommandGroup.CommandGroupType.GoldChest);
+            Resources.Load<PlayerShipAbilityConfig>("Config/Abilities/Bomb_Bomb").Ability = bomb();
 
             Resources.Load<PlayerShipConfig>("Config/PlayerShips/Phoenix").Prefab = PlayerShip;
             foreach (ShipPartConfig part in Resources.LoadAll<ShipPartConfig>("Config/ShipParts"))
@@ -106,6 +109,37 @@ namespace Player
             }
             Resources.Register("CommandGroups/" + name, group);
             return group;
+        }
+
+        // A flying chest: it comes in at the left of the play field, flies across its middle (where a tap on the field
+        // lands) and leaves at the right; a tap on it (a ray on the Chest layer) opens the chest offer.
+        private static void chestGroup(string name, CommandGroup.CommandGroupType type)
+        {
+            string id = name + "Chest";
+            Chest chest = Build.Prefab<Chest>(id, id);
+            chest.gameObject.layer = LayerMask.NameToLayer("Chest");
+            Build.Add<BoxCollider>(chest.gameObject).size = new Vector3(4, 4, 4);
+            CommandGroup group = Build.Prefab<CommandGroup>(name);
+            group.Type = type;
+            StateMachine machine = Build.Obj<StateMachine>("StateMachine", group);
+            machine.CommandList.Commands.Add(new SpawnCmd { PrefabReference = new WeakPrefetchableReference(id, "Chests/" + id, id), ActivateWeapons = false });
+            machine.CommandList.Commands.Add(new TweenToCmd { Position = new Vector3(-16, 0, 12) });
+            machine.CommandList.Commands.Add(new TweenToCmd { Position = new Vector3(16, 0, 12), Duration = 8 });
+            Resources.Register("Chests/" + id, chest.GetComponent<Prefetchable>());
+            Resources.Register("CommandGroups/" + name, group);
+        }
+
+        // The bomb ability (the boss of sector 5 unlocks it): after a short delay every enemy on the field takes the
+        // ship's ability value times Factor in damage.
+        private static Prefetchable bomb()
+        {
+            Bomb_Bomb bomb = Build.Prefab<Bomb_Bomb>("Bomb_Bomb", "ability-bomb-bomb");
+            Build.Add<Animation>(bomb.gameObject);
+            bomb.BombPlane = Build.Obj("BombPlane", bomb);
+            bomb.OnHitExplosion = Explosion;
+            bomb.DamageDelay = 0.5f;
+            bomb.Factor = 100;
+            return bomb.GetComponent<Prefetchable>();
         }
 
         // The level background (Config/LevelBackgrounds): four planes that scroll past under the level.

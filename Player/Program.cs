@@ -1,6 +1,7 @@
 // The start: stands in for the Unity player. It registers what each scene holds, loads the boot scene and runs
 // the frame loop until the game quits or the given number of frames (default 300) has run.
-// Lines on standard input stand in for a person at the screen: `tap <objectName>`, `back`, `wait N`, `show`.
+// Lines on standard input stand in for a person at the screen: `tap <objectName>`, `back`, `wait N`, `show`, `pause`,
+// `resume N`, `log` (Person.cs).
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,8 +15,7 @@ namespace Player
         public static int Main(string[] args)
         {
             int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
-            Prefabs.Register();
-            Scenes.Register();
+            Register();
             SceneManager.LoadScene(BootScene);
             string line;
             while (!Engine.QuitRequested && Time.frameCount < frames && (line = Console.In.ReadLine()) != null)
@@ -25,6 +25,13 @@ namespace Player
             Engine.RunFrames(frames - Time.frameCount);
             Debug.Log("Player stopped after " + Time.frameCount + " frames" + (Engine.QuitRequested ? " (quit)" : "") + Person.Status());
             return 0;
+        }
+
+        // What the player holds before the boot scene loads: the prefabs and what each scene holds.
+        public static void Register()
+        {
+            Prefabs.Register();
+            Scenes.Register();
         }
     }
 }

@@ -89,6 +89,11 @@ namespace Player
             shop.NoMorePurchases = Build.ScreenRef<NoMorePurchasesOverlay>();
             shop.CrystalConfirm = Build.ScreenRef<ConfirmCrystalPurchaseUI>();
             shop.DarkMatterConfirm = Build.ScreenRef<ConfirmDarkMatterPurchaseUI>();
+            foreach (LocalizableText label in Build.Screen<ConfirmDimensionJumpUI>().GetComponentsInChildren<LocalizableText>(true))
+            {
+                // The jump confirmation's labels show their value (the ##1## of the template): dark matter, sector, bonus.
+                label.LocalizedText.Texts = new[] { "##1##" };
+            }
 
             Build.Obj<TouchController>("TouchController");
             Build.Obj<InGameUIController>("InGameUIController");
@@ -96,7 +101,9 @@ namespace Player
             EventContext events = Build.Obj<EventContext>("EventContext");
             events.EliteBossSelection = Build.Screen<EliteBossSelectionScreen>();
             events.Notifications = notifications;
-            Build.Obj<FlyingChestContext>("FlyingChestContext").ChestScreen = Build.Screen<FlyingChestScreen>();
+            FlyingChestScreen chestScreen = Build.Screen<FlyingChestScreen>();
+            chestScreen.LoadingSpinner = DataPrefabs.Spinner;
+            Build.Obj<FlyingChestContext>("FlyingChestContext").ChestScreen = chestScreen;
             ServerFunctionalityContext server = Build.Obj<ServerFunctionalityContext>("ServerFunctionalityContext");
             server.FriendsScreen = Build.Screen<FriendListScreen>();
             server.FriendsLoadingOverlay = Build.Screen<PleaseWaitFriendsOverlay>();
@@ -138,6 +145,11 @@ namespace Player
             hud.DDriveWarning = Build.Screen<GenericWarningOverlay>("DDriveWarning");
             hud.BoosterWarning = Build.Screen<GenericWarningOverlay>("BoosterWarning");
             Build.Wire(hud);
+            foreach (TopHudButton button in hud.GetComponentsInChildren<TopHudButton>(true))
+            {
+                // The button of each top bar entry goes by the entry's name (ShopButton, BoosterShopButton ...).
+                button.Button.name = button.name;
+            }
             foreach (WalletManager.Currency currency in Enum.GetValues(typeof(WalletManager.Currency)))
             {
                 // The balances in the top bar: the label (CreditsLabel) of each currency.

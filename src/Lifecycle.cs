@@ -564,6 +564,18 @@ public class Lifecycle : MonoBehaviour
 
     }
 
+    // Legacy save files, preloaded by LoadAllCo, are moved into the DB once, after the init transaction.
+    GameContext.Instance.TryMigrateState();
+    WalletManager.Instance.TryMigrateState();
+    GameProgressManager.Instance.TryMigrateState();
+    ShipManager.Instance.TryMigrateState();
+    BoostManager.Instance.TryMigrateState();
+    SettingsManager.Instance.TryMigrateState();
+    TutorialManager.Instance.TryMigrateState();
+    DailyRaffleManager.Instance.TryMigrateState();
+    BrabeMexDevMsgService.Instance.TryMigrateState();
+    BrabeMexUserService.Instance.TryMigrateState();
+
     AdvertiserIdManager.Instance.RetrieveId(() =>
     {
       if (AdvertiserIdManager.Instance.TrackingEnabled)

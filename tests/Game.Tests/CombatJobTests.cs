@@ -1,0 +1,191 @@
+using System;
+using aldetor;
+using aldetor.config;
+using aldetor.transaction;
+using aldetor.ui;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The combat jobs as a person plays them in the Player: taps on the play field and on the buttons (Player.Person).
+    public class CombatJobTests
+    {
+        // The start as Program runs it (as PlayerBootTests), on a fresh folder, up to the level with its first enemies.
+        private static void startInLevel()
+        {
+            GameRestart.FreshDataFolder();
+            Player.Prefabs.Register();
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Program.BootScene);
+            FrameLoop.RunUntil(() => ScreenController.MenuInstance != null && ScreenController.MenuInstance.CurrentScreen is DSGVOScreen);
+            Player.Person.Do("tap AcceptButton");
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && EnemyManager.Instance.GetAll().Count > 0);
+        }
+
+        // Taps on the play field, one a frame, until the condition holds.
+        private static void touchUntil(Func<bool> condition, int maxFrames = 3000)
+        {
+            FrameLoop.RunUntil(() =>
+            {
+                Player.Person.Do("touch 1");
+                return condition();
+            }, maxFrames);
+        }
+
+        private static int sector
+        {
+            get { return TransactionDBManager.Instance.Statistics.progress.CurrentSector; }
+        }
+
+        private static LevelContext.ContextState state
+        {
+            get { return LevelContext.Instance.State; }
+        }
+
+        private static bool showing<T>(ScreenController _controller)
+        {
+            return _controller.GetComponentInChildren<T>() != null;
+        }
+
+        [Fact]
+        public void TapsKillASectorsEnemiesForCreditsThenTheNextSectorComesAndTheMachineGunFiresOnItsOwn()
+        {
+            startInLevel();
+            touchUntil(() => sector == 2);
+            Assert.True(TransactionDBManager.Instance.Statistics.kills.enemies >= 10);
+            double credits = TransactionDBManager.Instance.Inventory.Currencies.Credits;
+            Assert.True(credits > 0);
+            CreditsUI hud = Array.Find(UnityEngine.Object.FindObjectsOfType<CreditsUI>(), c => c.Currency == WalletManager.Currency.Credits);
+            FrameLoop.RunUntil(() => hud.CreditsLabel.text == Math.Floor(TransactionDBManager.Instance.Inventory.Currencies.Credits).ToString(), 300);
+
+            // The machine gun, once bought in the upgrade menu, kills without taps.
+            Player.Person.Do("tap UpgradeButton");
+            Player.Person.Do("tap UpgradeButton 2");
+            Player.Person.Do("tap CloseButton");
+            Assert.Equal(1, ShipManager.Instance.GetLevel(ShipPropertyType.MachineGun));
+            ulong kills = TransactionDBManager.Instance.Statistics.kills.enemies;
+            FrameLoop.RunUntil(() => TransactionDBManager.Instance.Statistics.kills.enemies > kills, 1500);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ABossLostAndGivenUpComesBackOnTheFightButtonAndAWinPaysItsRewardWithTheBombAbility()
+        {
+            startInLevel();
+            touchUntil(() => state == LevelContext.ContextState.BossFight);
+            Assert.Equal(5, sector);
+
+            // Without taps the boss wins: the death prompt; giving up ends the fight.
+            FrameLoop.RunUntil(() => showing<DeathWarningScreen>(ScreenController.MenuInstance), 3000);
+            Assert.True(showing<PlayerDiedScreen>(ScreenController.UiFxInstance));
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap GiveUpButton");
+            FrameLoop.RunUntil(() => state == LevelContext.ContextState.LevelEnemies);
+            Assert.True(LevelContext.Instance.LastBossFailed);
+            Assert.Equal(5, sector);
+
+            // The fight button brings the boss back; taps beat it.
+            FrameLoop.RunUntil(() => LevelContext.Instance.ProgressUI.FightBossButton.gameObject.activeSelf);
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap FightBossButton");
+            touchUntil(() => state == LevelContext.ContextState.BossWon || state == LevelContext.ContextState.JumpSector);
+            FrameLoop.RunUntil(() => showing<PremiumRewardScreen>(ScreenController.UiFxOverlayInstance), 30);
+            Assert.True(TransactionDBManager.Instance.Inventory.Currencies.CollectedDarkMatter > 0);
+            Assert.Equal("ability-bomb-bomb", TransactionDBManager.Instance.ShipData.techs.GetAssignedTech(0));
+            FrameLoop.RunUntil(() => sector == 6 && state == LevelContext.ContextState.LevelEnemies, 3000);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheBombInItsSlotHitsEveryEnemyCountsTheUseAndCoolsDown()
+        {
+            startInLevel();
+            touchUntil(() => sector == 6 && state == LevelContext.ContextState.LevelEnemies && EnemyManager.Instance.GetAll().Count > 0, 6000);
+            FrameLoop.RunUntil(() => EnemyManager.Instance.GetAll().Count == 3 && !TimeManager.CutsceneActive);
+            ulong kills = TransactionDBManager.Instance.Statistics.kills.enemies;
+
+            // Nothing in src presses UseAbility (no in-combat ability button is in src): the test presses it as that
+            // button would.
+            Assert.True(AbilityManager.Instance.UseAbility(0));
+            Assert.Equal(1UL, TransactionDBManager.Instance.Statistics.techsUsed.GetUsedTechCount("ability-bomb-bomb"));
+            Assert.False(AbilityManager.Instance.UseAbility(0));
+            FrameLoop.RunUntil(() => TransactionDBManager.Instance.Statistics.kills.enemies >= kills + 3UL, 100);
+
+            // The 30 s cooldown runs on game time, then the bomb can go again.
+            FrameLoop.RunUntil(() => AbilityManager.Instance.IsAssignable(AbilityManager.Instance.GetAbilityInSlot(0)), 1200);
+            Assert.True(AbilityManager.Instance.UseAbility(0));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ATapOnAFlyingChestOpensItsOfferAndTheWatchedAdPaysTheReward()
+        {
+            startInLevel();
+            // A chest flies only while an ad is ready for it.
+            IronSource.Agent.StandInSetAdAvailable(true);
+            try
+            {
+                Chest chest = null;
+                FrameLoop.RunUntil(() => (chest = UnityEngine.Object.FindObjectOfType<Chest>()) != null, 600);
+
+                // A tap on the chest where it shows on the screen.
+                Vector3 onScreen = Camera.main.WorldToScreenPoint(chest.transform.position);
+                Input.AddTouch(new Touch { position = new Vector2(onScreen.x, onScreen.y), phase = TouchPhase.Began });
+                Engine.Frame();
+                Assert.IsType<FlyingChestScreen>(ScreenController.MenuInstance.CurrentScreen);
+
+                // The offer's buttons take taps from the next frame on (TutorialAwareButton.Start), as a person sees it.
+                Player.Person.Do("wait 1");
+                Player.Person.Do("tap WatchButton");
+                Assert.Equal("FlyingChest", IronSource.Agent.StandInShowingPlacement);
+                IronSource.Agent.StandInFinishAd(true);
+                Engine.Frame();
+                Assert.True(TransactionDBManager.Instance.Statistics.chests.OpenedChests == 1);
+                Assert.True(TransactionDBManager.Instance.Statistics.ads.chest == 1);
+                FrameLoop.RunUntil(() => showing<PremiumRewardScreen>(ScreenController.UiFxOverlayInstance), 30);
+                Assert.Empty(Engine.Exceptions);
+            }
+            finally
+            {
+                IronSource.Agent.StandInSetAdAvailable(false);
+            }
+        }
+
+        [Fact]
+        public void TheDimensionJumpFromTheDarkMatterShopResetsTheRunGrantsDarkMatterAndComesBackToTheLevel()
+        {
+            startInLevel();
+            // Sector 22 opens the jump drive: taps, and the credits spent on missiles, machine gun and hull.
+            FrameLoop.RunUntil(() =>
+            {
+                Player.Person.Do("touch 100");
+                Player.Person.Do("tap UpgradeButton");
+                foreach (int entry in new[] { 1, 1, 2, 4, 4 })
+                {
+                    Player.Person.Do("tap UpgradeButton " + entry);
+                }
+                Player.Person.Do("tap CloseButton");
+                return TransactionDBManager.Instance.Statistics.progress.HighestSector >= 22;
+            }, 200);
+            double collected = TransactionDBManager.Instance.Inventory.Currencies.CollectedDarkMatter;
+            int dimension = TransactionDBManager.Instance.Statistics.progress.Dimension;
+            Assert.True(collected > 0);
+
+            Player.Person.Do("tap ShopButton");
+            Player.Person.Do("tap JumpButton");
+            Assert.IsType<ConfirmDimensionJumpUI>(ScreenController.MenuInstance.CurrentScreen);
+            Player.Person.Do("tap JumpButton");
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.DimensionJump && SceneManager.GetActiveScene().name == "jumpeffect");
+            Assert.Equal(dimension + 1, TransactionDBManager.Instance.Statistics.progress.Dimension);
+            Assert.Equal(1, sector);
+            Assert.Equal(0, TransactionDBManager.Instance.Inventory.Currencies.Credits);
+            Assert.Equal(1, ShipManager.Instance.GetLevel(ShipPropertyType.Missile));
+            Assert.Equal(collected, TransactionDBManager.Instance.Inventory.Currencies.DarkMatter);
+
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && LevelContext.Instance != null && showing<PremiumRewardScreen>(ScreenController.UiFxOverlayInstance), 600);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+}
