@@ -53,7 +53,9 @@ namespace Game.Tests
         [Fact]
         public void AFirstStartGivesTheStartingShipAndProgressAndRecordsTheSession()
         {
+            Application.StandInAdvertisingId = "test-ad-id";
             PlayerBoot.FreshToLevel();
+            Application.StandInAdvertisingId = null;
 
             Statistics.Progress progress = TransactionDBManager.Instance.Statistics.progress;
             Assert.Equal(1, progress.CurrentSector);
@@ -64,6 +66,7 @@ namespace Game.Tests
             Assert.Equal(1, ship.upgrades.GetLevel(ShipPropertyType.Abilities));
             Assert.Equal(3, TransactionDBManager.Instance.Inventory.Consumables.GetItemCount(WalletManager.ConsumableItemType.RepairKit));
             Assert.Contains("SessionTransaction", PlayerBoot.Log());
+            Assert.Contains("TrackAdIdTransaction", PlayerBoot.Log());
             Assert.Empty(Engine.Exceptions);
         }
 

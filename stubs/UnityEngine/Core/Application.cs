@@ -86,10 +86,14 @@ namespace UnityEngine
             Engine.QuitRequested = true;
         }
 
-        // The stand-in device has no advertising id: the callback says so on the next frame.
+        // The advertising id a test gives the device; by default it has none.
+        public static string StandInAdvertisingId;
+
+        // The callback answers on the next frame: with no id the device says so and tracking is off.
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod)
         {
-            Engine.Schedule(() => delegateMethod("", false, "no advertising id on this device"));
+            string id = StandInAdvertisingId;
+            Engine.Schedule(() => delegateMethod(id ?? "", id != null, id == null ? "no advertising id on this device" : ""));
             return true;
         }
     }
