@@ -145,11 +145,6 @@ namespace Player
             hud.DDriveWarning = Build.Screen<GenericWarningOverlay>("DDriveWarning");
             hud.BoosterWarning = Build.Screen<GenericWarningOverlay>("BoosterWarning");
             Build.Wire(hud);
-            foreach (TopHudButton button in hud.GetComponentsInChildren<TopHudButton>(true))
-            {
-                // The button of each top bar entry goes by the entry's name (ShopButton, BoosterShopButton ...).
-                button.Button.name = button.name;
-            }
             foreach (WalletManager.Currency currency in Enum.GetValues(typeof(WalletManager.Currency)))
             {
                 // The balances in the top bar: the label (CreditsLabel) of each currency.
