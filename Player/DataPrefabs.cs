@@ -26,6 +26,7 @@ namespace Player
             Spinner = Build.UiPrefab<RectTransform>("ShopLoadingSpinner").GetComponent<Prefetchable>();
 
             items();
+            shipParts();
             techtree();
             shop();
             boosts();
@@ -49,9 +50,11 @@ namespace Player
             darkMatterShop();
             mineralShop();
             research();
+            abilities();
             eventScreens();
             inventory();
             wheel();
+            OptionsPrefabs.Register();
         }
 
         private static void items()
@@ -63,6 +66,20 @@ namespace Player
                 item.SmallImage = Blank;
                 item.GreyImage = Blank;
                 item.HudParticle = particle;
+            }
+        }
+
+        // The ship parts (their prefab a mesh, as the hangar and menu ships colour it) and the colours, each with its material.
+        private static void shipParts()
+        {
+            Resources.Register("Materials/ShipPart_Blue", new Material(Shader.Find("Standard")) { name = "ShipPart_Blue" });
+            foreach (ShipPartConfig part in Resources.LoadAll<ShipPartConfig>("Config/ShipParts"))
+            {
+                Build.Add<MeshRenderer>(part.Prefab.gameObject);
+            }
+            foreach (ShipColorStyleConfig color in Resources.LoadAll<ShipColorStyleConfig>("Config/ShipColors"))
+            {
+                color.Image = Blank;
             }
         }
 
@@ -242,8 +259,8 @@ namespace Player
         private static void research()
         {
             ResearchScreen screen = Build.Screen<ResearchScreen>();
-            screen.UpgradeScreen = Build.Screen<TechtreeUpgradeScreen>();
-            screen.ResourceConverterScreen = Build.Screen<ResourceConverterScreen>();
+            screen.UpgradeScreen = upgradeScreen();
+            screen.ResourceConverterScreen = converter();
             Prefetchable researching = Build.UiPrefab<TechtreeResearchTimerUI>("TechtreeResearchingUI").GetComponent<Prefetchable>();
             Prefetchable completed = Build.UiPrefab<RectTransform>("TechtreeCompletedUI").GetComponent<Prefetchable>();
             screen.DefenseTree.Category = TechtreeEntryConfig.ResearchCategory.DefenseResearch;
@@ -269,6 +286,100 @@ namespace Player
                 tree.Tiers.Add(first);
                 tree.Tiers.Add(second);
             }
+        }
+
+        // The ability menu: the three slots, a list entry for each ability and the overlay that puts the chosen one in a slot.
+        private static void abilities()
+        {
+            AbilityMenuScreen menu = Build.Screen<AbilityMenuScreen>();
+            AbilityInfoUI entry = Build.UiPrefab<AbilityInfoUI>("AbilityEntry");
+            entry.Button.name = "Ability";
+            template(entry.SectorText, "Unlocks after sector ##1##");
+            template(entry.CoolDown, "##1##s");
+            menu.AbilityEntry = entry.GetComponent<Prefetchable>();
+            for (int i = 0; i < menu.Selection.Length; i++)
+            {
+                menu.Selection[i] = ui<AbilitySelectionUI>("Selection" + (i + 1), menu);
+                menu.Selection[i].Button.name = "Selection" + (i + 1);
+                menu.Selection[i].EmptyImage = Blank;
+            }
+            SelectSlotScreen slots = Build.Screen<SelectSlotScreen>();
+            template(slots.CoolDown, "##1##s");
+            int n = 1;
+            foreach (SelectSlotUI slot in new[] { slots.Slot1, slots.Slot2, slots.Slot3 })
+            {
+                slot.Button.name = "Slot" + n++;
+                slot.EmptyImage = Blank;
+            }
+            menu.SelectSlotScreen = slots;
+        }
+
+        // The research of one entry: its level and values, the minerals it costs against those held (one row for each
+        // cost, one for the parent research) and the timer of a running research.
+        private static TechtreeUpgradeScreen upgradeScreen()
+        {
+            TechtreeUpgradeScreen screen = Build.Screen<TechtreeUpgradeScreen>();
+            screen.DefaultButtonSprite = Blank;
+            screen.ConfirmButtonSprite = Blank;
+            screen.ConfirmScale = new Vector2(1.1f, 1.1f);
+            template(screen.infoUI.LevelLabel, "Level ##1## of ##2##");
+            template(screen.infoUI.CurrentVal, "##1##");
+            template(screen.infoUI.NextInc, "next ##1##");
+            template(screen.costUI.TimerLabel, "##1##");
+            template(screen.progressUI.TimerLabel, "##1## left");
+            template(screen.ParentResearchDescription, "Needs ##1## at level ##2##");
+            for (int i = 0; i < 3; i++)
+            {
+                screen.costUI.Resources.Add(resource("Cost" + (i + 1), screen.costUI, TechtreeUpgradeScreenResourceUI.ResourceType.Item, i));
+            }
+            screen.costUI.Techtree.Add(resource("Parent", screen.costUI, TechtreeUpgradeScreenResourceUI.ResourceType.Techtree, 0));
+            return screen;
+        }
+
+        private static TechtreeUpgradeScreenResourceUI resource(string name, Component parent, TechtreeUpgradeScreenResourceUI.ResourceType type, int idx)
+        {
+            TechtreeUpgradeScreenResourceUI resource = ui<TechtreeUpgradeScreenResourceUI>(name, parent);
+            resource.Type = type;
+            resource.Idx = idx;
+            resource.Button.name = name;
+            resource.TextColor = Color.white;
+            resource.ErrorColor = new Color(1, 0, 0, 1);
+            template(resource.Text, "##1##/##2##");
+            return resource;
+        }
+
+        // The mineral converter: each mineral with its count, 15 of one grade make one of the next.
+        private static ResourceConverterScreen converter()
+        {
+            ResourceConverterScreen screen = Build.Screen<ResourceConverterScreen>();
+            mineral(screen.RadogenDust, "RadogenDust", WalletManager.ConsumableItemType.Radogen_Dust);
+            mineral(screen.RadogenShard, "RadogenShard", WalletManager.ConsumableItemType.Radogen_Shard);
+            mineral(screen.RadogenCore, "RadogenCore", WalletManager.ConsumableItemType.Radogen_Core);
+            mineral(screen.GradonDust, "GradonDust", WalletManager.ConsumableItemType.Gradon_Dust);
+            mineral(screen.GradonShard, "GradonShard", WalletManager.ConsumableItemType.Gradon_Shard);
+            mineral(screen.GradonCore, "GradonCore", WalletManager.ConsumableItemType.Gradon_Core);
+            mineral(screen.BeriumDust, "BeriumDust", WalletManager.ConsumableItemType.Berium_Dust);
+            mineral(screen.BeriumShard, "BeriumShard", WalletManager.ConsumableItemType.Berium_Shard);
+            mineral(screen.BeriumCore, "BeriumCore", WalletManager.ConsumableItemType.Berium_Core);
+            ResourceConverterConfirmOverlay confirm = Build.Screen<ResourceConverterConfirmOverlay>();
+            template(confirm.SourceCount, "##1##");
+            template(confirm.DestinationCount, "##1##");
+            screen.ConfirmOverlay = confirm;
+            return screen;
+        }
+
+        private static void mineral(ResourceConverterMineralUI mineral, string name, WalletManager.ConsumableItemType type)
+        {
+            mineral.Type = type;
+            mineral.MineralButton.name = name;
+            template(mineral.NameLabel, "##1##");
+            template(mineral.CountLabel, name + ": ##1##");
+        }
+
+        // The text a label shows, its values in place of ##1##, ##2##.
+        private static void template(LocalizableText label, string text)
+        {
+            label.LocalizedText.Texts = new[] { text };
         }
 
         // What the events (Config/Events) name by path: their banners, notification, chest box and screens.

@@ -20,7 +20,9 @@ namespace Player
         {
             loadingSpinner = Build.Prefab<Prefetchable>("LoadingSpinner", "LoadingSpinner");
             shipPartEntry = partEntry();
-            shipColorEntry = labels(Build.UiPrefab<ShipColorEntryUI>("ShipColorEntry")).GetComponent<Prefetchable>();
+            ShipColorEntryUI colorEntry = labels(Build.UiPrefab<ShipColorEntryUI>("ShipColorEntry"));
+            colorEntry.Button.name = "ShipColor";
+            shipColorEntry = colorEntry.GetComponent<Prefetchable>();
             // The time warp shows the idle reward screen too: IdleRewardScreen reads "USE_TIMEWARP" itself.
             SceneManager.Register("idleReward", Build.Scene(buildIdleReward));
             SceneManager.Register("timeWarp", Build.Scene(buildIdleReward));
@@ -144,6 +146,7 @@ namespace Player
             {
                 entry.Modifiers[i] = Build.Wire(Build.Ui<ShipPartEntryModifierUI>("Modifier" + i, entry), 1);
             }
+            entry.Button.name = "ShipPart";
             return labels(entry).GetComponent<Prefetchable>();
         }
 

@@ -2,7 +2,9 @@
 // (else anywhere active, as the HUD; the Nth of several), `back` presses the back key, `touch N` taps the play field N
 // times (one tap a frame), `wait N` lets N frames pass, `show` prints the balances on the HUD and what the active
 // screens show, `pause` sends the app to the background, `resume N` brings it back after N seconds away (real seconds:
-// the game reads the wall clock), `log` prints the transaction log (the entries the server has not acknowledged yet).
+// the game reads the wall clock), `log` prints the transaction log (the entries the server has not acknowledged yet),
+// `type <text>` types the text on the open on-screen keyboard and closes it (done), `slide <objectName> <value>`
+// drags a slider to the value; `tap` on a toggle switches it.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -57,6 +59,15 @@ namespace Player
                     Engine.SetPaused(false);
                     Engine.Frame();
                     break;
+                case "type":
+                    Console.WriteLine("> type " + (words.Length > 1 ? words[1] : ""));
+                    TouchScreenKeyboard.Type(words.Length > 1 ? words[1] : "");
+                    Engine.Frame();
+                    break;
+                case "slide":
+                    slide(words.Length > 1 ? words[1] : "");
+                    Engine.Frame();
+                    break;
                 case "log":
                     foreach (TransactionV1 t in TransactionManager.Instance.ReadTransactions(0))
                     {
@@ -64,7 +75,7 @@ namespace Player
                     }
                     break;
                 default:
-                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show, pause, resume N, log)");
+                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show, pause, resume N, log, type <text>, slide <objectName> <value>)");
                     break;
             }
         }
@@ -114,6 +125,12 @@ namespace Player
                 // A HUD button is often a "Button" child of the object that the HUD's field names.
                 found.AddRange(Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.transform.parent != null && b.transform.parent.name == name));
             }
+            if (found.Count == 0 && toggle(name) != null)
+            {
+                Console.WriteLine("> tap " + name);
+                toggle(name).isOn = !toggle(name).isOn;
+                return;
+            }
             if (found.Count == 0)
             {
                 Console.WriteLine("> no button " + name);
@@ -130,6 +147,36 @@ namespace Player
                 Engine.Exceptions.Add(e);
                 Debug.LogException(e);
             }
+        }
+
+        // The active toggle of that name in the screens on show.
+        private static Toggle toggle(string name)
+        {
+            foreach (GameObject screen in activeScreens())
+            {
+                Toggle toggle = Array.Find(screen.GetComponentsInChildren<Toggle>(), t => t.gameObject.name == name);
+                if (toggle != null)
+                {
+                    return toggle;
+                }
+            }
+            return null;
+        }
+
+        private static void slide(string nameAndValue)
+        {
+            string[] words = nameAndValue.Split(' ');
+            foreach (GameObject screen in activeScreens())
+            {
+                Slider slider = Array.Find(screen.GetComponentsInChildren<Slider>(), s => s.gameObject.name == words[0]);
+                if (slider != null && words.Length > 1)
+                {
+                    Console.WriteLine("> slide " + nameAndValue);
+                    slider.value = float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
+                    return;
+                }
+            }
+            Console.WriteLine("> no slider " + nameAndValue);
         }
 
         // Where the game stands: the lifecycle state, the sector, the kills, the credits and the game's time factor.
@@ -166,6 +213,14 @@ namespace Player
                 foreach (Button button in screen.GetComponentsInChildren<Button>())
                 {
                     Console.WriteLine(">   button " + button.gameObject.name);
+                }
+                foreach (Toggle toggle in screen.GetComponentsInChildren<Toggle>())
+                {
+                    Console.WriteLine(">   toggle " + toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
+                }
+                foreach (Slider slider in screen.GetComponentsInChildren<Slider>())
+                {
+                    Console.WriteLine(">   slider " + slider.gameObject.name + ": " + slider.value);
                 }
             }
         }

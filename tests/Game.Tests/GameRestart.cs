@@ -19,6 +19,12 @@ namespace Game.Tests
             return dir;
         }
 
+        // A static list or map of the game's objects (registries filled in Awake) empties when the app ends.
+        private static bool holdsSceneObjects(Type type)
+        {
+            return type.IsGenericType && Array.Exists(type.GetGenericArguments(), a => typeof(UnityEngine.Object).IsAssignableFrom(a));
+        }
+
         public static void Restart()
         {
             Engine.Reset();
@@ -33,6 +39,14 @@ namespace Game.Tests
                     if (f.FieldType == t && !f.IsInitOnly && !f.IsLiteral)
                     {
                         f.SetValue(null, null);
+                    }
+                    else if (!f.IsLiteral && holdsSceneObjects(f.FieldType) && f.GetValue(null) is System.Collections.IList list)
+                    {
+                        list.Clear();
+                    }
+                    else if (!f.IsLiteral && holdsSceneObjects(f.FieldType) && f.GetValue(null) is System.Collections.IDictionary map)
+                    {
+                        map.Clear();
                     }
                 }
             }

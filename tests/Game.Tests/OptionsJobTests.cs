@@ -1,0 +1,126 @@
+using System;
+using System.Reflection;
+using aldetor;
+using aldetor.transaction;
+using aldetor.ui;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The options jobs (issue 17) as a person plays them on the Player: settings, language, player name, links.
+    public class OptionsJobTests
+    {
+        // A fresh start to the level. CanvasContext keeps its canvases in a static table that Engine.Reset (which
+        // destroys without OnDestroy) leaves stale; a restarted app starts with it empty.
+        private static void freshToLevel()
+        {
+            ((System.Collections.IDictionary)typeof(CanvasContext).GetField("context", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            PlayerBoot.FreshToLevel();
+        }
+
+        // The game menu (the HUD's settings button), then its settings button: the options screen.
+        private static void openOptions()
+        {
+            freshToLevel();
+            Player.Person.Do("wait 100");
+            Player.Person.Do("tap SettingsButton");
+            Player.Person.Do("wait 10");
+            Player.Person.Do("tap SettingsButton");
+            Player.Person.Do("wait 10");
+            Assert.IsType<OptionsScreen>(ScreenController.MenuInstance.CurrentOverlay);
+        }
+
+        // LanguageManager reads the language file once per process; a restart of the app reads it again.
+        private static void forgetLanguage()
+        {
+            typeof(LanguageManager).GetField("languageDetected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        }
+
+        private static string optionsTitle()
+        {
+            return Array.Find(UnityEngine.Object.FindObjectOfType<OptionsScreen>().GetComponentsInChildren<LocalizableText>(), t => t.name == "Title").text;
+        }
+
+        [Fact]
+        public void ClosingTheOptionsSyncsSlidersAndTogglesWhichTheAudioManagerGetsAndARestartKeeps()
+        {
+            openOptions();
+            Player.Person.Do("tap CapFPS");
+            Player.Person.Do("slide MusicSlider 0.25");
+            Player.Person.Do("slide SfxSlider 0.5");
+            Assert.Equal(0.25f, AudioManager.Instance.MusicVolume);
+            Player.Person.Do("tap ClickCatcher");
+            Assert.Equal("SetSettingsTransaction", PlayerBoot.Log().FindLast(t => true));
+
+            GameRestart.Restart();
+            PlayerBoot.Start();
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level);
+            Assert.Equal(0.25f, AudioManager.Instance.MusicVolume);
+            Assert.Equal(0.5f, AudioManager.Instance.SFXVolume);
+            Assert.True(SettingsManager.CapFps);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheLanguagePickerSwitchesTheTextsToTheLocaDataOfThatLanguageAndARestartKeepsIt()
+        {
+            forgetLanguage();
+            openOptions();
+            Assert.Equal("Options", optionsTitle());
+            Player.Person.Do("tap LanguageButton");
+            Player.Person.Do("wait 10");
+            Player.Person.Do("tap German");
+            Player.Person.Do("tap ClickCatcher");
+            Assert.Equal("Optionen", optionsTitle());
+
+            GameRestart.Restart();
+            forgetLanguage();
+            PlayerBoot.Start();
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level);
+            Assert.Equal(SupportedLanguages.DE, LanguageManager.Language);
+            LanguageManager.SetLanguage(SupportedLanguages.EN);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheEditButtonTakesTheTypedNameCutTo30CharactersAndIgnoresAnEmptyOne()
+        {
+            freshToLevel();
+            Player.Person.Do("wait 100");
+            Player.Person.Do("tap SettingsButton");
+            Player.Person.Do("wait 10");
+            Player.Person.Do("tap EditNameButton");
+            Player.Person.Do("type Captain Nemo of the Nautilus and the Deep Sea");
+            Assert.Equal("Captain Nemo of the Nautilus a", GameContext.Instance.PlayerName);
+            Assert.Equal("SetPlayerNameTransaction", PlayerBoot.Log().FindLast(t => true));
+
+            int count = PlayerBoot.Log().Count;
+            Player.Person.Do("tap EditNameButton");
+            Player.Person.Do("type");
+            Assert.Equal(count, PlayerBoot.Log().Count);
+            Assert.Equal("Captain Nemo of the Nautilus a", GameContext.Instance.PlayerName);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheLinkButtonsOpenTheirURLs()
+        {
+            openOptions();
+            Application.OpenedURLs.Clear();
+            Player.Person.Do("tap PrivacyPolicyButton");
+            Player.Person.Do("tap TOSButton");
+            Player.Person.Do("tap HelpCenterButton");
+            Player.Person.Do("tap TeamButton");
+            Player.Person.Do("wait 10");
+            Assert.IsType<TeamScreen>(ScreenController.MenuInstance.CurrentOverlay);
+            Player.Person.Do("tap ClickCatcher");
+            Player.Person.Do("tap ClickCatcher");
+            Player.Person.Do("tap FAQButton");
+            Player.Person.Do("tap SupportButton");
+            Assert.Equal(new[] { "https://www.iubenda.com/privacy-policy/8037777", "https://www.studio.example/terms-of-service", "https://help.studio.example/hc",
+                "https://help.studio.example/hc/categories/360000108593", "mailto:support@studio.example?subject=Idle%20Space%20Feedback" }, Application.OpenedURLs);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+}
