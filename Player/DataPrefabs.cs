@@ -7,6 +7,7 @@ using aldetor;
 using aldetor.config;
 using aldetor.data;
 using aldetor.ui;
+using MyNamespace;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -54,6 +55,13 @@ namespace Player
             eventScreens();
             inventory();
             wheel();
+            friends();
+            gameMenuFriends();
+            notificationIconPrefabs();
+            FreeCrystalScreen freeCrystals = Build.Screen<FreeCrystalScreen>();
+            freeCrystals.AdUi.LoadingSpinner = Spinner;
+            freeCrystals.AdUi.Button.name = "WatchFreeCrystals";
+            template(freeCrystals.Amount, "##1##");
             OptionsPrefabs.Register();
         }
 
@@ -448,7 +456,8 @@ namespace Player
 
             InventoryTimeWarpUI timeWarp = ui<InventoryTimeWarpUI>("TimeWarp", screen);
             timeWarp.UseButton.name = "UseTimeWarp";
-            timeWarp.ConfirmScreen = Build.Screen<InventoryConfirmTimeWarpOverlay>();
+            timeWarp.ConfirmScreen = timeWarpOverlay(shopWarning);
+            counts(timeWarp, WalletManager.ConsumableItemType.TimeWarp_4h, WalletManager.ConsumableItemType.TimeWarp_12h, WalletManager.ConsumableItemType.TimeWarp_24h);
             timeWarp.ShopWarning = shopWarning;
             timeWarp.EnabledButtonSprite = Blank;
             timeWarp.DisabledButtonSprite = Blank;
@@ -463,6 +472,8 @@ namespace Player
             hyperDrive.ButtonEnabledSprite = Blank;
             hyperDrive.ButtonDisabledSprite = Blank;
             hyperDrive.NotStackableWarning = notStackable;
+            template(hyperDrive.TimeLeft, "##1##");
+            counts(hyperDrive, WalletManager.ConsumableItemType.HyperDrive_30sec, WalletManager.ConsumableItemType.HyperDrive_120sec, WalletManager.ConsumableItemType.HyperDrive_4min);
             hyperDrive.ShopWarning = shopWarning;
             screen.SubUIList.Add(hyperDrive);
 
@@ -472,8 +483,30 @@ namespace Player
             bountyRush.ButtonEnabledSprite = Blank;
             bountyRush.ButtonDisabledSprite = Blank;
             bountyRush.NotStackableWarning = notStackable;
+            template(bountyRush.TimeLeft, "##1##");
+            counts(bountyRush, WalletManager.ConsumableItemType.BountyRush_x5);
             bountyRush.ShopWarning = shopWarning;
             screen.SubUIList.Add(bountyRush);
+        }
+
+        // The icons of the running boosts on the HUD (ActiveItemsUI), each with its time left; the bounty rush with the rushes left.
+        public static void ActiveItems(ActiveItemsUI items)
+        {
+            items.InventoryScreen = Build.Screen<InventoryScreen>();
+            items.Credits_x2_Icon = boostIcon("Credits_x2_Icon", BoostManager.TemporaryBoostType.Credits_x2);
+            items.MGDamage_x2_Icon = boostIcon("MGDamage_x2_Icon", BoostManager.TemporaryBoostType.MGDamage_x2);
+            items.HyperDrive_Icon = boostIcon("HyperDrive_Icon", BoostManager.TemporaryBoostType.HyperDrive);
+            BountyRushIconUI bountyRush = Build.UiPrefab<BountyRushIconUI>("BountyRush_Icon");
+            template(bountyRush.Counter, "##1##");
+            items.BountyRush_Icon = bountyRush.GetComponent<Prefetchable>();
+        }
+
+        private static Prefetchable boostIcon(string name, BoostManager.TemporaryBoostType type)
+        {
+            TemporaryBoostIconUI icon = Build.UiPrefab<TemporaryBoostIconUI>(name);
+            icon.BoostType = type;
+            template(icon.TimeLeft, "##1##");
+            return icon.GetComponent<Prefetchable>();
         }
 
         private static void temporaryBoost(InventoryScreen screen, string name, BoostManager.TemporaryBoostType type, IScreen shopWarning, params WalletManager.ConsumableItemType[] items)
@@ -487,7 +520,36 @@ namespace Player
             boost.EnabledButtonSprite = Blank;
             boost.DisabledButtonSprite = Blank;
             boost.LoadingSpinner = Spinner;
+            template(boost.TimeLeft, "##1##");
+            counts(boost, items);
             screen.SubUIList.Add(boost);
+        }
+
+        // The stock of each item, shown on its panel.
+        private static void counts(Component panel, params WalletManager.ConsumableItemType[] items)
+        {
+            foreach (WalletManager.ConsumableItemType item in items)
+            {
+                InventoryItemCountUI count = Build.Ui<InventoryItemCountUI>(item.ToString(), panel);
+                count.Type = item;
+                template(count.GetComponent<LocalizableText>(), "##1##");
+            }
+        }
+
+        // The time warp overlay: what 4 and 12 hours would bring, and a button for each.
+        private static IScreen timeWarpOverlay(IScreen shopWarning)
+        {
+            InventoryConfirmTimeWarpOverlay overlay = Build.Screen<InventoryConfirmTimeWarpOverlay>();
+            overlay.EnabledButtonSprite = Blank;
+            overlay.DisabledButtonSprite = Blank;
+            overlay.ShopWarning = shopWarning;
+            overlay.Button4h.name = "TimeWarp_4h";
+            overlay.Button12h.name = "TimeWarp_12h";
+            template(overlay.Description4h, "##1## sectors, ##2## bosses, ##3## credits");
+            template(overlay.Description12h, "##1## sectors, ##2## bosses, ##3## credits");
+            template(overlay.Amount4h, "##1##");
+            template(overlay.Amount12h, "##1##");
+            return overlay;
         }
 
         // The overlay that asks which of the items to use: one button for each.
@@ -503,6 +565,7 @@ namespace Player
                 entry.Type = item;
                 entry.Button = Build.Add<TutorialAwareButton>(Build.Ui<Image>(item.ToString(), overlay).gameObject);
                 entry.Amount = Build.Ui<LocalizableText>("Amount", entry.Button);
+                template(entry.Amount, "##1##");
                 overlay.Buttons.Add(entry);
             }
             return overlay;
@@ -516,6 +579,7 @@ namespace Player
             screen.CostItemType = WalletManager.ConsumableItemType.Friend_Token;
             screen.CostItemAmount = 1;
             screen.CostItemAmount_v2 = 1;
+            template(screen.Timer, "##1##");
             WheelUI wheel = screen.Wheel;
             wheelEntry(wheel, 3, GenericRewardType.Currency, WalletManager.Currency.Crystals, WalletManager.ConsumableItemType.None, 10);
             wheelEntry(wheel, 1, GenericRewardType.Currency, WalletManager.Currency.Crystals, WalletManager.ConsumableItemType.None, 50);
@@ -527,6 +591,71 @@ namespace Player
             wheelEntry(wheel, 1, GenericRewardType.Items, WalletManager.Currency.Credits, WalletManager.ConsumableItemType.TimeWarp_4h, 1);
         }
 
+        // The notification icons of the HUD panel: prefabs, one for each kind, whose button goes by the kind's name
+        // (DailyRaffleNotification, FreeCrystalNotification, RaffleWheel ...).
+        public static void NotificationIcons(NotificationsPanelUI panel)
+        {
+            foreach (KeyValuePair<string, NotificationIconUI> icon in icons)
+            {
+                FieldInfo f = typeof(NotificationsPanelUI).GetField(icon.Key);
+                Object.DestroyImmediate(((NotificationIconUI)f.GetValue(panel)).gameObject);
+                f.SetValue(panel, icon.Value);
+            }
+        }
+
+        private static Dictionary<string, NotificationIconUI> icons;
+
+        private static void notificationIconPrefabs()
+        {
+            icons = new Dictionary<string, NotificationIconUI>();
+            foreach (KeyValuePair<string, NotificationsPanelUI.NotificationType> icon in notificationIcons)
+            {
+                NotificationIconUI prefab = Build.UiPrefab<NotificationIconUI>(icon.Key);
+                prefab.Type = icon.Value;
+                prefab.Button.name = icon.Value.ToString();
+                icons[icon.Key] = prefab;
+            }
+        }
+
+        private static readonly Dictionary<string, NotificationsPanelUI.NotificationType> notificationIcons = new Dictionary<string, NotificationsPanelUI.NotificationType>
+        {
+            { "SyncIcon", NotificationsPanelUI.NotificationType.SyncNotification }, { "AdminMsgIcon", NotificationsPanelUI.NotificationType.AdminMessageNotification },
+            { "FacebookIcon", NotificationsPanelUI.NotificationType.FacebookNotification }, { "InfoIcon", NotificationsPanelUI.NotificationType.InfoNotification },
+            { "DailyRaffleIcon", NotificationsPanelUI.NotificationType.DailyRaffleNotification }, { "RaffleWheelIcon", NotificationsPanelUI.NotificationType.RaffleWheel },
+            { "TutorialIcon", NotificationsPanelUI.NotificationType.TutorialNotification }, { "FreeCrystalIcon", NotificationsPanelUI.NotificationType.FreeCrystalNotification },
+            { "FreeCrystalIcon2", NotificationsPanelUI.NotificationType.FreeCrystalNotification }, { "Mailbox", NotificationsPanelUI.NotificationType.Mailbox },
+            { "NewVersionIcon", NotificationsPanelUI.NotificationType.NewVersionDetected },
+        };
+
+        // The friends panel of the game menu (GameMenuScreen): the wheel, the daily raffle and the achievements.
+        private static void gameMenuFriends()
+        {
+            GameMenuScreen menu = Build.Screen<GameMenuScreen>();
+            GameMenuFriends friends = menu.GetComponentInChildren<GameMenuFriends>(true) ?? ui<GameMenuFriends>("GameMenuFriends", menu);
+            friends.WheelOfFortuneScreen = Build.Screen<WheelOfFortuneScreen>();
+            friends.DailyRaffleScreen = Build.Screen<DailyRaffleScreen>();
+            Build.Screen<DailyRaffleScreen>().Raffle = Resources.Load<DailyRaffleConfig>("Config/DailyRaffle/DailyRaffle");
+            friends.AchievementsScreen = Build.Screen<AchievementScreen>();
+            Build.Screen<AchievementScreen>().AchievementEntry = achievementEntry().GetComponent<Prefetchable>();
+        }
+
+        // A row of the achievement list, with a rank icon for each rank.
+        private static AchievementEntryUI achievementEntry()
+        {
+            AchievementEntryUI entry = Build.UiPrefab<AchievementEntryUI>("AchievementEntry");
+            template(entry.ProgressText, "##1## / ##2##");
+            entry.HudParticle = Build.UiPrefab<HudParticle>("HudParticle").GetComponent<Prefetchable>();
+            Prefetchable icon = Build.UiPrefab<AchievementIconUI>("AchievementIcon").GetComponent<Prefetchable>();
+            foreach (FieldInfo f in typeof(AchievementEntryUI).GetFields())
+            {
+                if (f.FieldType == typeof(Prefetchable) && f.GetValue(entry) == null)
+                {
+                    f.SetValue(entry, icon);
+                }
+            }
+            return entry;
+        }
+
         private static void wheelEntry(WheelUI wheel, float chance, GenericRewardType type, WalletManager.Currency currency, WalletManager.ConsumableItemType item, double amount)
         {
             WheelOfFortuneEntry entry = new WheelOfFortuneEntry();
@@ -534,6 +663,56 @@ namespace Player
             entry.AnimationClip = new AnimationClip { name = "WheelSpin" + (wheel.Entries.Entries.Count + 1), length = 3 };
             entry.Reward = new GenericRewardEntry { Type = type, Currency = currency, ItemType = item, Amount = amount };
             wheel.Entries.Entries.Add(entry);
+        }
+
+        // The game menu's friends panel; the friend list with its pages (friends, invite by search, requests) and the
+        // mailbox, each with its rows and warnings.
+        private static void friends()
+        {
+            Prefetchable particle = Resources.LoadAll<ItemConfig>("Config/Items")[0].HudParticle;
+            GameMenuFriends menu = ui<GameMenuFriends>("GameMenuFriends", Build.Screen<GameMenuScreen>());
+            menu.FriendsScreen = Build.Screen<FriendListScreen>();
+            menu.MailboxScreen = Build.Screen<MailboxScreen>();
+
+            FriendEntryUI entry = Build.UiPrefab<FriendEntryUI>("FriendEntry");
+            entry.DefaultImage = Blank;
+            Prefetchable friendEntry = entry.GetComponent<Prefetchable>();
+            FriendListScreen screen = Build.Screen<FriendListScreen>();
+            FriendsListListUI list = ui<FriendsListListUI>("ListUI", screen);
+            list.FriendPrefab = friendEntry;
+            list.HudParticle = particle;
+            list.MaxDeletes = Build.Screen<GenericWarningOverlay>("MaxDeletesOverlay");
+            list.MaxGift = Build.Screen<GenericWarningOverlay>("MaxGiftOverlay");
+            list.WarnRemove = Build.Screen<YesNoWarningOverlay>("WarnRemoveOverlay");
+            list.WarnAbort = Build.Screen<YesNoWarningOverlay>("WarnAbortOverlay");
+            screen.ListUI = replace(screen.ListUI, list);
+            FriendsListInviteUI invite = ui<FriendsListInviteUI>("InviteUI", screen);
+            invite.DeeplinkOverlay = Build.Screen<DeeplinkShareInviteOverlay>();
+            invite.PleaseWaitPrefab = Build.UiPrefab<RectTransform>("PleaseWaitEntry").GetComponent<Prefetchable>();
+            invite.SuggestedPrefab = friendEntry;
+            invite.NoUsersFoundPrefab = Build.UiPrefab<RectTransform>("NoUsersFoundEntry").GetComponent<Prefetchable>();
+            invite.AlreadyInvited = Build.Screen<GenericWarningOverlay>("AlreadyInvitedOverlay");
+            invite.SelfInvite = Build.Screen<GenericWarningOverlay>("SelfInviteOverlay");
+            invite.AlreadyFriend = Build.Screen<GenericWarningOverlay>("AlreadyFriendOverlay");
+            invite.IncomingInvite = Build.Screen<GenericWarningOverlay>("IncomingInviteOverlay");
+            invite.MaxInvites = Build.Screen<GenericWarningOverlay>("MaxInvitesOverlay");
+            invite.MaxFriends = Build.Screen<GenericWarningOverlay>("MaxFriendsOverlay");
+            screen.InviteUI = replace(screen.InviteUI, invite);
+            FriendsListRequestUI requests = ui<FriendsListRequestUI>("RequestUI", screen);
+            requests.NoPendingPrefab = Build.UiPrefab<RectTransform>("NoPendingEntry").GetComponent<Prefetchable>();
+            requests.FriendPrefab = friendEntry;
+            screen.RequestUI = replace(screen.RequestUI, requests);
+
+            MailboxScreen mailbox = Build.Screen<MailboxScreen>();
+            mailbox.EmptyPlaceholder = Build.UiPrefab<RectTransform>("MailboxEmptyEntry").GetComponent<Prefetchable>();
+            FriendTokenGiftEntryUI gift = Build.UiPrefab<FriendTokenGiftEntryUI>("FriendTokenGiftEntry");
+            gift.DefaultImage = Blank;
+            gift.HudParticle = particle;
+            mailbox.FriendTokenGift = gift.GetComponent<Prefetchable>();
+            FriendRequestEntryUI request = Build.UiPrefab<FriendRequestEntryUI>("FriendRequestEntry");
+            request.DefaultImage = Blank;
+            request.MaxFriends = Build.Screen<GenericWarningOverlay>("MaxFriendsOverlay");
+            mailbox.FriendRequest = request.GetComponent<Prefetchable>();
         }
 
         // A chest box shown by its own camera.

@@ -52,6 +52,11 @@ namespace Player
             Hyperspeed hyperspeed = Build.Obj<Hyperspeed>("Hyperspeed");
             hyperspeed.Planes.Add(Build.Obj<MeshRenderer>("Plane", hyperspeed));
             hyperspeed.FadeSpeed = 1;
+            // The speed lines of a hyper drive.
+            Hyperspeed speedlines = Build.Obj<Hyperspeed>("Speedlines");
+            speedlines.Type = Hyperspeed.HyperSpeedType.SpeedLines;
+            speedlines.Planes.Add(Build.Obj<MeshRenderer>("Plane", speedlines));
+            speedlines.FadeSpeed = 1;
 
             mainMenu();
             InGameTransitionManager transitions = Build.Obj<InGameTransitionManager>("InGameTransitionManager");
@@ -63,6 +68,7 @@ namespace Player
             transitions.PremiumPurchase = Build.Screen<PremiumPurchaseScreen>();
 
             NotificationsPanelUI notifications = Build.Wire(Build.Obj<NotificationsPanelUI>("NotificationsPanel"));
+            DataPrefabs.NotificationIcons(notifications);
             LevelNotifications levelNotifications = Build.Obj<LevelNotifications>("LevelNotifications");
             levelNotifications.Notifications = notifications;
             levelNotifications.DevMessageScreen = Build.Screen<DevMessageScreen>();
@@ -145,6 +151,8 @@ namespace Player
             hud.DDriveWarning = Build.Screen<GenericWarningOverlay>("DDriveWarning");
             hud.BoosterWarning = Build.Screen<GenericWarningOverlay>("BoosterWarning");
             Build.Wire(hud);
+            Build.Obj<InventoryButton>("InventoryButton").InventoryScreen = Build.Screen<InventoryScreen>();
+            DataPrefabs.ActiveItems(Build.Obj<ActiveItemsUI>("ActiveItemsUI"));
             foreach (WalletManager.Currency currency in Enum.GetValues(typeof(WalletManager.Currency)))
             {
                 // The balances in the top bar: the label (CreditsLabel) of each currency.

@@ -208,7 +208,14 @@ namespace UnityEngine
             }
             if (type.IsValueType)
             {
-                return value;
+                // A serializable struct is copied field by field, so references inside it point into the copy too.
+                if (!type.IsSerializable || type.Namespace == "UnityEngine" || type.Namespace == "System")
+                {
+                    return value;
+                }
+                object boxed = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                copyFields(value, boxed, map, depth + 1);
+                return boxed;
             }
             if (!type.IsSerializable || type.IsGenericType || type.Namespace == "System" || typeof(Delegate).IsAssignableFrom(type))
             {
