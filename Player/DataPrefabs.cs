@@ -406,7 +406,8 @@ namespace Player
                 notification.Button.name = name + "Notification";
                 Resources.Register("Events/" + name + "Notification", notification.GetComponent<Prefetchable>());
             }
-            Resources.Register("Events/EventBox3D", box3D("EventBox3D"));
+            Prefetchable eventBox = box3D("EventBox3D");
+            Resources.Register("Events/EventBox3D", eventBox);
             Build.ScreenRef<EventNotificationScreen>();
             Build.ScreenRef<RegularEventEPScreen>();
             Build.ScreenRef<RegularEventChestScreen>();
@@ -424,14 +425,20 @@ namespace Player
             map.RefillCrystals = 20;
             map.RefillEnergy = 5;
             map.FriendsScreen = friends;
-            map.ChestInfoOverlay = Build.Screen<BossMapV2ChestInfoOverlay>();
-            map.BossInfoOverlay = Build.Screen<BossMapV2BossInfoOverlay>();
+            BossMapV2ChestInfoOverlay chest = Build.Screen<BossMapV2ChestInfoOverlay>();
+            chest.Box3dObject = eventBox;
+            map.ChestInfoOverlay = chest;
+            BossMapV2BossInfoOverlay boss = Build.Screen<BossMapV2BossInfoOverlay>();
+            boss.Button.name = "FightButton";
+            map.BossInfoOverlay = boss;
             map.ContentHeight = 1000;
             map.ViewportHeight = 400;
             EventMapConfig mapConfig = Resources.Load<EventMapConfig>("Config/Events/Supernova_Map");
             for (int i = 0; i < mapConfig.MapStructure.Count; i++)
             {
-                map.Entries.Add(ui<BossMapV2EntryUI>("MapEntry" + (i + 1), map.ScrollRect));
+                BossMapV2EntryUI entry = ui<BossMapV2EntryUI>("MapEntry" + (i + 1), map.ScrollRect);
+                entry.Button.name = entry.name;
+                map.Entries.Add(entry);
             }
 
             // The boss list event (Dark Moon): a row for each boss.

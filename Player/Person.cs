@@ -136,10 +136,17 @@ namespace Player
                 Console.WriteLine("> no button " + name);
                 return;
             }
+            Button button = found[n > 0 ? n - 1 : found.Count - 1];
+            if (!button.interactable)
+            {
+                // As Unity's event system: a disabled button takes no click.
+                Console.WriteLine("> " + name + " is disabled");
+                return;
+            }
             Console.WriteLine("> tap " + name + (n > 0 ? " " + n : ""));
             try
             {
-                found[n > 0 ? n - 1 : found.Count - 1].onClick.Invoke();
+                button.onClick.Invoke();
             }
             catch (Exception e)
             {

@@ -97,7 +97,11 @@ namespace Player
             for (int i = 0; i < places.Length; i++)
             {
                 StateMachine machine = Build.Obj<StateMachine>("StateMachine", group);
-                machine.CommandList.Commands.Add(new WaitCmd { Duration = i * 0.5f });
+                // The first enemy spawns on activation (a boss fight sets its stored damage then).
+                if (i > 0)
+                {
+                    machine.CommandList.Commands.Add(new WaitCmd { Duration = i * 0.5f });
+                }
                 machine.CommandList.Commands.Add(new SpawnCmd { PrefabReference = new WeakPrefetchableReference("enemy-" + enemy, "Enemies/" + enemy, enemy) });
                 machine.CommandList.Commands.Add(new TweenToCmd { Position = places[i], Duration = 2 });
                 if (type == CommandGroup.CommandGroupType.Boss)

@@ -303,7 +303,7 @@ namespace aldetor.ui
 				{
 					SetEliteToken(_amount, _transaction);
 				}
-				else if(_type == WalletManager.ConsumableItemType.Credits_x2_20min || _type == WalletManager.ConsumableItemType.None || _type == WalletManager.ConsumableItemType.Credits_x2_12h)
+				else if(_type == WalletManager.ConsumableItemType.Credits_x2_20min || _type == WalletManager.ConsumableItemType.Credits_x2_4h || _type == WalletManager.ConsumableItemType.Credits_x2_12h)
 				{
 					SetDoubleCredits(_amount, _transaction);
 				}

@@ -210,6 +210,7 @@ namespace Game.Tests
                 tap("WatchFreeCrystals");
                 Assert.Equal("FreeCrystals", IronSource.Agent.StandInShowingPlacement);
                 IronSource.Agent.StandInFinishAd(false);
+                Engine.RunFrames(1);
                 tap("CloseButton");
                 Assert.Null(ScreenController.MenuInstance.CurrentScreen);
                 Assert.Equal(0, TransactionDBManager.Instance.Inventory.Currencies.Crystals);
