@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using aldetor;
+using aldetor.conditions;
 using aldetor.config;
 using aldetor.data;
 using aldetor.ui;
@@ -17,6 +18,7 @@ namespace Player
     {
         public static Sprite Blank;
         public static Prefetchable Spinner;
+        private static Prefetchable particle;
 
         public static void Register()
         {
@@ -67,7 +69,7 @@ namespace Player
 
         private static void items()
         {
-            Prefetchable particle = Build.UiPrefab<HudParticle>("HudParticle").GetComponent<Prefetchable>();
+            particle = Build.UiPrefab<HudParticle>("HudParticle").GetComponent<Prefetchable>();
             foreach (ItemConfig item in Resources.LoadAll<ItemConfig>("Config/Items"))
             {
                 item.Image = Blank;
@@ -142,9 +144,20 @@ namespace Player
             Resources.Load<EventConfig>("Config/Events/Supernova").EventMapConfig = map;
         }
 
-        // The promotions with the crystal pack they swap and the banner and notification they name by path.
+        // The promotions with the crystal pack they swap and the banner and notification they name by path. Each one's
+        // promotion condition (how often it ran, how long ago) is about itself.
         private static void promotions()
         {
+            foreach (PromotionConfig promotion in Resources.LoadAll<PromotionConfig>("Config/Promotions"))
+            {
+                foreach (IGameCondition condition in promotion.Condition.Conditions)
+                {
+                    if (condition is PromoCondition own)
+                    {
+                        own.Promotion = promotion;
+                    }
+                }
+            }
             StarterPack starterPack = Build.UiPrefab<StarterPack>("StarterPackBanner");
             starterPack.PremiumItem = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/StarterPack");
             starterPack.PurchaseFailed = Build.Screen<PurchaseFailedScreen>();
@@ -173,8 +186,13 @@ namespace Player
         }
 
         // The item tab lists the bundles (Config/Shop/Bundles); the ship part tab the token boosters and the scrap converter.
+        // The boosters draw the parts of Config/BoosterParts (advanced, rare and elite).
         private static void boosterShop()
         {
+            foreach (ShipPartConfig part in Resources.LoadAll<ShipPartConfig>("Config/BoosterParts"))
+            {
+                part.Prefab = Build.Prefab<Prefetchable>(part.Id, part.Id);
+            }
             BoosterShopScreen screen = Build.Screen<BoosterShopScreen>();
             screen.ItemsTab = replace(screen.ItemsTab, ui<BoosterShopTabUI>("ItemsTab", screen));
             screen.ShipPartTab = replace(screen.ShipPartTab, ui<BoosterShopTabUI>("ShipPartTab", screen));
@@ -195,8 +213,24 @@ namespace Player
             tokenBooster(parts, "EliteBooster", ShipPartTokenBoosterUI.ShipPartBoosterType.Elite, WalletManager.ConsumableItemType.ShipToken_Ultimate);
             ScrapConverterButton scrap = ui<ScrapConverterButton>("ScrapConverterEntry", parts.ScrollView);
             scrap.Button.name = "ScrapConverter";
-            scrap.Overlay = Build.Screen<ScrapConverterScreen>();
+            ScrapConverterScreen converter = Build.Screen<ScrapConverterScreen>();
+            scrap.Overlay = converter;
             parts.UIList.Add(scrap);
+            scrapConverter(converter, "ConvertAdvanced", 10, WalletManager.ConsumableItemType.ShipToken_Advanced, 10, HudPositionHelper.Type.AdvancedTokenIcon);
+            scrapConverter(converter, "ConvertElite", 50, WalletManager.ConsumableItemType.ShipToken_Ultimate, 1, HudPositionHelper.Type.EliteTokenIcon);
+        }
+
+        // A row of the scrap converter: that much scrap becomes that many tokens.
+        private static void scrapConverter(ScrapConverterScreen screen, string name, int scrap, WalletManager.ConsumableItemType result, int amount, HudPositionHelper.Type target)
+        {
+            ScrapConverterUI row = ui<ScrapConverterUI>(name + "Entry", screen);
+            row.Button.name = name;
+            row.ScrapAmount = scrap;
+            row.ResultItem = result;
+            row.ResultAmount = amount;
+            row.Particle = particle;
+            row.HudUITarget = target;
+            screen.subUI.Add(row);
         }
 
         private static void tokenBooster(BoosterShopTabUI tab, string name, ShipPartTokenBoosterUI.ShipPartBoosterType type, WalletManager.ConsumableItemType token)
@@ -227,6 +261,7 @@ namespace Player
             entry.gameObject.AddComponent<RectTransform>();
             Build.Add<Animation>(entry.gameObject);
             Build.Wire(entry);
+            entry.Button.name = "BuyBoost";
             Object.DestroyImmediate(shop.EntryUI);
             shop.EntryUI = entry.gameObject;
             shop.ConfirmJumpScreen = Build.Screen<ConfirmDimensionJumpUI>();
@@ -238,9 +273,24 @@ namespace Player
         {
             ConfirmableShopUI list = Build.Screen<MineralsShopScreen>().ShopList;
             Prefetchable box = box3D("MineralBox3D");
+            ChestRewardScreen reward = Build.Screen<ChestRewardScreen>();
+            reward.ItemAnimation = Build.UiPrefab<BossRewardGenericTokenFX>("MineralRewardFX").GetComponent<Prefetchable>();
+            ChestRewardSumaryScreen summary = Build.Screen<ChestRewardSumaryScreen>();
+            reward.SummaryOverlay = summary;
+            minerals(summary.Tier1, WalletManager.ConsumableItemType.Radogen_Dust, WalletManager.ConsumableItemType.Gradon_Dust, WalletManager.ConsumableItemType.Berium_Dust);
+            minerals(summary.Tier2, WalletManager.ConsumableItemType.Radogen_Shard, WalletManager.ConsumableItemType.Gradon_Shard, WalletManager.ConsumableItemType.Berium_Shard);
+            minerals(summary.Tier3, WalletManager.ConsumableItemType.Radogen_Core, WalletManager.ConsumableItemType.Gradon_Core, WalletManager.ConsumableItemType.Berium_Core);
             mineralChest(list, box, "SmallMineralChest", WalletManager.ConsumableItemType.MineralKey_1, 1, 30, 3, 0);
             mineralChest(list, box, "BigMineralChest", WalletManager.ConsumableItemType.MineralKey_2, 1, 60, 8, 1);
             mineralChest(list, box, "ResearchChest", WalletManager.ConsumableItemType.Techtree_Event_Keys, 100, 100, 15, 3);
+        }
+
+        // A tier row of the chest summary: the three minerals of that tier.
+        private static void minerals(ChestRewardSumaryTierUI tier, WalletManager.ConsumableItemType radogen, WalletManager.ConsumableItemType gradon, WalletManager.ConsumableItemType berium)
+        {
+            tier.Radogen.Type = radogen;
+            tier.Gradon.Type = gradon;
+            tier.Berium.Type = berium;
         }
 
         private static void mineralChest(ConfirmableShopUI list, Prefetchable box, string name, WalletManager.ConsumableItemType key, int cost, int tier1, int tier2, int tier3)
@@ -447,7 +497,8 @@ namespace Player
             bosses.ResetWarning = map.ResetWarning;
             bosses.NotEnoughEnergy = map.NotEnoughEnergy;
             bosses.RefillCrystals = 20;
-            bosses.RefillEnergy = 5;
+            bosses.RefillEnergy = 10;
+            bosses.EnergyCount.LocalizedText.Texts = new[] { "##1##/##2##" };
             bosses.FriendsScreen = friends;
             RegularEventBossEntryUI row = Build.UiPrefab<RegularEventBossEntryUI>("EventBossEntry");
             row.XPIcon.sprite = Blank;

@@ -1,5 +1,5 @@
 // The options and help panel of the game menu (GameMenuScreen): FAQ, support and settings; the options screen with
-// its toggles, volume sliders, music tracks, language and team/privacy/terms panels; the language picker and the
+// its toggles, volume sliders, music tracks, language, Facebook, Google Play and team/privacy/terms panels; the language picker and the
 // team screen. Its title comes from the loca data (Config/Loca/Options) in the chosen language.
 using System.Collections.Generic;
 using aldetor.config;
@@ -28,7 +28,9 @@ namespace Player
             language.LanguageSelection = Build.Screen<LanguageSelectionScreen>();
             OptionsTeamUI team = Build.Wire(Build.Ui<OptionsTeamUI>("OptionsTeamUI", options));
             team.TeamScreen = Build.Screen<TeamScreen>();
-            options.SubUI = new List<MenuSubUI> { language, team };
+            OptionsFacebookUI facebook = Build.Wire(Build.Ui<OptionsFacebookUI>("OptionsFacebookUI", options));
+            OptionsGoogleUI google = Build.Wire(Build.Ui<OptionsGoogleUI>("OptionsGoogleUI", options));
+            options.SubUI = new List<MenuSubUI> { language, team, facebook, google };
             Build.Add<ZendeskButton>(Build.Wire(Build.Ui<TutorialAwareButton>("HelpCenterButton", options)).gameObject).URL = "https://help.studio.example/hc";
         }
     }

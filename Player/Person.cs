@@ -1,10 +1,11 @@
 // A person at the screen, as lines of text: `tap <objectName> [N]` clicks the button of that name in the active screens
 // (else anywhere active, as the HUD; the Nth of several), `back` presses the back key, `touch N` taps the play field N
-// times (one tap a frame), `wait N` lets N frames pass, `show` prints the balances on the HUD and what the active
-// screens show, `pause` sends the app to the background, `resume N` brings it back after N seconds away (real seconds:
+// times (one tap a frame), `wait N` lets N frames pass, `show` prints the balances on the HUD, the pending local notifications and what
+// the active screens show, `pause` sends the app to the background, `resume N` brings it back after N seconds away (real seconds:
 // the game reads the wall clock), `log` prints the transaction log (the entries the server has not acknowledged yet),
 // `type <text>` types the text on the open on-screen keyboard and closes it (done), `slide <objectName> <value>`
-// drags a slider to the value; `tap` on a toggle switches it.
+// drags a slider to the value, `link <userId> <name>` opens the app with that player's invite link; `tap` on a toggle
+// switches it.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -68,6 +69,17 @@ namespace Player
                     slide(words.Length > 1 ? words[1] : "");
                     Engine.Frame();
                     break;
+                case "link":
+                    // The app opened with an invite link (Branch hands it to the game's session callback).
+                    string[] link = (words.Length > 1 ? words[1] : "").Split(' ', 2);
+                    Console.WriteLine("> link " + (words.Length > 1 ? words[1] : ""));
+                    BranchUniversalObject invite = new BranchUniversalObject();
+                    invite.metadata.Add("action", "invite");
+                    invite.metadata.Add("user", link[0]);
+                    invite.metadata.Add("name", link.Length > 1 ? link[1] : null);
+                    Branch.StandInOpenLink(invite, null);
+                    Engine.Frame();
+                    break;
                 case "log":
                     foreach (TransactionV1 t in TransactionManager.Instance.ReadTransactions(0))
                     {
@@ -75,7 +87,7 @@ namespace Player
                     }
                     break;
                 default:
-                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show, pause, resume N, log, type <text>, slide <objectName> <value>)");
+                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show, pause, resume N, log, type <text>, slide <objectName> <value>, link <userId> <name>)");
                     break;
             }
         }
@@ -209,6 +221,16 @@ namespace Player
                 {
                     Console.WriteLine("> hud " + balance.Currency + ": " + balance.CreditsLabel.text);
                 }
+            }
+            aldetor.debug.FpsDisplay fps = UnityEngine.Object.FindObjectOfType<aldetor.debug.FpsDisplay>();
+            if (fps != null)
+            {
+                Console.WriteLine("> hud FpsDisplay: " + fps.GetComponent<Text>().text);
+            }
+            // The local notifications the device would still show (scheduled since the last cancel).
+            foreach (AndroidLocalNotifications.Notification n in AndroidLocalNotifications.Pending)
+            {
+                Console.WriteLine("> notification " + n.Id + " in " + n.Seconds + " s: " + n.Title + " / " + n.Text);
             }
             foreach (GameObject screen in activeScreens())
             {

@@ -158,6 +158,8 @@ namespace Player
                 // The balances in the top bar: the label (CreditsLabel) of each currency.
                 Build.Wire(Build.Obj<CreditsUI>(currency + "UI", hud)).Currency = currency;
             }
+            // The frame counter (with its Text), which removes itself unless ClientInfoConfig.ShowDebugUI is set.
+            Build.Ui<aldetor.debug.FpsDisplay>("FpsDisplay", hud);
         }
 
         // The effects that the reward screen shows (boss rewards, purchases ...): pooled UI prefabs, each of the kind the

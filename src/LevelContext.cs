@@ -228,6 +228,7 @@ namespace aldetor
             EnemyManager.Instance.Reset();
 
             TutorialManager.Instance.RegisterToGameEvents();
+            objectives.ObjectivesManager.Instance.RegisterToGameEvents();
             TutorialManager.Instance.Reset();
 
             BoostManager.Instance.ResetTemporaryBoosts();

@@ -96,12 +96,14 @@ namespace aldetor.objectives {
 			ShipManager.Instance.ShipPropertyUpgraded -= onShipPropertyUpgraded;
 			AbilityManager.Instance.AbilityUsed -= onAbilityUsed;
 			WalletManager.Instance.CreditsIncreased -= onCreditsIncreased;
+			GameProgressManager.Instance.SectorProgressChanged -= onEnemyKilled;
 			
 			GameProgressManager.Instance.SectorChanged += onSectorChanged;
 			EventBus.Instance.Register<BossFightResultEvent> (onBossGroupCompleted);
 			ShipManager.Instance.ShipPropertyUpgraded += onShipPropertyUpgraded;
 			AbilityManager.Instance.AbilityUsed += onAbilityUsed;
 			WalletManager.Instance.CreditsIncreased += onCreditsIncreased;
+			GameProgressManager.Instance.SectorProgressChanged += onEnemyKilled;
 		}
 
 		/// <summary>

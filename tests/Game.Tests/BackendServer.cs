@@ -13,12 +13,14 @@ namespace Game.Tests
     // ".example" requests go to it until it is disposed.
     public sealed class BackendServer : IDisposable
     {
-        public readonly global::Server.Backend Backend = new global::Server.Backend(null, null, "0.0.0", null);
+        public readonly global::Server.Backend Backend;
         private readonly HttpListener listener;
         private readonly Thread thread;
 
-        public BackendServer()
+        // As the server's --devmsg FILE, --broadcast FILE and --app-version V.
+        public BackendServer(string _devMsgFile = null, string _broadcastFile = null, string _appVersion = "0.0.0")
         {
+            Backend = new global::Server.Backend(_devMsgFile, _broadcastFile, _appVersion, null);
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -89,5 +89,73 @@ namespace Game.Tests
             FrameLoop.RunUntil(() => WalletManager.Instance.GetItemCount(WalletManager.ConsumableItemType.Friend_Token) > tokens);
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void ADevMessageShowsAsANotificationAndClosingItGrantsItsCrystals()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "{\"messages\":[{\"msgId\":\"m1\",\"message\":\"Sorry: 50 crystals\",\"actions\":[{\"type\":\"GiveDiamonds\",\"payload\":{\"Amount\":50}}]}]}");
+            using BackendServer server = new BackendServer(_devMsgFile: file);
+            fresh();
+            FrameLoop.RunUntil(() => BrabeMexDevMsgService.Instance.HasPendingDevMessages);
+            double crystals = TransactionDBManager.Instance.Inventory.Currencies.Crystals;
+            Player.Person.Do("tap AdminMessageNotification");
+            Assert.True(showing<DevMessageScreen>());
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap ClickCatcher");
+            Assert.Equal(crystals + 50, TransactionDBManager.Instance.Inventory.Currencies.Crystals);
+            Assert.Contains("DevMsgTransaction_v3", PlayerBoot.Log());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ANewerAppVersionOnTheServerShowsTheOutdatedClientScreen()
+        {
+            using BackendServer server = new BackendServer(_appVersion: "1.1.0");
+            fresh();
+            FrameLoop.RunUntil(() => BrabeMexVersionService.Instance.NewVersionAvailable);
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap NewVersionDetected");
+            Assert.True(showing<OutdatedClientScreen>());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AnInviteLinkOpenedOnStartShowsTheInviteAndAcceptingSendsIt()
+        {
+            using BackendServer server = new BackendServer();
+            fresh();
+            string aId = BrabeMexUserService.Instance.UserId;
+            server.WaitForSync();
+
+            fresh();
+            Player.Person.Do("link " + aId + " Alice");
+            FrameLoop.RunUntil(() => Object.FindObjectOfType<DeepLinkInviteScreen>() != null);
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap AcceptButton");
+            Assert.Contains("InviteFriendTransaction", PlayerBoot.Log());
+            Assert.True(TransactionDBManager.Instance.Inventory.friends.IsInvited(aId));
+            server.WaitForSync();
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheFacebookAndGoogleButtonsInTheOptionsLeaveThePlayerNotSignedInAndGrantNothing()
+        {
+            using BackendServer server = new BackendServer();
+            fresh();
+            double crystals = TransactionDBManager.Instance.Inventory.Currencies.Crystals;
+            int transactions = PlayerBoot.Log().Count;
+            menu("SettingsButton", () => ScreenController.MenuInstance.CurrentOverlay is OptionsScreen);
+            Player.Person.Do("tap LoginButton");
+            Player.Person.Do("tap SignInButton");
+            Player.Person.Do("wait 30");
+            Assert.False(FacebookManager.Instance.IsLoggedIn);
+            Assert.False(aldetor.gpsm.GooglePlayPlugin.IsInstalled);
+            Assert.True(ScreenController.MenuInstance.CurrentOverlay is OptionsScreen);
+            Assert.Equal(crystals, TransactionDBManager.Instance.Inventory.Currencies.Crystals);
+            Assert.DoesNotContain("OneTimeRewardTransaction", PlayerBoot.Log().GetRange(transactions, PlayerBoot.Log().Count - transactions));
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using aldetor;
 using aldetor.transaction;
+using aldetor.transaction.db;
 using aldetor.ui;
 using UnityEngine;
 using Xunit;
@@ -120,6 +121,71 @@ namespace Game.Tests
             Player.Person.Do("tap SupportButton");
             Assert.Equal(new[] { "https://www.iubenda.com/privacy-policy/8037777", "https://www.studio.example/terms-of-service", "https://help.studio.example/hc",
                 "https://help.studio.example/hc/categories/360000108593", "mailto:support@studio.example?subject=Idle%20Space%20Feedback" }, Application.OpenedURLs);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void APauseSchedulesTheRemindersWhichResumeCancelsAndTheOptionsToggleTurnsOff()
+        {
+            AndroidLocalNotifications.Reset();
+            freshToLevel();
+            Assert.Equal(1, AndroidLocalNotifications.CancelAllCount);
+            TransactionDBManager.Instance.Statistics.progress.SetHighestSector(5);
+            Player.Person.Do("pause");
+            Assert.NotEmpty(AndroidLocalNotifications.Pending);
+            Player.Person.Do("resume");
+            Assert.Empty(AndroidLocalNotifications.Pending);
+            Assert.Equal(2, AndroidLocalNotifications.CancelAllCount);
+
+            Player.Person.Do("wait 100");
+            Player.Person.Do("tap SettingsButton");
+            Player.Person.Do("wait 10");
+            Player.Person.Do("tap SettingsButton");
+            Player.Person.Do("wait 10");
+            Player.Person.Do("tap DisableNotifications");
+            Player.Person.Do("tap ClickCatcher");
+            int scheduled = AndroidLocalNotifications.Scheduled.Count;
+            Player.Person.Do("pause");
+            Assert.Equal(scheduled, AndroidLocalNotifications.Scheduled.Count);
+            Player.Person.Do("resume");
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheFpsDisplayShowsOnlyWhenTheClientInfoShowsTheDebugUI()
+        {
+            aldetor.config.ClientInfoConfig clientInfo = Resources.Load<aldetor.config.ClientInfoConfig>("Config/ClientInfo");
+            try
+            {
+                clientInfo.ShowDebugUI = true;
+                freshToLevel();
+                Player.Person.Do("wait 40");
+                Assert.StartsWith("FPS: ", UnityEngine.Object.FindObjectOfType<aldetor.debug.FpsDisplay>().GetComponent<UnityEngine.UI.Text>().text);
+            }
+            finally
+            {
+                clientInfo.ShowDebugUI = false;
+            }
+            freshToLevel();
+            Player.Person.Do("wait 40");
+            Assert.Null(UnityEngine.Object.FindObjectOfType<aldetor.debug.FpsDisplay>());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AfterAWonBossFightPastSector27TheRatingPopupShowsAndNoRecordsARatingTransaction()
+        {
+            freshToLevel();
+            TransactionDBManager.Instance.Statistics.progress.SetHighestSector(28);
+            FrameLoop.RunUntil(() =>
+            {
+                Player.Person.Do("touch 1");
+                return ScreenController.MenuInstance.CurrentScreen is RatingPopupScreen;
+            }, 6000);
+            Player.Person.Do("tap NoButton");
+            Assert.Contains("RatingTransaction", PlayerBoot.Log());
+            Assert.Equal(RatingPopupScreen.RatingResult.No, TransactionDBManager.Instance.Statistics.rating.Answer);
+            Assert.Null(ScreenController.MenuInstance.CurrentScreen as RatingPopupScreen);
             Assert.Empty(Engine.Exceptions);
         }
     }
