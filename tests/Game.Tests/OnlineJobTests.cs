@@ -145,7 +145,6 @@ namespace Game.Tests
             using BackendServer server = new BackendServer();
             fresh();
             double crystals = TransactionDBManager.Instance.Inventory.Currencies.Crystals;
-            int transactions = PlayerBoot.Log().Count;
             menu("SettingsButton", () => ScreenController.MenuInstance.CurrentOverlay is OptionsScreen);
             Player.Person.Do("tap LoginButton");
             Player.Person.Do("tap SignInButton");
@@ -154,7 +153,7 @@ namespace Game.Tests
             Assert.False(aldetor.gpsm.GooglePlayPlugin.IsInstalled);
             Assert.True(ScreenController.MenuInstance.CurrentOverlay is OptionsScreen);
             Assert.Equal(crystals, TransactionDBManager.Instance.Inventory.Currencies.Crystals);
-            Assert.DoesNotContain("OneTimeRewardTransaction", PlayerBoot.Log().GetRange(transactions, PlayerBoot.Log().Count - transactions));
+            Assert.DoesNotContain("OneTimeRewardTransaction", PlayerBoot.Log());
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -188,5 +188,19 @@ namespace Game.Tests
             Assert.Null(ScreenController.MenuInstance.CurrentScreen as RatingPopupScreen);
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void APauseRecordsTheUserBehaviourAsATransactionWhichTheServerTakes()
+        {
+            using BackendServer server = new BackendServer();
+            freshToLevel();
+            FrameLoop.RunUntil(() => aldetor.brabemex.BrabeMexUserService.Instance.HasSessionId);
+            Player.Person.Do("pause");
+            Assert.Contains("UserBehaviourTransaction", PlayerBoot.Log());
+            Player.Person.Do("resume");
+            server.WaitForSync();
+            Assert.DoesNotContain("UserBehaviourTransaction", PlayerBoot.Log());
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }

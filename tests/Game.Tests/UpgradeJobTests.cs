@@ -108,7 +108,9 @@ namespace Game.Tests
 
             Person.Do("tap ResearchButton");
             Assert.IsType<ResearchScreen>(ScreenController.MenuInstance.CurrentScreen);
+            Person.Do("wait 1");
             Person.Do("tap MG_Damage");
+            Person.Do("wait 1");
             Person.Do("tap UpgradeButton");
             Assert.Equal(90, dust());
             Assert.Equal(mg.Id, TransactionDBManager.Instance.Statistics.timers.GetId(category));
