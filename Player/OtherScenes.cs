@@ -50,8 +50,8 @@ namespace Player
         // The offline (or time warp) reward: counts up, then the take button (or back) grants it and goes to the level.
         private static void buildIdleReward()
         {
-            camera();
-            screenControllers();
+            Scenes.camera();
+            Scenes.screenControllers();
             IdleRewardScreen screen = Build.Obj<IdleRewardScreen>("IdleRewardScreen");
             screen.LoadingSpinner = loadingSpinner;
             labels(Build.Wire(screen));
@@ -61,8 +61,8 @@ namespace Player
         // The hangar: the part list of the chosen type, the colours and the ship, turned by touch.
         private static void buildHangar()
         {
-            Camera camera2D = camera();
-            screenControllers();
+            Camera camera2D = Scenes.camera();
+            Scenes.screenControllers();
             GameObject camera3D = Build.Obj("Camera3D");
             HangarShip ship = Build.Obj<HangarShip>("HangarShip");
             ship.Container = Build.Obj("Container", ship).transform;
@@ -90,8 +90,8 @@ namespace Player
         // The jump to the next dimension: the ship is built, shown for a moment, and the level comes back.
         private static void buildJumpEffect()
         {
-            camera();
-            screenControllers();
+            Scenes.camera();
+            Scenes.screenControllers();
             JumpEffectShip ship = Build.Obj<JumpEffectShip>("JumpEffectShip");
             ship.Container = Build.Obj("Container", ship).transform;
             Build.Obj<TimedSceneSwitch>("TimedSceneSwitch").Ship = ship;
@@ -100,8 +100,8 @@ namespace Player
         // An event boss fight: the level's fighting parts, with EventLevelContext in place of LevelContext.
         private static void buildEventBosses()
         {
-            camera();
-            screenControllers();
+            Scenes.camera();
+            Scenes.screenControllers();
             EventLevelContext level = Build.Obj<EventLevelContext>("EventLevelContext");
             level.HyperDrive = Build.Obj<HyperDriveContext>("HyperDriveContext");
             level.HyperDrive.CreditParticles = Prefabs.Explosion;
@@ -131,8 +131,8 @@ namespace Player
         // The download of the player's data from the server; then the game boots again.
         private static void buildSyncDown()
         {
-            camera();
-            screenControllers();
+            Scenes.camera();
+            Scenes.screenControllers();
             SyncDownContext sync = Build.Obj<SyncDownContext>("SyncDownContext");
             sync.LoadingBar = Build.Wire(Build.Obj<LoadingBar>("LoadingBar"));
             sync.OutdatedClient = Build.Screen<OutdatedClientScreen>();
@@ -158,28 +158,6 @@ namespace Player
                 label.LocalizedText.Texts = new[] { "##1##" };
             }
             return root;
-        }
-
-        // The camera as the level's (Scenes.camera): looking down on the level plane.
-        private static Camera camera()
-        {
-            GameObject camera = Build.Obj("Main Camera");
-            camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0, 40, 12);
-            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
-            Build.Obj<EventSystem>("EventSystem");
-            return camera.AddComponent<Camera>();
-        }
-
-        // One canvas per UI layer, each with its ScreenController.
-        private static void screenControllers()
-        {
-            foreach (ScreenController.ScreenType type in new[] { ScreenController.ScreenType.Menu, ScreenController.ScreenType.UiFx, ScreenController.ScreenType.UiFxOverlay, ScreenController.ScreenType.Tutorial })
-            {
-                GameObject canvas = Build.Obj(type + "Canvas");
-                canvas.AddComponent<RectTransform>();
-                Build.Add<ScreenController>(canvas).Type = type;
-            }
         }
     }
 }

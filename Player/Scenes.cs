@@ -191,19 +191,19 @@ namespace Player
             { "Speedup", typeof(BossRewardGenericSpeedupFX) },
         };
 
-        private static void camera()
+        internal static Camera camera()
         {
             GameObject camera = Build.Obj("Main Camera");
             camera.tag = "MainCamera";
             // Looking down on the level plane (y = 0): the ship near the bottom of the screen, enemies ahead (+z).
             camera.transform.position = new Vector3(0, 40, 12);
             camera.transform.rotation = Quaternion.Euler(90, 0, 0);
-            camera.AddComponent<Camera>();
             Build.Obj<EventSystem>("EventSystem");
+            return camera.AddComponent<Camera>();
         }
 
         // One canvas per UI layer, each with its ScreenController.
-        private static void screenControllers()
+        internal static void screenControllers()
         {
             foreach (ScreenController.ScreenType type in new[] { ScreenController.ScreenType.Menu, ScreenController.ScreenType.UiFx, ScreenController.ScreenType.UiFxOverlay, ScreenController.ScreenType.Tutorial })
             {
