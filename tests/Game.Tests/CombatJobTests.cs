@@ -12,18 +12,6 @@ namespace Game.Tests
     // The combat jobs as a person plays them in the Player: taps on the play field and on the buttons (Player.Person).
     public class CombatJobTests
     {
-        // The start as Program runs it (as PlayerBootTests), on a fresh folder, up to the level with its first enemies.
-        private static void startInLevel()
-        {
-            GameRestart.FreshDataFolder();
-            Player.Prefabs.Register();
-            Player.Scenes.Register();
-            SceneManager.LoadScene(Player.Program.BootScene);
-            FrameLoop.RunUntil(() => ScreenController.MenuInstance != null && ScreenController.MenuInstance.CurrentScreen is DSGVOScreen);
-            Player.Person.Do("tap AcceptButton");
-            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && EnemyManager.Instance.GetAll().Count > 0);
-        }
-
         // Taps on the play field, one a frame, until the condition holds.
         private static void touchUntil(Func<bool> condition, int maxFrames = 3000)
         {
@@ -52,7 +40,7 @@ namespace Game.Tests
         [Fact]
         public void TapsKillASectorsEnemiesForCreditsThenTheNextSectorComesAndTheMachineGunFiresOnItsOwn()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             touchUntil(() => sector == 2);
             Assert.True(TransactionDBManager.Instance.Statistics.kills.enemies >= 10);
             double credits = TransactionDBManager.Instance.Inventory.Currencies.Credits;
@@ -73,7 +61,7 @@ namespace Game.Tests
         [Fact]
         public void ABossLostAndGivenUpComesBackOnTheFightButtonAndAWinPaysItsRewardWithTheBombAbility()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             touchUntil(() => state == LevelContext.ContextState.BossFight);
             Assert.Equal(5, sector);
 
@@ -101,7 +89,7 @@ namespace Game.Tests
         [Fact]
         public void TheBombInItsSlotHitsEveryEnemyCountsTheUseAndCoolsDown()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             touchUntil(() => sector == 6 && state == LevelContext.ContextState.LevelEnemies && EnemyManager.Instance.GetAll().Count > 0, 6000);
             FrameLoop.RunUntil(() => EnemyManager.Instance.GetAll().Count == 3 && !TimeManager.CutsceneActive);
             ulong kills = TransactionDBManager.Instance.Statistics.kills.enemies;
@@ -122,7 +110,7 @@ namespace Game.Tests
         [Fact]
         public void ATapOnAFlyingChestOpensItsOfferAndTheWatchedAdPaysTheReward()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             // A chest flies only while an ad is ready for it.
             IronSource.Agent.StandInSetAdAvailable(true);
             try
@@ -156,7 +144,7 @@ namespace Game.Tests
         [Fact]
         public void TheDimensionJumpFromTheDarkMatterShopResetsTheRunGrantsDarkMatterAndComesBackToTheLevel()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             // Sector 22 opens the jump drive: taps, and the credits spent on missiles, machine gun and hull.
             FrameLoop.RunUntil(() =>
             {

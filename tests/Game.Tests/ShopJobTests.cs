@@ -13,12 +13,6 @@ namespace Game.Tests
     // The shop jobs as a person plays them in the Player: taps on the buttons (Player.Person).
     public class ShopJobTests
     {
-        // A fresh folder, consent given, up to the level.
-        private static void startInLevel()
-        {
-            PlayerBoot.FreshToLevel();
-        }
-
         // The sectors a person has already played: each one completed as the level completes a sector without a boss.
         private static void playedTo(int _sector)
         {
@@ -72,7 +66,7 @@ namespace Game.Tests
         [Fact]
         public void TheBoosterShopSellsABundleForCreditsTwoTapsConvertsScrapToTokensAndDrawsPartsOneOrTenAtATime()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             FrameLoop.RunUntil(() =>
             {
                 Player.Person.Do("touch 1");
@@ -139,7 +133,7 @@ namespace Game.Tests
         [Fact]
         public void TheMineralShopOpensAKeyChestWithItsRewardAndSummaryScreensAndShowsNotEnoughKeysWithoutTheKey()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             gift(g => g.AddItem(WalletManager.ConsumableItemType.MineralKey_1, 1));
             Player.Person.Do("tap MineralShopButton");
             Assert.IsType<MineralsShopScreen>(ScreenController.MenuInstance.CurrentScreen);
@@ -173,7 +167,7 @@ namespace Game.Tests
         [Fact]
         public void TheDarkMatterShopSellsAPermanentBoostThatBoostsTheMachineGunAndRefusesOneItCannotPay()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             playedTo(22);
             gift(g => g.AddDarkMatter(10));
             double damage = BoostHelper.CalculateBoostedValue(100, BoostQueryType.MachineGunDamage);
@@ -202,7 +196,7 @@ namespace Game.Tests
         [Fact]
         public void TooFewCrystalsLeadToThePremiumShopWhosePurchaseFailsWithTheStoreAsItIsAndCreditsNothing()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             playedTo(10);
             Player.Person.Do("tap BoosterShopButton");
             Player.Person.Do("tap ItemsTabButton");
@@ -228,7 +222,7 @@ namespace Game.Tests
         [Fact]
         public void PromotionsComeWhenDueShowTheirPopupAfterTheIdleRewardAreNotShownAgainTodayAndEnd()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             playedTo(16);
 
             // Started again: the idle reward, then the level, where the promotions that are due start.
@@ -259,7 +253,7 @@ namespace Game.Tests
         [Fact]
         public void WithTooLittleEnergyTheEventOffersARefillForCrystalsAndTheEnergyRegenerates()
         {
-            startInLevel();
+            PlayerBoot.FreshToLevel();
             playedTo(22);
 
             // The jump to the second dimension opens the events.
