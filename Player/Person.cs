@@ -4,8 +4,9 @@
 // the active screens show, `pause` sends the app to the background, `resume N` brings it back after N seconds away (real seconds:
 // the game reads the wall clock), `log` prints the transaction log (the entries the server has not acknowledged yet),
 // `type <text>` types the text on the open on-screen keyboard and closes it (done), `slide <objectName> <value>`
-// drags a slider to the value, `link <userId> <name>` opens the app with that player's invite link; `tap` on a toggle
-// switches it.
+// drags a slider to the value, `link <userId> <name>` opens the app with that player's invite link, `ability N` presses
+// the in-combat button of ability slot N, `ad ready` has an ad load, `ad watched` / `ad closed` watches the shown ad to
+// the end / closes it early; `tap` on a toggle switches it.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -78,6 +79,31 @@ namespace Player
                     invite.metadata.Add("user", link[0]);
                     invite.metadata.Add("name", link.Length > 1 ? link[1] : null);
                     Branch.StandInOpenLink(invite, null);
+                    Engine.Frame();
+                    break;
+                case "ability":
+                    // The in-combat button of the slot's ability (no such button class is in src): it uses the ability.
+                    int slot = words.Length > 1 ? int.Parse(words[1]) : 0;
+                    Console.WriteLine("> ability " + slot + ": " + (aldetor.config.AbilityManager.Instance.UseAbility(slot) ? "used" : "not ready"));
+                    Engine.Frame();
+                    break;
+                case "ad":
+                    // The ad network of the IronSource stand-in: an ad has loaded, or the person ends the ad on show.
+                    string ad = words.Length > 1 ? words[1] : "";
+                    if (ad == "ready")
+                    {
+                        Console.WriteLine("> ad ready");
+                        IronSource.Agent.StandInSetAdAvailable(true);
+                    }
+                    else if (IronSource.Agent.StandInShowingPlacement == null)
+                    {
+                        Console.WriteLine("> no ad on show");
+                    }
+                    else
+                    {
+                        Console.WriteLine("> ad " + ad + " (" + IronSource.Agent.StandInShowingPlacement + ")");
+                        IronSource.Agent.StandInFinishAd(ad == "watched");
+                    }
                     Engine.Frame();
                     break;
                 case "log":

@@ -64,6 +64,7 @@ namespace Player
             transitions.BossEscaped = Build.Screen<IncommingBossScreen>("BossEscapedScreen");
             transitions.PlayerDiedFX = Build.Screen<PlayerDiedScreen>();
             transitions.PlayerDied = Build.Screen<DeathWarningScreen>();
+            Build.Screen<DeathWarningScreen>().AdPlacementId = "ContinueFight";
             transitions.PlayerRespawn = Build.Screen<PlayerRespawnScreen>();
             transitions.PremiumPurchase = Build.Screen<PremiumPurchaseScreen>();
 

@@ -89,7 +89,7 @@ namespace aldetor {
 		}
 
 		public void ShowPlayerDied(Action<bool> _callback) {
-			DeathWarningScreen.Config config = new DeathWarningScreen.Config();
+			PlayerDiedScreen.Config config = new PlayerDiedScreen.Config();
 
 			// The death flow pushes to two controllers, so both must be popped. The bool tells the
 			// caller whether to continue.

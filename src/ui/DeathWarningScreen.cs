@@ -6,16 +6,11 @@ namespace aldetor.ui
 {
     /// <summary>
     /// Continue prompt after lethal damage in a boss fight. The player continues with a repair kit
-    /// or by watching an ad, or gives up; Config.EndedCallback reports true for continue and false
-    /// for give up. The owner pops the screen.
+    /// or by watching an ad, or gives up; the PlayerDiedScreen.Config that InGameTransitionManager
+    /// builds reports true for continue and false for give up. The owner pops the screen.
     /// </summary>
     public class DeathWarningScreen : IScreen, IPoolingAware
     {
-        public class Config
-        {
-            public Action<bool> EndedCallback;
-        }
-
         public TutorialAwareButton RepairButton;
         public TutorialAwareButton WatchAdButton;
         public TutorialAwareButton GiveUpButton;
@@ -25,7 +20,7 @@ namespace aldetor.ui
         /// </summary>
         public string AdPlacementId;
 
-        private Config config;
+        private PlayerDiedScreen.Config config;
 
         public void onObjectReleased(GameObject _releasedObject)
         {
@@ -52,7 +47,7 @@ namespace aldetor.ui
 
         public override void Init(object _data)
         {
-            config = _data as Config;
+            config = _data as PlayerDiedScreen.Config;
         }
 
         public override void Show(bool _firstTime)

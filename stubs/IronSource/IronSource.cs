@@ -1,6 +1,7 @@
 // Stand-in for the IronSource ads SDK's entry point (IronSource.Agent): consent, init and rewarded video. There is no ad
-// network here: no ad is available unless a test sets one, and a shown ad ends only when a test finishes it, so the
-// stand-in never grants a reward on its own.
+// network here: no ad is available unless a test or the person's `ad ready` (Player/Person.cs) sets one, and a shown ad
+// ends only when a test or the person's `ad watched` / `ad closed` finishes it, so the stand-in never grants a reward on
+// its own.
 public class IronSource
 {
     private static readonly IronSource agent = new IronSource();

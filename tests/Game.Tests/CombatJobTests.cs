@@ -94,16 +94,17 @@ namespace Game.Tests
             FrameLoop.RunUntil(() => EnemyManager.Instance.GetAll().Count == 3 && !TimeManager.CutsceneActive);
             ulong kills = TransactionDBManager.Instance.Statistics.kills.enemies;
 
-            // Nothing in src presses UseAbility (no in-combat ability button is in src): the test presses it as that
-            // button would.
-            Assert.True(AbilityManager.Instance.UseAbility(0));
+            // `ability 0` presses the slot's ability as the in-combat button would (no such button class is in src).
+            Player.Person.Do("ability 0");
             Assert.Equal(1UL, TransactionDBManager.Instance.Statistics.techsUsed.GetUsedTechCount("ability-bomb-bomb"));
-            Assert.False(AbilityManager.Instance.UseAbility(0));
+            Player.Person.Do("ability 0");
+            Assert.Equal(1UL, TransactionDBManager.Instance.Statistics.techsUsed.GetUsedTechCount("ability-bomb-bomb"));
             FrameLoop.RunUntil(() => TransactionDBManager.Instance.Statistics.kills.enemies >= kills + 3UL, 100);
 
             // The 30 s cooldown runs on game time, then the bomb can go again.
             FrameLoop.RunUntil(() => AbilityManager.Instance.IsAssignable(AbilityManager.Instance.GetAbilityInSlot(0)), 1200);
-            Assert.True(AbilityManager.Instance.UseAbility(0));
+            Player.Person.Do("ability 0");
+            Assert.Equal(2UL, TransactionDBManager.Instance.Statistics.techsUsed.GetUsedTechCount("ability-bomb-bomb"));
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -111,25 +112,17 @@ namespace Game.Tests
         public void ATapOnAFlyingChestOpensItsOfferAndTheWatchedAdPaysTheReward()
         {
             PlayerBoot.FreshToLevel();
-            // A chest flies only while an ad is ready for it.
-            IronSource.Agent.StandInSetAdAvailable(true);
+            // A chest flies only while an ad is ready for it; it crosses the middle of the field, where taps land.
+            Player.Person.Do("ad ready");
             try
             {
-                Chest chest = null;
-                FrameLoop.RunUntil(() => (chest = UnityEngine.Object.FindObjectOfType<Chest>()) != null, 600);
-
-                // A tap on the chest where it shows on the screen.
-                Vector3 onScreen = Camera.main.WorldToScreenPoint(chest.transform.position);
-                Input.AddTouch(new Touch { position = new Vector2(onScreen.x, onScreen.y), phase = TouchPhase.Began });
-                Engine.Frame();
-                Assert.IsType<FlyingChestScreen>(ScreenController.MenuInstance.CurrentScreen);
+                touchUntil(() => ScreenController.MenuInstance.CurrentScreen is FlyingChestScreen, 600);
 
                 // The offer's buttons take taps from the next frame on (TutorialAwareButton.Start), as a person sees it.
                 Player.Person.Do("wait 1");
                 Player.Person.Do("tap WatchButton");
                 Assert.Equal("FlyingChest", IronSource.Agent.StandInShowingPlacement);
-                IronSource.Agent.StandInFinishAd(true);
-                Engine.Frame();
+                Player.Person.Do("ad watched");
                 Assert.True(TransactionDBManager.Instance.Statistics.chests.OpenedChests == 1);
                 Assert.True(TransactionDBManager.Instance.Statistics.ads.chest == 1);
                 FrameLoop.RunUntil(() => showing<PremiumRewardScreen>(ScreenController.UiFxOverlayInstance), 30);
