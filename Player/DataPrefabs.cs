@@ -291,6 +291,11 @@ namespace Player
             tier.Radogen.Type = radogen;
             tier.Gradon.Type = gradon;
             tier.Berium.Type = berium;
+            foreach (ChestRewardMineralUI mineral in new[] { tier.Radogen, tier.Gradon, tier.Berium })
+            {
+                template(mineral.NameLabel, "##1##");
+                template(mineral.CountLabel, "x##1##");
+            }
         }
 
         private static void mineralChest(ConfirmableShopUI list, Prefetchable box, string name, WalletManager.ConsumableItemType key, int cost, int tier1, int tier2, int tier3)
@@ -307,6 +312,7 @@ namespace Player
             chest.ConfirmButtonSprite = Blank;
             chest.ConfirmScale = new Vector2(1.1f, 1.1f);
             chest.NotEnoughKeys = Build.Screen<NotEnoughKeysOverlay>();
+            template(Build.Screen<NotEnoughKeysOverlay>().CountDescription, "##1## more keys needed");
             chest.RewardScreen = Build.Screen<ChestRewardScreen>();
             chest.Box = box;
             list.UIList.Add(chest);
@@ -474,6 +480,9 @@ namespace Player
             map.NotEnoughEnergy = Build.Screen<NotEnoughEnergyOverlay>();
             map.RefillCrystals = 20;
             map.RefillEnergy = 5;
+            EnergyUI energy = ui<EnergyUI>("EnergyUI", map);
+            energy.EnergyType = aldetor.transaction.db.InventoryEnergy.EnergyTypes.EventEnergy;
+            template(energy.EnergyCount, "##1##/##2##");
             map.FriendsScreen = friends;
             BossMapV2ChestInfoOverlay chest = Build.Screen<BossMapV2ChestInfoOverlay>();
             chest.Box3dObject = eventBox;

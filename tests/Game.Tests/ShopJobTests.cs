@@ -229,7 +229,7 @@ namespace Game.Tests
             GameRestart.Restart();
             PlayerBoot.Start();
             FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.IdleReward && UnityEngine.Object.FindObjectOfType<IdleRewardScreen>() != null);
-            // The crystal promotion lasts two seconds here, so that its end comes within the test.
+            // The crystal promotion lasts a minute (Config/Promotions); two seconds here, so that its end comes within the test.
             PromotionManager.Instance.GetById("promo-crystals").Duration = 2;
             Engine.RunFrames(200);
             Player.Person.Do("tap TakeButton");
@@ -287,6 +287,13 @@ namespace Game.Tests
 
             Player.Person.Do("tap AttackButton");
             Assert.IsType<ChristmasEventBossFriendListScreen>(ScreenController.MenuInstance.CurrentScreen);
+
+            // The map event's screen shows the same energy (EnergyUI).
+            Player.Person.Do("back");
+            Player.Person.Do("back");
+            Player.Person.Do("tap Supernova");
+            Player.Person.Do("wait 1");
+            Assert.Equal("12/20", ScreenController.MenuInstance.CurrentScreen.GetComponentInChildren<EnergyUI>().EnergyCount.text);
             Assert.Empty(Engine.Exceptions);
         }
     }
