@@ -466,12 +466,18 @@ namespace Player
             Resources.Register("Events/EventBox3D", eventBox);
             Build.ScreenRef<EventNotificationScreen>();
             Build.ScreenRef<RegularEventEPScreen>();
+            template(Build.Screen<RegularEventEPScreen>().XPText, "EP: ##1##/##2##");
+            template(Build.Screen<RegularEventEPScreen>().RewardAmount, "Reward: ##1##");
             Build.ScreenRef<RegularEventChestScreen>();
-            Build.Screen<RegularEventChestScreen>().MultiRewardFX = Build.Screen<MultiRewardFX>();
+            Build.Screen<RegularEventChestScreen>().MultiRewardFX = multiRewardFX();
+            Build.ScreenRef<HalloweenScreen>();
+            Build.Screen<HalloweenScreen>().PreviewEntry = Build.UiPrefab<HalloweenRewardEntryUI>("HalloweenRewardEntry").GetComponent<Prefetchable>();
 
             ChristmasEventBossFriendListScreen friends = Build.Screen<ChristmasEventBossFriendListScreen>();
             friends.PlayerDefaultSprite = Blank;
-            friends.FriendEntry = Build.UiPrefab<ChristmasEventBossFriendListEntryUI>("EventFriendEntry").GetComponent<Prefetchable>();
+            ChristmasEventBossFriendListEntryUI friendEntry = Build.UiPrefab<ChristmasEventBossFriendListEntryUI>("EventFriendEntry");
+            friendEntry.Button.name = "FriendButton";
+            friends.FriendEntry = friendEntry.GetComponent<Prefetchable>();
 
             // The map event (Supernova): one entry for each step of its map.
             Build.ScreenRef<BossMapV2Screen>();
@@ -484,6 +490,7 @@ namespace Player
             energy.EnergyType = aldetor.transaction.db.InventoryEnergy.EnergyTypes.EventEnergy;
             template(energy.EnergyCount, "##1##/##2##");
             map.FriendsScreen = friends;
+            epScreenButton(map);
             BossMapV2ChestInfoOverlay chest = Build.Screen<BossMapV2ChestInfoOverlay>();
             chest.Box3dObject = eventBox;
             map.ChestInfoOverlay = chest;
@@ -509,9 +516,33 @@ namespace Player
             bosses.RefillEnergy = 10;
             bosses.EnergyCount.LocalizedText.Texts = new[] { "##1##/##2##" };
             bosses.FriendsScreen = friends;
+            epScreenButton(bosses);
             RegularEventBossEntryUI row = Build.UiPrefab<RegularEventBossEntryUI>("EventBossEntry");
             row.XPIcon.sprite = Blank;
             bosses.MissionEntry = row.GetComponent<Prefetchable>();
+        }
+
+        // The reward FX of the chest screen: three reward places, each with the clip that flies it to the HUD.
+        private static MultiRewardFX multiRewardFX()
+        {
+            MultiRewardFX fx = Build.Screen<MultiRewardFX>();
+            for (int i = 1; i <= 3; i++)
+            {
+                fx.ItemPlaceHolder.Add(new MultiRewardFX.RewardUIDefinition { Count = Build.Ui<LocalizableText>("Count" + i, fx),
+                    Image = Build.Ui<Image>("Image" + i, fx), Highlight = Build.Ui<Image>("Highlight" + i, fx) });
+                AnimationClip clip = new AnimationClip { name = "FadeOut" + i };
+                fx.FadeOutClips.Add(clip);
+                fx.AnimationComp.AddClip(clip, clip.name);
+            }
+            return fx;
+        }
+
+        // A boss screen's EP button: it opens the EP screen that its event names (EventXPScreen).
+        private static void epScreenButton(IScreen screen)
+        {
+            EventBossButtonUI button = ui<EventBossButtonUI>("EPScreenButton", screen);
+            button.Type = EventBossButtonUI.EventBossButtonTypes.EPScreen;
+            button.Button.name = "EPScreenButton";
         }
 
         // The items that can be used: time warps, the x2 boosts, hyper drives and bounty rushes, each with its confirm overlay.
@@ -747,6 +778,7 @@ namespace Player
             FriendListScreen screen = Build.Screen<FriendListScreen>();
             FriendsListListUI list = ui<FriendsListListUI>("ListUI", screen);
             list.FriendPrefab = friendEntry;
+            template(list.FriendsCount, "##1## / ##2##");
             list.HudParticle = particle;
             list.MaxDeletes = Build.Screen<GenericWarningOverlay>("MaxDeletesOverlay");
             list.MaxGift = Build.Screen<GenericWarningOverlay>("MaxGiftOverlay");
@@ -775,6 +807,7 @@ namespace Player
             FriendTokenGiftEntryUI gift = Build.UiPrefab<FriendTokenGiftEntryUI>("FriendTokenGiftEntry");
             gift.DefaultImage = Blank;
             gift.HudParticle = particle;
+            template(gift.Count, "##1##");
             mailbox.FriendTokenGift = gift.GetComponent<Prefetchable>();
             FriendRequestEntryUI request = Build.UiPrefab<FriendRequestEntryUI>("FriendRequestEntry");
             request.DefaultImage = Blank;

@@ -45,6 +45,8 @@ namespace Player
             player.NoHangarDuringBossScreen = Build.Screen<HangarLockedScreen>("NoHangarDuringBossScreen");
             player.DeeplinkOverlay = Build.Screen<DeeplinkShareInviteOverlay>();
             labels(Build.Wire(player));
+            // The version line with the count of transactions the server has not confirmed yet.
+            Build.Wire(Build.Ui<GameMenuVersionUI>("GameMenuVersionUI", Build.Screen<GameMenuScreen>()));
         }
 
         // The offline (or time warp) reward: counts up, then the take button (or back) grants it and goes to the level.

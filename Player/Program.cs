@@ -16,6 +16,9 @@ namespace Player
         {
             int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
             Register();
+            // The first-start tutorial blocks the HUD until it is played through; the tests' start (Register) leaves it
+            // out unless a test plays it.
+            TutorialPrefabs.Register();
             SceneManager.LoadScene(BootScene);
             string line;
             while (!Engine.QuitRequested && Time.frameCount < frames && (line = Console.In.ReadLine()) != null)

@@ -72,6 +72,7 @@ namespace Player
             DataPrefabs.NotificationIcons(notifications);
             LevelNotifications levelNotifications = Build.Obj<LevelNotifications>("LevelNotifications");
             levelNotifications.Notifications = notifications;
+            Build.Obj<BroadcastMessageManager>("BroadcastMessageManager").Notifications = notifications;
             levelNotifications.DevMessageScreen = Build.Screen<DevMessageScreen>();
             levelNotifications.FBConflictScreen = Build.Screen<FacebookConflictScreen>();
             levelNotifications.GoogleConflictScreen = Build.Screen<FacebookConflictScreen>("GoogleConflictScreen");
@@ -143,6 +144,7 @@ namespace Player
             menu.ResearchScreen = Build.Screen<ResearchScreen>();
             menu.EliteBossScreen = Build.Screen<EliteBossSelectionScreen>();
             Build.Wire(menu);
+            TutorialPrefabs.UpgradeButton(menu.UpgradeButton);
 
             TopHud hud = Build.Obj<TopHud>("TopHud");
             hud.MainMenu = menu;

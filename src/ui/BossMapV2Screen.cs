@@ -91,6 +91,9 @@ namespace aldetor.ui
         public override void Init(object _data)
         {
             config = _data as EventScreenConfig;
+            // The screen's EP button (an EventBossButtonUI of type EPScreen) opens this event's EP screen.
+            EventBossButtonUI epButton = GetComponentInChildren<EventBossButtonUI>(true);
+            if (config != null && epButton != null) epButton.SetConfig(config.EventConfig);
         }
 
         public override void Show(bool _firstTime)

@@ -102,6 +102,9 @@ namespace aldetor.ui {
             config = _data as EventScreenConfig;
 
             if (config != null && EPDouberUI) EPDouberUI.SetConfig(config.EventConfig);
+            // The screen's EP button (an EventBossButtonUI of type EPScreen) opens this event's EP screen.
+            EventBossButtonUI epButton = GetComponentInChildren<EventBossButtonUI>(true);
+            if (config != null && epButton != null) epButton.SetConfig(config.EventConfig);
             
             updateUI();
         }

@@ -20,10 +20,11 @@ public class Branch
         }
     }
 
-    // There is no share sheet: the callback answers at once with no parameters and an error.
+    // There is no share sheet: the request is printed and the callback answers at once with no parameters and an error.
     public static void shareLink(BranchUniversalObject universalObject, BranchLinkProperties linkProperties, string message,
         Action<Dictionary<string, object>, string> callback)
     {
+        Console.WriteLine("Branch stand-in: shareLink " + universalObject.canonicalIdentifier + " (" + linkProperties.feature + "): not available");
         callback(null, "Sharing is not available");
     }
 

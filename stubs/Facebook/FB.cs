@@ -1,7 +1,7 @@
 // Stand-in for the Facebook SDK (namespace Facebook.Unity) as the game's FacebookManager calls it: init, app activation,
 // log in and out, the signed-in user, app events and user properties. There is no Facebook here: the player is never
-// signed in unless a test gives the stand-in an account (StandInSetAccount) and the game then logs in; events and user
-// properties are accepted and sent nowhere.
+// signed in unless a test gives the stand-in an account (StandInSetAccount) and the game then logs in; app events are
+// recorded and printed, user properties accepted; nothing is sent.
 using System;
 using System.Collections.Generic;
 
@@ -64,8 +64,14 @@ namespace Facebook.Unity
             isLoggedIn = false;
         }
 
+        // Not a Facebook member: the names of the logged app events, in order, for tests.
+        public static readonly List<string> LoggedEvents = new List<string>();
+
+        // Recorded and printed; nothing is sent.
         public static void LogAppEvent(string eventName, float? valueToSum, Dictionary<string, object> parameters)
         {
+            LoggedEvents.Add(eventName);
+            Console.WriteLine("Facebook stand-in: app event " + eventName);
         }
 
         public static void UpdateUserProperties(Dictionary<string, object> properties)

@@ -9,7 +9,8 @@ using Xunit;
 namespace Game.Tests
 {
     // The event jobs as a person plays them in the Player (Player.Person): the reminder, the boss map of the
-    // Supernova event (Config/Events), its boss fight in the eventBosses scene, its map chest and its event chest.
+    // Supernova event (Config/Events), its boss fight in the eventBosses scene (also with a friend's ship), its map chest,
+    // its event chest and its EP screen; the boss list of the Dark Moon event and its chest screen (HalloweenScreen).
     public class EventJobTests
     {
         // A fresh start in the level, in the second dimension (events open there; the jump itself is
@@ -36,18 +37,25 @@ namespace Game.Tests
             return ScreenController.MenuInstance != null && ScreenController.MenuInstance.GetComponentInChildren<T>() != null;
         }
 
-        // From the HUD to the first boss of the map, as yourself; taps on the play field win the fight.
-        private static void winFirstBoss()
+        // Taps to a fight (as yourself, unless a friend's entry is tapped on the way); taps on the play field win it, and
+        // the level comes back with the event's screen T.
+        private static void win<T>(params string[] _taps)
         {
-            tap("tap EliteBossButton", "tap Supernova", "tap MapEntry1", "tap FightButton", "tap AttackButton");
+            tap(_taps);
             FrameLoop.RunUntil(() => EventLevelContext.Instance != null && EnemyManager.Instance.GetAll().Count > 0);
             FrameLoop.RunUntil(() =>
             {
                 Player.Person.Do("touch 1");
                 return PlayerBoot.Log().Contains("EventBossDestroyedTransaction_v5");
             }, 1000);
-            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && showing<BossMapV2Screen>(), 1500);
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && showing<T>(), 1500);
             Player.Person.Do("wait 100");
+        }
+
+        // From the HUD to the first boss of the map, as yourself.
+        private static void winFirstBoss()
+        {
+            win<BossMapV2Screen>("tap EliteBossButton", "tap Supernova", "tap MapEntry1", "tap FightButton", "tap AttackButton");
         }
 
         [Fact]
@@ -84,6 +92,46 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheBossMapsEPButtonOpensTheEventsEPScreenWhoseButtonLinksToTheShop()
+        {
+            startInDimension2();
+            tap("tap EliteBossButton", "tap Supernova", "tap EPScreenButton");
+            Assert.IsType<RegularEventEPScreen>(ScreenController.MenuInstance.CurrentOverlay);
+            tap("tap EPButton");
+            Assert.IsType<PromoScreen>(ScreenController.MenuInstance.CurrentScreen);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AFightWithAFriendsShipRecordsTheFriendWhoseShipIsThenUsedUpForTheDay()
+        {
+            using BackendServer server = new BackendServer();
+            string friend = server.Backend.Accounts.Register().UserId;
+            startInDimension2();
+            TransactionDBManager.Instance.Inventory.friends.AcceptIncomingInvite(friend);
+            tap("tap EliteBossButton", "tap Supernova", "tap MapEntry1", "tap FightButton");
+            FrameLoop.RunUntil(() => UserInfoManager.Instance.GetUserInfo(friend) != null);
+            win<BossMapV2Screen>("wait 5", "tap FriendButton", "tap AttackButton");
+            Assert.Equal(1, TransactionDBManager.Instance.Inventory.friends.friendsCounter.GetCount("useship_" + friend, DateTime.Now));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ABossListWinPaysTheKeysThatTakeTheFirstRewardOfTheDarkMoonChestScreen()
+        {
+            startInDimension2();
+            win<RegularEventBossScreen>("tap EliteBossButton", "tap DarkMoon", "tap AttackButton", "tap AttackButton");
+            Assert.Equal(2, TransactionDBManager.Instance.Statistics.eventProgress.getEventProgress("event-darkmoon"));
+            ScreenController.MenuInstance.ClearScreens();
+            tap("tap MineralShopButton", "tap DarkMoonChest");
+            Assert.IsType<HalloweenScreen>(ScreenController.MenuInstance.CurrentScreen);
+            tap("tap TakeButton");
+            Assert.Contains("TakeEventRewardTransaction", PlayerBoot.Log());
+            Assert.Equal(1, TransactionDBManager.Instance.Statistics.events.GetTakenReward("event-darkmoon"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void TheMapChestAfterTheFirstBossGivesItsKeys()
         {
             startInDimension2();
@@ -112,6 +160,9 @@ namespace Game.Tests
             Assert.IsType<RegularEventChestScreen>(ScreenController.MenuInstance.CurrentScreen);
             tap("tap TakeButton");
             Assert.Contains("TakeEventRewardTransaction_v2", PlayerBoot.Log());
+            // A tap flies the rewards of the chest to the HUD and closes their FX.
+            tap("wait 100", "tap ClickCatcher", "wait 200");
+            Assert.IsNotType<MultiRewardFX>(ScreenController.MenuInstance.CurrentOverlay);
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -4,6 +4,7 @@ using aldetor.brabemex;
 using aldetor.transaction;
 using aldetor.ui;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -39,6 +40,21 @@ namespace Game.Tests
             Player.Person.Do("wait 1");
         }
 
+        // The friend list opened, the handle searched, the found player invited.
+        private static void invite(string _handle, string _id)
+        {
+            menu("FriendsButton", showing<FriendListScreen>);
+            Player.Person.Do("tap SearchFieldButton");
+            Player.Person.Do("type " + _handle);
+            Player.Person.Do("tap SearchButton");
+            FrameLoop.RunUntil(() => Object.FindObjectsOfType<FriendEntryUI>().Length > 0 && Object.FindObjectOfType<FriendEntryUI>().UserId == _id);
+            Player.Person.Do("tap AddButton 1");
+        }
+
+        private static aldetor.transaction.db.InventoryFriends friends => TransactionDBManager.Instance.Inventory.friends;
+
+        private static int tokens => WalletManager.Instance.GetItemCount(WalletManager.ConsumableItemType.Friend_Token);
+
         private static bool showing<T>() where T : IScreen
         {
             return ScreenController.MenuInstance.CurrentScreen is T;
@@ -56,13 +72,8 @@ namespace Game.Tests
             // B searches A's handle and invites.
             string b = fresh();
             string bId = BrabeMexUserService.Instance.UserId;
-            menu("FriendsButton", showing<FriendListScreen>);
-            Player.Person.Do("tap SearchFieldButton");
-            Player.Person.Do("type " + aHandle);
-            Player.Person.Do("tap SearchButton");
-            FrameLoop.RunUntil(() => Object.FindObjectsOfType<FriendEntryUI>().Length > 0 && Object.FindObjectOfType<FriendEntryUI>().UserId == aId);
-            Player.Person.Do("tap AddButton 1");
-            Assert.True(TransactionDBManager.Instance.Inventory.friends.IsInvited(aId));
+            invite(aHandle, aId);
+            Assert.True(friends.IsInvited(aId));
             server.WaitForSync();
 
             // A accepts in the mailbox.
@@ -87,6 +98,123 @@ namespace Game.Tests
             menu("MailboxButton", () => showing<MailboxScreen>() && Object.FindObjectOfType<FriendTokenGiftEntryUI>() != null);
             Player.Person.Do("tap TakeAllButton");
             FrameLoop.RunUntil(() => WalletManager.Instance.GetItemCount(WalletManager.ConsumableItemType.Friend_Token) > tokens);
+
+            // A sends a gift back and removes B in the list's delete mode.
+            again(a);
+            menu("FriendsButton", showing<FriendListScreen>);
+            Player.Person.Do("tap GiftButton");
+            Player.Person.Do("tap ModeButton");
+            Player.Person.Do("tap RemoveButton");
+            Player.Person.Do("tap YesButton");
+            Assert.False(friends.IsFriend(bId));
+            Assert.Contains("CancelFriendshipTransaction", PlayerBoot.Log());
+            server.WaitForSync();
+
+            // B learns it through the message queue and takes that one gift: 5 tokens.
+            again(b);
+            FrameLoop.RunUntil(() => !friends.IsFriend(aId));
+            Assert.Contains("MQFriendsMgmtFriendshipCanceledTransaction", PlayerBoot.Log());
+            int before = OnlineJobTests.tokens;
+            menu("MailboxButton", () => showing<MailboxScreen>() && Object.FindObjectOfType<FriendTokenGiftEntryUI>() != null);
+            Player.Person.Do("tap Takebutton");
+            Assert.Equal(before + 5, OnlineJobTests.tokens);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ADeniedAndAnAbortedInviteReachTheOtherPlayerThroughTheMessageQueue()
+        {
+            using BackendServer server = new BackendServer();
+            string a = fresh();
+            string aId = BrabeMexUserService.Instance.UserId;
+            string aHandle = BrabeMexUserService.Instance.UserHandle;
+            server.WaitForSync();
+            string b = fresh();
+            invite(aHandle, aId);
+            server.WaitForSync();
+
+            // A denies in the mailbox.
+            again(a);
+            menu("MailboxButton", () => showing<MailboxScreen>() && Object.FindObjectOfType<FriendRequestEntryUI>() != null);
+            Player.Person.Do("tap DenyButton");
+            Assert.Contains("DenyFriendInviteTransaction_v2", PlayerBoot.Log());
+            server.WaitForSync();
+
+            // B learns it, invites again and aborts that invite in the list.
+            again(b);
+            FrameLoop.RunUntil(() => !friends.IsInvited(aId));
+            Assert.Contains("MQFriendsMgmtInviteDeniedTransaction", PlayerBoot.Log());
+            invite(aHandle, aId);
+            Player.Person.Do("tap ListButton");
+            Player.Person.Do("tap RemoveButton");
+            Player.Person.Do("tap YesButton");
+            Assert.False(friends.IsInvited(aId));
+            server.WaitForSync();
+
+            again(a);
+            FrameLoop.RunUntil(() => PlayerBoot.Log().Contains("MQFriendsMgmtInviteAbortedTransaction"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheUnsyncedCountInTheGameMenuGoesToZeroOnceTheServerHasTheTransactions()
+        {
+            using BackendServer server = new BackendServer();
+            fresh();
+            Player.Person.Do("touch 30");
+            Player.Person.Do("tap SettingsButton");
+            Text version = Object.FindObjectOfType<GameMenuVersionUI>().Version;
+            Assert.DoesNotContain("(Not synced: 0)", version.text);
+            FrameLoop.RunUntil(() => version.text.EndsWith("(Not synced: 0)"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AnOlderCopyOfTheSaveMeetsAServerValidationErrorAndRestoreBringsBackTheServersDB()
+        {
+            using BackendServer server = new BackendServer();
+            string a = fresh();
+            server.WaitForSync();
+            string old = GameRestart.FreshDataFolder();
+            foreach (string file in System.IO.Directory.GetFiles(a))
+            {
+                System.IO.File.Copy(file, System.IO.Path.Combine(old, System.IO.Path.GetFileName(file)));
+            }
+            again(a);
+            Player.Person.Do("touch 30");
+            server.WaitForSync();
+            double credits = TransactionDBManager.Instance.Inventory.Currencies.Credits;
+
+            Application.persistentDataPath = old;
+            GameRestart.Restart();
+            PlayerBoot.Start();
+            // The error screen shows once the level's enemies come (the level's GameDBContext).
+            FrameLoop.RunUntil(() => LevelContext.Instance != null && LevelContext.Instance.State == LevelContext.ContextState.LevelEnemies
+                && showing<ServerSyncErrorScreen>());
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap RestoreButton");
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.SyncDown);
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && EnemyManager.Instance.GetAll().Count > 0);
+            Assert.Equal(credits, TransactionDBManager.Instance.Inventory.Currencies.Credits);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ABroadcastIsFetchedAndItsBundleRequestedButTheServerHasNoBundleSoNothingIsShown()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "{\"messages\":[{\"id\":\"b1\",\"bundleId\":{\"name\":\"news\",\"hash\":\"0123456789abcdef0123456789abcdef\",\"crc\":\"0\"},\"assetId\":\"News\"}]}");
+            using BackendServer server = new BackendServer(_broadcastFile: file);
+            // The server stand-in prints each request it answers.
+            System.IO.StringWriter printed = new System.IO.StringWriter();
+            System.IO.TextWriter console = System.Console.Out;
+            System.Console.SetOut(printed);
+            fresh();
+            FrameLoop.RunUntil(() => printed.ToString().Contains("GET /game-bundles/android/news_0123456789abcdef0123456789abcdef -> 404"));
+            System.Console.SetOut(console);
+            Player.Person.Do("wait 120");
+            Assert.Single(BrabeMexBroadcastService.Instance.PendingMessages);
+            Assert.DoesNotContain("ViewBroadcastTransaction", PlayerBoot.Log());
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -134,8 +262,14 @@ namespace Game.Tests
             Player.Person.Do("wait 1");
             Player.Person.Do("tap AcceptButton");
             Assert.Contains("InviteFriendTransaction", PlayerBoot.Log());
-            Assert.True(TransactionDBManager.Instance.Inventory.friends.IsInvited(aId));
+            Assert.True(friends.IsInvited(aId));
             server.WaitForSync();
+
+            // Sharing one's own link: Branch (stand-in) answers not available and the overlay is gone.
+            Player.Person.Do("tap SettingsButton");
+            Player.Person.Do("tap ShareButton");
+            Player.Person.Do("tap ShareButton 2");
+            Assert.False(ScreenController.MenuInstance.CurrentOverlay is DeeplinkShareInviteOverlay);
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -9,7 +9,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The options jobs (issue 17) as a person plays them on the Player: settings, language, player name, links.
+    // The options jobs (issue 17) as a person plays them on the Player: settings, language, player name, links, tutorial,
+    // notifications, FPS display, rating, tracking.
     public class OptionsJobTests
     {
         // A fresh start to the level. CanvasContext keeps its canvases in a static table that Engine.Reset (which
@@ -44,12 +45,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ClosingTheOptionsSyncsSlidersAndTogglesWhichTheAudioManagerGetsAndARestartKeeps()
+        public void ClosingTheOptionsSyncsSlidersTogglesAndTrackWhichTheAudioManagerGetsAndARestartKeeps()
         {
             openOptions();
             Player.Person.Do("tap CapFPS");
             Player.Person.Do("slide MusicSlider 0.25");
             Player.Person.Do("slide SfxSlider 0.5");
+            Player.Person.Do("tap SpaceTrack");
             Assert.Equal(0.25f, AudioManager.Instance.MusicVolume);
             Player.Person.Do("tap ClickCatcher");
             Assert.Equal("SetSettingsTransaction", PlayerBoot.Log().FindLast(t => true));
@@ -60,6 +62,7 @@ namespace Game.Tests
             Assert.Equal(0.25f, AudioManager.Instance.MusicVolume);
             Assert.Equal(0.5f, AudioManager.Instance.SFXVolume);
             Assert.True(SettingsManager.CapFps);
+            Assert.Equal("music-space", ((aldetor.config.MusicTrackConfig)typeof(AudioManager).GetField("currentMusic", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AudioManager.Instance)).Id);
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -101,6 +104,44 @@ namespace Game.Tests
             Player.Person.Do("type");
             Assert.Equal(count, PlayerBoot.Log().Count);
             Assert.Equal("Captain Nemo of the Nautilus a", GameContext.Instance.PlayerName);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        // The Player's start with its first-start tutorial, which the other tests leave out.
+        private static void bootWithTutorial()
+        {
+            Player.TutorialPrefabs.Register();
+            PlayerBoot.Start();
+        }
+
+        [Fact]
+        public void AFirstStartsTutorialShowsAPopupThenBlocksAllButTheHighlightedUpgradeButtonAndARestartDoesNotShowItAgain()
+        {
+            GameRestart.FreshDataFolder();
+            Facebook.Unity.FB.LoggedEvents.Clear();
+            bootWithTutorial();
+            PlayerBoot.UntilConsent();
+            Player.Person.Do("tap AcceptButton");
+            FrameLoop.RunUntil(() => ScreenController.TutorialInstance?.CurrentScreen is TutorialPopup);
+            Player.Person.Do("wait 60");
+            Player.Person.Do("tap ClickCatcher");
+            Assert.Null(ScreenController.TutorialInstance.CurrentScreen);
+            Assert.True(MainMenu.Instance.UpgradeButton.HighlightObject.State);
+            Player.Person.Do("tap SettingsButton");
+            Assert.Null(UnityEngine.Object.FindObjectOfType<GameMenuScreen>());
+            Player.Person.Do("tap UpgradeButton");
+            Assert.False(MainMenu.Instance.UpgradeButton.HighlightObject.State);
+            Assert.True(TutorialManager.Instance.ExistsTutorialKey("TUT_WELCOME"));
+            Assert.Equal(new[] { "Tutorial", "Tutorial" }, Facebook.Unity.FB.LoggedEvents);
+
+            GameRestart.Restart();
+            bootWithTutorial();
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level);
+            Player.Person.Do("wait 60");
+            Assert.Null(ScreenController.TutorialInstance.CurrentScreen);
+            Player.Person.Do("tap SettingsButton");
+            Player.Person.Do("wait 10");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<GameMenuScreen>());
             Assert.Empty(Engine.Exceptions);
         }
 
