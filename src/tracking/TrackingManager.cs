@@ -165,6 +165,16 @@ namespace aldetor.tracking
         }
 
         public void TrackEvent<T>(string _event, T _payload) {
+            BasicTrackingEvent<T> ev = new BasicTrackingEvent<T>();
+            ev.ev = _event;
+            ev.env = environment;
+            ev.ab = abGroup;
+            ev.ts = util.DateTimeUtil.ToUnixtime(DateTime.UtcNow);
+            ev.seq = sequenceNumber++;
+            ev.v = Application.version;
+            ev.iv = installVersion;
+            ev.data = _payload;
+            persistTrackingEvent(ev);
         }
 
         /// <summary>

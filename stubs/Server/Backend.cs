@@ -9,7 +9,7 @@ namespace Server
         private GameDbEndpoint gameDb;
         private MessageQueueEndpoint messageQueue;
         private DiscoverEndpoint discover;
-        private TrackerEndpoint tracker;
+        public TrackerEndpoint Tracker;
         private DevMsgEndpoint devMsg;
         private BroadcastEndpoint broadcast;
         private AppVersionEndpoint appVersion;
@@ -23,7 +23,7 @@ namespace Server
             gameDb = new GameDbEndpoint(Accounts, new FriendMessages(Accounts));
             messageQueue = new MessageQueueEndpoint(Accounts);
             discover = new DiscoverEndpoint(Accounts);
-            tracker = new TrackerEndpoint(Accounts);
+            Tracker = new TrackerEndpoint(Accounts);
             devMsg = new DevMsgEndpoint(Accounts, new OperatorFile(_devMsgFile));
             broadcast = new BroadcastEndpoint(new OperatorFile(_broadcastFile));
             appVersion = new AppVersionEndpoint(_appVersion, _appLink);
@@ -40,7 +40,7 @@ namespace Server
                 case "/v2/gamedb": return gameDb.Handle(_request);
                 case "/v2/messagequeue": return messageQueue.Handle(_request);
                 case "/v2/discover": return discover.Handle(_request);
-                case "/v1/tracker": return tracker.Handle(_request);
+                case "/v1/tracker": return Tracker.Handle(_request);
                 case "/v2/devmsg": return devMsg.Handle(_request);
                 case "/v2/broadcast": return broadcast.Handle(_request);
                 case "/v2/appversion": return appVersion.Handle(_request);

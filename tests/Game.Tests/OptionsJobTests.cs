@@ -231,7 +231,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APauseRecordsTheUserBehaviourAsATransactionWhichTheServerTakes()
+        public void APauseRecordsTheUserBehaviourAsATransactionAndAGameEventGoesToTheTrackerBothOfWhichTheServerTakes()
         {
             using BackendServer server = new BackendServer();
             freshToLevel();
@@ -241,6 +241,12 @@ namespace Game.Tests
             Player.Person.Do("resume");
             server.WaitForSync();
             Assert.DoesNotContain("UserBehaviourTransaction", PlayerBoot.Log());
+
+            // A tracked game event (the daily reward) is queued and uploaded to the tracker.
+            Player.Person.Do("tap DailyRaffleNotification");
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap TakeButton");
+            FrameLoop.RunUntil(() => server.Backend.Tracker.EventsReceived > 0);
             Assert.Empty(Engine.Exceptions);
         }
     }
