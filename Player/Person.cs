@@ -113,7 +113,7 @@ namespace Player
                     }
                     break;
                 default:
-                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show, pause, resume N, log, type <text>, slide <objectName> <value>, link <userId> <name>)");
+                    Console.WriteLine("> unknown command: " + line + " (tap <objectName>, back, touch N, wait N, show, pause, resume N, log, type <text>, slide <objectName> <value>, link <userId> <name>, ability N, ad ready|watched|closed)");
                     break;
             }
         }
