@@ -105,22 +105,8 @@ namespace Player
             Scenes.camera();
             Scenes.screenControllers();
             EventLevelContext level = Build.Obj<EventLevelContext>("EventLevelContext");
-            level.HyperDrive = Build.Obj<HyperDriveContext>("HyperDriveContext");
-            level.HyperDrive.CreditParticles = Prefabs.Explosion;
-            level.HyperDrive.Explosions = new List<Prefetchable> { Prefabs.Explosion };
-            level.GameDBCtx = Build.Obj<GameDBContext>("GameDBContext");
-            level.GameDBCtx.ServerError = Build.Screen<ServerSyncErrorScreen>();
-            level.ProgressUI = Build.Wire(Build.Obj<GameProgressUI>("GameProgressUI"));
-            Build.Obj<LevelBackgroundManager>("LevelBackgroundManager").ScrollingBackgroundPlane = Prefabs.BackgroundPlane;
-            Hyperspeed hyperspeed = Build.Obj<Hyperspeed>("Hyperspeed");
-            hyperspeed.Planes.Add(Build.Obj<MeshRenderer>("Plane", hyperspeed));
-            hyperspeed.FadeSpeed = 1;
-
-            InGameTransitionManager transitions = Build.Obj<InGameTransitionManager>("InGameTransitionManager");
-            transitions.BossIntroduction = Build.Screen<IncommingBossScreen>();
-            transitions.PlayerDiedFX = Build.Screen<PlayerDiedScreen>();
-            transitions.PlayerDied = Build.Screen<DeathWarningScreen>();
-            transitions.PlayerRespawn = Build.Screen<PlayerRespawnScreen>();
+            Scenes.levelParts(out level.HyperDrive, out level.GameDBCtx, out level.ProgressUI);
+            Scenes.transitionScreens();
             Build.Obj<ShopHelper>("ShopHelper").PremiumPurchaseFX = Build.ScreenRef<PremiumRewardScreen>();
 
             Build.Obj<TouchController>("TouchController");

@@ -42,16 +42,7 @@ namespace Player
             camera();
             screenControllers();
             LevelContext level = Build.Obj<LevelContext>("LevelContext");
-            level.HyperDrive = Build.Obj<HyperDriveContext>("HyperDriveContext");
-            level.HyperDrive.CreditParticles = Prefabs.Explosion;
-            level.HyperDrive.Explosions = new List<Prefetchable> { Prefabs.Explosion };
-            level.GameDBCtx = Build.Obj<GameDBContext>("GameDBContext");
-            level.GameDBCtx.ServerError = Build.Screen<ServerSyncErrorScreen>();
-            level.ProgressUI = Build.Wire(Build.Obj<GameProgressUI>("GameProgressUI"));
-            Build.Obj<LevelBackgroundManager>("LevelBackgroundManager").ScrollingBackgroundPlane = Prefabs.BackgroundPlane;
-            Hyperspeed hyperspeed = Build.Obj<Hyperspeed>("Hyperspeed");
-            hyperspeed.Planes.Add(Build.Obj<MeshRenderer>("Plane", hyperspeed));
-            hyperspeed.FadeSpeed = 1;
+            levelParts(out level.HyperDrive, out level.GameDBCtx, out level.ProgressUI);
             // The speed lines of a hyper drive.
             Hyperspeed speedlines = Build.Obj<Hyperspeed>("Speedlines");
             speedlines.Type = Hyperspeed.HyperSpeedType.SpeedLines;
@@ -59,13 +50,9 @@ namespace Player
             speedlines.FadeSpeed = 1;
 
             mainMenu();
-            InGameTransitionManager transitions = Build.Obj<InGameTransitionManager>("InGameTransitionManager");
-            transitions.BossIntroduction = Build.Screen<IncommingBossScreen>();
+            InGameTransitionManager transitions = transitionScreens();
             transitions.BossEscaped = Build.Screen<IncommingBossScreen>("BossEscapedScreen");
-            transitions.PlayerDiedFX = Build.Screen<PlayerDiedScreen>();
-            transitions.PlayerDied = Build.Screen<DeathWarningScreen>();
             Build.Screen<DeathWarningScreen>().AdPlacementId = "ContinueFight";
-            transitions.PlayerRespawn = Build.Screen<PlayerRespawnScreen>();
             transitions.PremiumPurchase = Build.Screen<PremiumPurchaseScreen>();
 
             NotificationsPanelUI notifications = Build.Wire(Build.Obj<NotificationsPanelUI>("NotificationsPanel"));
@@ -193,6 +180,32 @@ namespace Player
             { "Scrap", typeof(BossRewardScrapFX) }, { "EPCircle", typeof(BossRewardEPCircleFX) },
             { "Speedup", typeof(BossRewardGenericSpeedupFX) },
         };
+
+        // The fighting parts of a level scene: hyper drive, server sync, progress, the scrolling background and hyper speed.
+        internal static void levelParts(out HyperDriveContext hyperDrive, out GameDBContext gameDB, out GameProgressUI progress)
+        {
+            hyperDrive = Build.Obj<HyperDriveContext>("HyperDriveContext");
+            hyperDrive.CreditParticles = Prefabs.Explosion;
+            hyperDrive.Explosions = new List<Prefetchable> { Prefabs.Explosion };
+            gameDB = Build.Obj<GameDBContext>("GameDBContext");
+            gameDB.ServerError = Build.Screen<ServerSyncErrorScreen>();
+            progress = Build.Wire(Build.Obj<GameProgressUI>("GameProgressUI"));
+            Build.Obj<LevelBackgroundManager>("LevelBackgroundManager").ScrollingBackgroundPlane = Prefabs.BackgroundPlane;
+            Hyperspeed hyperspeed = Build.Obj<Hyperspeed>("Hyperspeed");
+            hyperspeed.Planes.Add(Build.Obj<MeshRenderer>("Plane", hyperspeed));
+            hyperspeed.FadeSpeed = 1;
+        }
+
+        // The boss intro and the death and respawn screens of a level scene.
+        internal static InGameTransitionManager transitionScreens()
+        {
+            InGameTransitionManager transitions = Build.Obj<InGameTransitionManager>("InGameTransitionManager");
+            transitions.BossIntroduction = Build.Screen<IncommingBossScreen>();
+            transitions.PlayerDiedFX = Build.Screen<PlayerDiedScreen>();
+            transitions.PlayerDied = Build.Screen<DeathWarningScreen>();
+            transitions.PlayerRespawn = Build.Screen<PlayerRespawnScreen>();
+            return transitions;
+        }
 
         internal static Camera camera()
         {
