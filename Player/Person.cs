@@ -1,6 +1,6 @@
 // A person at the screen, as lines of text: `tap <objectName> [N]` clicks the button of that name in the active screens
 // (else anywhere active, as the HUD; the Nth of several), `back` presses the back key, `touch N` taps the play field N
-// times (one tap a frame), `wait N` lets N frames pass, `show` prints the balances on the HUD, the pending local notifications and what
+// times (one tap a frame), `wait N` lets N frames pass, `show` prints the balances on the HUD (and the ship's shield while one is on), the pending local notifications and what
 // the active screens show, `pause` sends the app to the background, `resume N` brings it back after N seconds away (real seconds:
 // the game reads the wall clock), `log` prints the transaction log (the entries the server has not acknowledged yet),
 // `type <text>` types the text on the open on-screen keyboard and closes it (done), `slide <objectName> <value>`
@@ -246,6 +246,11 @@ namespace Player
                 foreach (CreditsUI balance in hud.GetComponentsInChildren<CreditsUI>())
                 {
                     Console.WriteLine("> hud " + balance.Currency + ": " + balance.CreditsLabel.text);
+                }
+                PlayerShieldUI shield = hud.GetComponentInChildren<PlayerShieldUI>();
+                if (shield.Container.activeSelf)
+                {
+                    Console.WriteLine("> hud Shield: " + shield.Bar.fillAmount.ToString("0.00"));
                 }
             }
             aldetor.debug.FpsDisplay fps = UnityEngine.Object.FindObjectOfType<aldetor.debug.FpsDisplay>();

@@ -148,6 +148,8 @@ namespace Player
                 // The balances in the top bar: the label (CreditsLabel) of each currency.
                 Build.Wire(Build.Obj<CreditsUI>(currency + "UI", hud)).Currency = currency;
             }
+            // The ship's shield bar, shown while a shield ability is on.
+            Build.Wire(Build.Ui<PlayerShieldUI>("PlayerShieldUI", hud));
             // The frame counter (with its Text), which removes itself unless ClientInfoConfig.ShowDebugUI is set.
             Build.Ui<aldetor.debug.FpsDisplay>("FpsDisplay", hud);
         }

@@ -187,6 +187,8 @@ namespace Game.Tests
 
             Person.Do("tap AbilityMenuButton");
             Assert.IsType<AbilityMenuScreen>(ScreenController.MenuInstance.CurrentScreen);
+            // Every ability of the data has its object, so the menu lists them all.
+            Assert.Equal(Resources.LoadAll<PlayerShipAbilityConfig>("Config/Abilities").Length, UnityEngine.Object.FindObjectsOfType<AbilityInfoUI>().Length);
             Person.Do("tap Ability 1");
             Assert.True(ShipManager.Instance.HasSeenAbility(bomb.Id));
             Assert.IsType<SelectSlotScreen>(ScreenController.MenuInstance.CurrentOverlay);
