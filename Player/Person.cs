@@ -62,8 +62,8 @@ namespace Player
                     Engine.Frame();
                     break;
                 case "type":
-                    Console.WriteLine("> type " + (words.Length > 1 ? words[1] : ""));
-                    TouchScreenKeyboard.Type(words.Length > 1 ? words[1] : "");
+                    string typed = words.Length > 1 ? words[1] : "";
+                    Console.WriteLine(TouchScreenKeyboard.Type(typed) ? "> type " + typed : "> no keyboard open");
                     Engine.Frame();
                     break;
                 case "slide":
@@ -169,9 +169,9 @@ namespace Player
                 toggle(name).isOn = !toggle(name).isOn;
                 return;
             }
-            if (found.Count == 0)
+            if (found.Count < Math.Max(n, 1))
             {
-                Console.WriteLine("> no button " + name);
+                Console.WriteLine("> no button " + name + (n > 0 ? " " + n : ""));
                 return;
             }
             Button button = found[n > 0 ? n - 1 : found.Count - 1];

@@ -239,7 +239,7 @@ namespace aldetor
         }
 
         /// <summary>
-        /// Abort and UseLocal clear the conflict here. UseCloud leaves it set and hands over to the
+        /// Logout and UseLocal clear the conflict here. UseCloud leaves it set and hands over to the
         /// SyncDown state, telling it through SYNC_AUTH which account to sync from.
         /// </summary>
         private void handleFacebookConflict()

@@ -7,7 +7,7 @@ using aldetor.config;
 namespace aldetor.conditions
 {		
 	/// <summary>
-	/// Compares promotion counts, timing or state; Promotion may be null only for PromotionCount,
+	/// Compares promotion counts, timing or state; Promotion may be null only for PromoCount,
 	/// where null means all promotions.
 	/// </summary>
 	public class PromoCondition : IGameCondition

@@ -25,7 +25,7 @@ namespace aldetor.conditions
 
 		public bool Evaluate(statemachine.StateMachineContext _ctx)
         {
-			// Read once here and reused by CurrentSector and EnemiesLeftInSector.
+			// Read once here and reused by CurrentSector and EnemiesLeft.
 			int sector = GameProgressManager.Instance.CurrentSector;
 		
 			if (Type == SectorConditionType.CurrentSector)

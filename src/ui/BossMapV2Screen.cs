@@ -317,6 +317,7 @@ namespace aldetor.ui
                                 
                                 // Entries are refreshed after the chest closes, because opening it
                                 // can advance progress.
+                                cleanEntries();
                                 updateEntries();
                             };
                             
@@ -354,6 +355,7 @@ namespace aldetor.ui
                         TransactionDBManager.Instance.ApplyTransaction(transaction);   
                     }
 
+                    cleanEntries();
                     updateEntries();
                 }
             };

@@ -184,7 +184,7 @@ namespace aldetor.ui
         {
             if (_state == ChristmasBox3D.BoxState.Closed)
             {
-                // Returning to Locked means the previous opening finished, so price and unlock
+                // Returning to Closed means the previous opening finished, so price and unlock
                 // state are recomputed for the next tier.
                 updateUI();
             }

@@ -113,7 +113,7 @@ namespace aldetor.ui
 		private void onTakeButton(TutorialAwareButton tutorialAwareButton)
 		{
 			ChristmasBox3D box = boxInstance.GetComponent<ChristmasBox3D>();
-			// Only a box in ReadyToOpen can be taken, so repeated taps during the open animation
+			// Only a Closed box can be taken, so repeated taps during the open animation
 			// cannot claim twice.
 			if(box != null && box.State == ChristmasBox3D.BoxState.Closed)
 			{
@@ -165,7 +165,7 @@ namespace aldetor.ui
 
 		private void onBoxStateChanged(ChristmasBox3D.BoxState _state)
 		{
-			// ReadyToOpen is reached again after the box closes, so the price and lock state are
+			// Closed is reached again after the box closes, so the price and lock state are
 			// refreshed for the next reward tier.
 			if(_state == ChristmasBox3D.BoxState.Closed)
 			{
@@ -221,7 +221,7 @@ namespace aldetor.ui
 				}
 
 				// Closing the payout overlay pops it and closes the box, which leads back to
-				// ReadyToOpen and a UI refresh.
+				// Closed and a UI refresh.
 				multiConfig.ClosedCallback = () =>
 				{
 					cachedReward = null;

@@ -31,8 +31,9 @@ namespace Server
                 case 81: // DenyFriendInvite_v2
                     send(_sender, _transaction, QueuedMessage.FriendsMgmt, QueuedMessage.InviteDenied);
                     break;
-                case 73: // AbortFriendInvite
+                case 73: // AbortFriendInvite: the invite is also taken out of the other player's queue
                     send(_sender, _transaction, QueuedMessage.FriendsMgmt, QueuedMessage.InviteAborted);
+                    accounts.ById(Json.String(_transaction, "id"))?.Queue.RemoveAll(m => m.Category == QueuedMessage.FriendsMgmt && m.Cmd == QueuedMessage.Invite && m.Data.Contains(_sender.UserId));
                     break;
                 case 75: // CancelFriendship
                     send(_sender, _transaction, QueuedMessage.FriendsMgmt, QueuedMessage.FriendshipCanceled);

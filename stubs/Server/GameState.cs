@@ -26,6 +26,7 @@ namespace Server
         public string InstallVersion = string.Empty;
         public string AbGroup = string.Empty;
         public string Name = string.Empty;
+        public bool DsvgoAccepted;
 
         // TutorialData: key -> {c: 1 bool, 2 int, 3 unix seconds; vb; vi}
         private List<string> tutorialKeys = new List<string>();
@@ -266,6 +267,9 @@ namespace Server
                         Crystals -= Json.Double(_t, "co");
                     }
                     break;
+                case 106: // AcceptDSGVO: accepted whatever it carries, as in its Apply
+                    DsvgoAccepted = true;
+                    break;
                 // PremiumPurchase (17, 57, 64, 91, 101) grants only for a receipt that validates, and the server stand-in
                 // validates none; the CHEAT_ transactions change nothing in their Apply. Neither touches the state here.
             }
@@ -375,7 +379,8 @@ namespace Server
                     {
                         ["installVersion"] = InstallVersion,
                         ["abGroup"] = AbGroup,
-                        ["name"] = Name
+                        ["name"] = Name,
+                        ["dsvgoAccepted"] = DsvgoAccepted
                     };
                     break;
                 case "messages":

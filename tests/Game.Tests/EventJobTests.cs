@@ -82,8 +82,12 @@ namespace Game.Tests
             Assert.Contains("ResetEventProgressTransaction", PlayerBoot.Log());
             Assert.Equal(1, TransactionDBManager.Instance.Statistics.eventProgress.getEventProgress("event-supernova"));
 
+            // After the reset an entry's tap opens one overlay.
+            tap("tap MapEntry1");
+            Assert.Single(ScreenController.MenuInstance.GetComponentsInChildren<BossMapV2BossInfoOverlay>());
+
             // Without taps the boss wins: giving up stores the damage done.
-            tap("tap MapEntry1", "tap FightButton", "tap AttackButton");
+            tap("tap FightButton", "tap AttackButton");
             FrameLoop.RunUntil(() => showing<DeathWarningScreen>(), 3000);
             tap("wait 30", "tap GiveUpButton");
             Assert.Contains("EventBossDamageTransaction", PlayerBoot.Log());
@@ -142,6 +146,9 @@ namespace Game.Tests
             tap("tap TakeButton");
             Assert.Contains("OpenEventMapChestTransaction", PlayerBoot.Log());
             Assert.Equal(keys + 3, WalletManager.Instance.GetItemCount(WalletManager.ConsumableItemType.Supernova_Key));
+            // The reward closed, the chest overlay closes; then an entry's tap opens one overlay.
+            tap("wait 100", "tap ClickCatcher", "wait 200", "tap MapEntry3");
+            Assert.Single(ScreenController.MenuInstance.GetComponentsInChildren<BossMapV2BossInfoOverlay>());
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -151,8 +151,11 @@ namespace Game.Tests
             Assert.False(friends.IsInvited(aId));
             server.WaitForSync();
 
+            // A learns it, and the aborted invite is gone from the mailbox.
             again(a);
             FrameLoop.RunUntil(() => PlayerBoot.Log().Contains("MQFriendsMgmtInviteAbortedTransaction"));
+            menu("MailboxButton", showing<MailboxScreen>);
+            Assert.Null(Object.FindObjectOfType<FriendRequestEntryUI>());
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -196,6 +199,7 @@ namespace Game.Tests
             FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.SyncDown);
             FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && EnemyManager.Instance.GetAll().Count > 0);
             Assert.Equal(credits, TransactionDBManager.Instance.Inventory.Currencies.Credits);
+            Assert.True(TransactionDBManager.Instance.Statistics.meta.DSVGOAccepted);
             Assert.Empty(Engine.Exceptions);
         }
 

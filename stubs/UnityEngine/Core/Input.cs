@@ -99,10 +99,16 @@ namespace UnityEngine
             return current;
         }
 
-        public static void Type(string typed)
+        // False, and nothing typed, when no keyboard is open.
+        public static bool Type(string typed)
         {
+            if (current == null || !current.active)
+            {
+                return false;
+            }
             current.text = typed;
             current.done = true;
+            return true;
         }
 
         public static void Cancel()
