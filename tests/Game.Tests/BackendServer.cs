@@ -37,27 +37,6 @@ namespace Game.Tests
             return Backend.Accounts.ById(_userId).LatestTransaction;
         }
 
-        // Starts the game's backend services on the current data folder as Lifecycle's boot does (registering a player
-        // when none is stored) and waits for the session.
-        public static void StartGame()
-        {
-            MonoBehaviour boot = new GameObject("boot").AddComponent<MonoBehaviour>();
-            boot.StartCoroutine(TransactionDBManager.Instance.Initialize());
-            FrameLoop.RunUntil(() => TransactionDBManager.Instance.IsReady);
-            BrabeMexService.Instance.SetURL("https://backend.example/live");
-            BrabeMexUserService.Instance.Initialize();
-            if (!BrabeMexUserService.Instance.HasCredentials)
-            {
-                BrabeMexUserService.Instance.Register();
-            }
-            BrabeMexGameDBService.Instance.Initialize();
-            BrabeMexMQService.Instance.Initialize();
-            BrabeMexMQService.Instance.ResetCachedData();
-            FriendsManager.Instance.Initialize();
-            MailboxManager.Instance.Initialize();
-            FrameLoop.RunUntil(() => BrabeMexUserService.Instance.HasSessionId);
-        }
-
         // Runs frames until the server holds every transaction of the game and the game has acknowledged them.
         public void WaitForSync()
         {

@@ -204,6 +204,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARestoreDevMessageWithAnotherAccountsCredentialsBringsThatGameToThisDeviceThroughTheSyncDownScene()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            using BackendServer server = new BackendServer(_devMsgFile: file);
+            fresh();
+            Player.Person.Do("touch 30");
+            server.WaitForSync();
+            string userId = BrabeMexUserService.Instance.UserId;
+            double credits = TransactionDBManager.Instance.Inventory.Currencies.Credits;
+            // The operator sends a restore of this account (its credentials) to the player's new device.
+            System.IO.File.WriteAllText(file, "{\"messages\":[{\"msgId\":\"r1\",\"message\":\"Your game\",\"actions\":[{\"type\":\"RestoreGameDB\",\"payload\":{\"NewAccount\":true,\"Env\":\"Live\",\"User\":\""
+                + userId + "\",\"Pass\":\"" + TransactionDBManager.Instance.User.Password + "\"}}]}]}");
+
+            fresh();
+            FrameLoop.RunUntil(() => BrabeMexDevMsgService.Instance.HasPendingDevMessages);
+            Player.Person.Do("tap AdminMessageNotification");
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap ClickCatcher");
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.SyncDown);
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && EnemyManager.Instance.GetAll().Count > 0);
+            Assert.Equal(userId, TransactionDBManager.Instance.User.UserName);
+            Assert.Equal(credits, TransactionDBManager.Instance.Inventory.Currencies.Credits);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void ABroadcastIsFetchedAndItsBundleRequestedButTheServerHasNoBundleSoNothingIsShown()
         {
             string file = System.IO.Path.GetTempFileName();
@@ -278,21 +304,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheFacebookAndGoogleButtonsInTheOptionsLeaveThePlayerNotSignedInAndGrantNothing()
+        public void TheFacebookButtonInTheOptionsSignsInWithTheAccountAndShowsItsName()
         {
             using BackendServer server = new BackendServer();
             fresh();
-            double crystals = TransactionDBManager.Instance.Inventory.Currencies.Crystals;
-            menu("SettingsButton", () => ScreenController.MenuInstance.CurrentOverlay is OptionsScreen);
-            Player.Person.Do("tap LoginButton");
-            Player.Person.Do("tap SignInButton");
-            Player.Person.Do("wait 30");
-            Assert.False(FacebookManager.Instance.IsLoggedIn);
-            Assert.False(aldetor.gpsm.GooglePlayPlugin.IsInstalled);
-            Assert.True(ScreenController.MenuInstance.CurrentOverlay is OptionsScreen);
-            Assert.Equal(crystals, TransactionDBManager.Instance.Inventory.Currencies.Crystals);
-            Assert.DoesNotContain("OneTimeRewardTransaction", PlayerBoot.Log());
-            Assert.Empty(Engine.Exceptions);
+            Facebook.Unity.FB.StandInSetAccount("token-1", "fb-1", "Zora");
+            try
+            {
+                menu("SettingsButton", () => ScreenController.MenuInstance.CurrentOverlay is OptionsScreen);
+                Player.Person.Do("tap LoginButton");
+                FrameLoop.RunUntil(() => FacebookManager.Instance.IsLoggedIn);
+                Player.Person.Do("wait 30");
+                Assert.Equal("Zora", Object.FindObjectOfType<OptionsFacebookUI>().UserName.text);
+                Assert.Empty(Engine.Exceptions);
+            }
+            finally
+            {
+                Facebook.Unity.FB.StandInReset();
+            }
         }
     }
 }
