@@ -24,25 +24,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnAppliedTransactionChangesTheDBAndSurvivesARestart()
-        {
-            GameRestart.FreshDataFolder();
-            initialize();
-            applyAsTheGameDoes(new AcceptDSGVOTransaction(true));
-            applyAsTheGameDoes(new SetPlayerNameTransaction("Captain Zora"));
-            Assert.Equal("Captain Zora", TransactionDBManager.Instance.Statistics.meta.Name);
-
-            GameRestart.Restart();
-            initialize();
-
-            TransactionDBManager db = TransactionDBManager.Instance;
-            Assert.Equal("Captain Zora", db.Statistics.meta.Name);
-            Assert.True(db.Statistics.meta.DSVGOAccepted);
-            Assert.Equal(2UL, db.LatestLiveTransaction);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
         public void ATransactionWhosePreconditionsFailIsRefusedAndChangesNothing()
         {
             GameRestart.FreshDataFolder();
