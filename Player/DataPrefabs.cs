@@ -162,6 +162,9 @@ namespace Player
             starterPack.PremiumItem = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/StarterPack");
             starterPack.PurchaseFailed = Build.Screen<PurchaseFailedScreen>();
             starterPack.LoadingSpinner = Spinner;
+            template(starterPack.CrystalAmount, "##1##");
+            template(starterPack.MissileStormAmount, "x##1##");
+            template(starterPack.RepairKitAmount, "x##1##");
             starterPack.BuyButton.name = "BuyStarterPack";
             Resources.Register("Promotions/StarterPackBanner", starterPack.GetComponent<Prefetchable>());
             Resources.Register("Promotions/PromoNotification", Build.UiPrefab<PromoNotification>("PromoNotification").GetComponent<Prefetchable>());
@@ -175,6 +178,7 @@ namespace Player
         {
             PremiumShopScreen screen = Build.Screen<PremiumShopScreen>();
             screen.PurchaseFailed = Build.Screen<PurchaseFailedScreen>();
+            template(Build.Screen<PurchaseFailedScreen>().ErrorText, "The purchase failed (error ##1##).");
             for (int i = 1; i <= 6; i++)
             {
                 PremiumShopEntryUI entry = ui<PremiumShopEntryUI>("Crystals_" + i + "Entry", screen.Content);
@@ -274,7 +278,9 @@ namespace Player
             ConfirmableShopUI list = Build.Screen<MineralsShopScreen>().ShopList;
             Prefetchable box = box3D("MineralBox3D");
             ChestRewardScreen reward = Build.Screen<ChestRewardScreen>();
-            reward.ItemAnimation = Build.UiPrefab<BossRewardGenericTokenFX>("MineralRewardFX").GetComponent<Prefetchable>();
+            BossRewardGenericTokenFX mineralFX = Build.UiPrefab<BossRewardGenericTokenFX>("MineralRewardFX");
+            template(mineralFX.Count, "##1##");
+            reward.ItemAnimation = mineralFX.GetComponent<Prefetchable>();
             ChestRewardSumaryScreen summary = Build.Screen<ChestRewardSumaryScreen>();
             reward.SummaryOverlay = summary;
             minerals(summary.Tier1, WalletManager.ConsumableItemType.Radogen_Dust, WalletManager.ConsumableItemType.Gradon_Dust, WalletManager.ConsumableItemType.Berium_Dust);
@@ -303,6 +309,7 @@ namespace Player
             MineralChestUI chest = ui<MineralChestUI>(name + "Entry", list.ScrollView);
             chest.Button.name = name;
             chest.TrackingId = name;
+            template(chest.Description, "##1## minerals");
             chest.CostItem = key;
             chest.CostAmount = cost;
             chest.Tier1 = tier1;
@@ -345,6 +352,7 @@ namespace Player
                     entry.Config = config;
                     entry.ResearchingUI = researching;
                     entry.CompletedUI = completed;
+                    into(entry.CheatGroup, entry.CheatPlusButton, entry.CheatMinusButton);
                     tier.Entries.Add(entry);
                 }
                 tree.Tiers.Add(first);
@@ -387,11 +395,15 @@ namespace Player
             screen.ConfirmButtonSprite = Blank;
             screen.ConfirmScale = new Vector2(1.1f, 1.1f);
             template(screen.infoUI.LevelLabel, "Level ##1## of ##2##");
+            // An entry shows either its level values or its description (TechtreeUpgradeInfoUI hides the other group).
+            into(screen.infoUI.LevelInfoUI, screen.infoUI.LevelLabel, screen.infoUI.CurrentVal, screen.infoUI.NextInc);
+            into(screen.infoUI.DescriptionUI, screen.infoUI.Description);
             template(screen.infoUI.CurrentVal, "##1##");
             template(screen.infoUI.NextInc, "next ##1##");
             template(screen.costUI.TimerLabel, "##1##");
             template(screen.progressUI.TimerLabel, "##1## left");
             template(screen.ParentResearchDescription, "Needs ##1## at level ##2##");
+            into(screen.ParentResearchNeededGroup, screen.ParentResearchDescription, screen.ParentResearchImage, screen.ParentResearchButton);
             for (int i = 0; i < 3; i++)
             {
                 screen.costUI.Resources.Add(resource("Cost" + (i + 1), screen.costUI, TechtreeUpgradeScreenResourceUI.ResourceType.Item, i));
@@ -441,9 +453,18 @@ namespace Player
         }
 
         // The text a label shows, its values in place of ##1##, ##2##.
-        private static void template(LocalizableText label, string text)
+        internal static void template(LocalizableText label, string text)
         {
             label.LocalizedText.Texts = new[] { text };
+        }
+
+        // Puts the parts inside the group that shows and hides them.
+        internal static void into(GameObject group, params Component[] parts)
+        {
+            foreach (Component part in parts)
+            {
+                part.transform.SetParent(group.transform, false);
+            }
         }
 
         // What the events (Config/Events) name by path: their banners, notification, chest box and screens.
@@ -472,17 +493,23 @@ namespace Player
             Build.Screen<RegularEventChestScreen>().MultiRewardFX = multiRewardFX();
             Build.ScreenRef<HalloweenScreen>();
             Build.Screen<HalloweenScreen>().PreviewEntry = Build.UiPrefab<HalloweenRewardEntryUI>("HalloweenRewardEntry").GetComponent<Prefetchable>();
+            template(Build.Screen<HalloweenScreen>().ProgressText, "##1## / ##2##");
 
             ChristmasEventBossFriendListScreen friends = Build.Screen<ChristmasEventBossFriendListScreen>();
             friends.PlayerDefaultSprite = Blank;
             ChristmasEventBossFriendListEntryUI friendEntry = Build.UiPrefab<ChristmasEventBossFriendListEntryUI>("EventFriendEntry");
             friendEntry.Button.name = "FriendButton";
+            template(friendEntry.LastLogin, "##1##");
             friends.FriendEntry = friendEntry.GetComponent<Prefetchable>();
 
             // The map event (Supernova): one entry for each step of its map.
             Build.ScreenRef<BossMapV2Screen>();
             BossMapV2Screen map = Build.Screen<BossMapV2Screen>();
             map.ResetWarning = Build.Screen<YesNoWarningOverlay>();
+            // The reset warning gets no name (its Text is empty).
+            template(Build.Screen<YesNoWarningOverlay>().Text, "Reset the event progress?");
+            template(map.ResetTimer, "Reset in ##1##");
+            map.ResetText.text = "Reset progress";
             map.NotEnoughEnergy = Build.Screen<NotEnoughEnergyOverlay>();
             map.RefillCrystals = 20;
             map.RefillEnergy = 5;
@@ -496,6 +523,7 @@ namespace Player
             map.ChestInfoOverlay = chest;
             BossMapV2BossInfoOverlay boss = Build.Screen<BossMapV2BossInfoOverlay>();
             boss.Button.name = "FightButton";
+            template(boss.EPLabel, "##1## EP");
             map.BossInfoOverlay = boss;
             map.ContentHeight = 1000;
             map.ViewportHeight = 400;
@@ -515,10 +543,15 @@ namespace Player
             bosses.RefillCrystals = 20;
             bosses.RefillEnergy = 10;
             bosses.EnergyCount.LocalizedText.Texts = new[] { "##1##/##2##" };
+            template(bosses.ResetTimer, "Reset in ##1##");
+            bosses.ResetText.text = "Reset progress";
+            into(bosses.EPDouberUI.ActiveGroup, bosses.EPDouberUI.CountLabel);
+            template(bosses.EPDouberUI.CountLabel, "x##1##");
             bosses.FriendsScreen = friends;
             epScreenButton(bosses);
             RegularEventBossEntryUI row = Build.UiPrefab<RegularEventBossEntryUI>("EventBossEntry");
             row.XPIcon.sprite = Blank;
+            template(row.EntryNr, "##1##");
             bosses.MissionEntry = row.GetComponent<Prefetchable>();
         }
 
@@ -528,8 +561,9 @@ namespace Player
             MultiRewardFX fx = Build.Screen<MultiRewardFX>();
             for (int i = 1; i <= 3; i++)
             {
-                fx.ItemPlaceHolder.Add(new MultiRewardFX.RewardUIDefinition { Count = Build.Ui<LocalizableText>("Count" + i, fx),
-                    Image = Build.Ui<Image>("Image" + i, fx), Highlight = Build.Ui<Image>("Highlight" + i, fx) });
+                LocalizableText count = Build.Ui<LocalizableText>("Count" + i, fx);
+                template(count, "##1##");
+                fx.ItemPlaceHolder.Add(new MultiRewardFX.RewardUIDefinition { Count = count, Image = Build.Ui<Image>("Image" + i, fx), Highlight = Build.Ui<Image>("Highlight" + i, fx) });
                 AnimationClip clip = new AnimationClip { name = "FadeOut" + i };
                 fx.FadeOutClips.Add(clip);
                 fx.AnimationComp.AddClip(clip, clip.name);
@@ -771,9 +805,11 @@ namespace Player
             GameMenuFriends menu = ui<GameMenuFriends>("GameMenuFriends", Build.Screen<GameMenuScreen>());
             menu.FriendsScreen = Build.Screen<FriendListScreen>();
             menu.MailboxScreen = Build.Screen<MailboxScreen>();
+            template(menu.MailboxText, "Mailbox ##1##");
 
             FriendEntryUI entry = Build.UiPrefab<FriendEntryUI>("FriendEntry");
             entry.DefaultImage = Blank;
+            template(entry.LastLogin, "##1##");
             Prefetchable friendEntry = entry.GetComponent<Prefetchable>();
             FriendListScreen screen = Build.Screen<FriendListScreen>();
             FriendsListListUI list = ui<FriendsListListUI>("ListUI", screen);
@@ -784,6 +820,8 @@ namespace Player
             list.MaxGift = Build.Screen<GenericWarningOverlay>("MaxGiftOverlay");
             list.WarnRemove = Build.Screen<YesNoWarningOverlay>("WarnRemoveOverlay");
             list.WarnAbort = Build.Screen<YesNoWarningOverlay>("WarnAbortOverlay");
+            template(Build.Screen<YesNoWarningOverlay>("WarnRemoveOverlay").Text, "Remove ##1## from your friends?");
+            template(Build.Screen<YesNoWarningOverlay>("WarnAbortOverlay").Text, "Take back your invite to ##1##?");
             screen.ListUI = replace(screen.ListUI, list);
             FriendsListInviteUI invite = ui<FriendsListInviteUI>("InviteUI", screen);
             invite.DeeplinkOverlay = Build.Screen<DeeplinkShareInviteOverlay>();

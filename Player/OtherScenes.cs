@@ -139,7 +139,7 @@ namespace Player
         }
 
         // The labels that show a value: their text is the value (the ##1## of the template).
-        private static T labels<T>(T root) where T : Component
+        internal static T labels<T>(T root) where T : Component
         {
             foreach (LocalizableText label in root.GetComponentsInChildren<LocalizableText>(true))
             {

@@ -54,6 +54,7 @@ namespace Player
             transitions.BossEscaped = Build.Screen<IncommingBossScreen>("BossEscapedScreen");
             Build.Screen<DeathWarningScreen>().AdPlacementId = "ContinueFight";
             transitions.PremiumPurchase = Build.Screen<PremiumPurchaseScreen>();
+            DataPrefabs.template(Build.Screen<PremiumPurchaseScreen>().ItemAmount, "##1##");
 
             NotificationsPanelUI notifications = Build.Wire(Build.Obj<NotificationsPanelUI>("NotificationsPanel"));
             DataPrefabs.NotificationIcons(notifications);
@@ -64,6 +65,12 @@ namespace Player
             levelNotifications.FBConflictScreen = Build.Screen<FacebookConflictScreen>();
             levelNotifications.GoogleConflictScreen = Build.Screen<FacebookConflictScreen>("GoogleConflictScreen");
             levelNotifications.NewSavegameScreen = Build.Screen<NewSavegameScreen>();
+            DataPrefabs.template(Build.Screen<NewSavegameScreen>().CloudStateText, "Sector ##1##, dimension ##2##");
+            foreach (FacebookConflictScreen conflict in new[] { Build.Screen<FacebookConflictScreen>(), Build.Screen<FacebookConflictScreen>("GoogleConflictScreen") })
+            {
+                DataPrefabs.template(conflict.LocalUserData, "Sector ##1##, dimension ##2##");
+                DataPrefabs.template(conflict.RemoteUserData, "Sector ##1##, dimension ##2##");
+            }
             levelNotifications.FacebookIntroScreen = Build.Screen<FacebookIntroScreen>();
             levelNotifications.DailyRaffleScreen = Build.Screen<DailyRaffleScreen>();
             levelNotifications.RaffleWheelScreen = Build.Screen<WheelOfFortuneScreen>();
@@ -81,6 +88,7 @@ namespace Player
             shop.PremiumPurchaseFX = Build.ScreenRef<PremiumRewardScreen>();
             rewardEffects(Build.Screen<PremiumRewardScreen>());
             shop.NotEnoughCrystals = Build.ScreenRef<NotEnoughCrystalsOverlay>();
+            DataPrefabs.template(Build.Screen<NotEnoughCrystalsOverlay>().Text, "##1## more crystals needed");
             shop.NoMorePurchases = Build.ScreenRef<NoMorePurchasesOverlay>();
             shop.CrystalConfirm = Build.ScreenRef<ConfirmCrystalPurchaseUI>();
             shop.DarkMatterConfirm = Build.ScreenRef<ConfirmDarkMatterPurchaseUI>();
@@ -122,9 +130,15 @@ namespace Player
             Build.Obj<CanvasScaler>("MainMenuCanvas").gameObject.AddComponent<CanvasContext>().Type = CanvasContextType.MainMenu;
             MainMenu menu = Build.Obj<MainMenu>("MainMenu");
             menu.GameMenu = Build.Screen<GameMenuScreen>();
+            DataPrefabs.template(Build.Screen<GameMenuScreen>().CloudWarning.ProgressText, "##1##%");
             menu.UpgradeMenu = Build.Screen<UpgradeMenuScreen>();
             menu.UpgradeMenuWOHull = Build.Screen<UpgradeMenuScreen>("UpgradeMenuWOHullScreen");
-            Prefetchable upgradeEntry = Build.UiPrefab<UpgradePropertyEntryUI>("UpgradePropertyEntry").GetComponent<Prefetchable>();
+            UpgradePropertyEntryUI entry = Build.UiPrefab<UpgradePropertyEntryUI>("UpgradePropertyEntry");
+            // The level and the levels that the button buys; the unlock sector shows with the locked row.
+            DataPrefabs.template(entry.LevelLabel, "Level ##1## (+##2##)");
+            DataPrefabs.into(entry.LockedGroup, entry.UnlockText);
+            DataPrefabs.template(entry.UnlockText, "Unlocks at sector ##1##");
+            Prefetchable upgradeEntry = entry.GetComponent<Prefetchable>();
             ((UpgradeMenuScreen)menu.UpgradeMenu).UpgradePropertyEntry = upgradeEntry;
             ((UpgradeMenuScreen)menu.UpgradeMenuWOHull).UpgradePropertyEntry = upgradeEntry;
             menu.AbilityMenu = Build.Screen<AbilityMenuScreen>();
@@ -164,6 +178,12 @@ namespace Player
                     Type kind = rewardKinds.TryGetValue(f.Name, out Type k) ? k : typeof(BossRewardGenericItemFX);
                     Component fx = Build.UiPrefab(kind, f.Name + "FX");
                     kind.GetField("Particle")?.SetValue(fx, particle);
+                    // The amount (or name) the effect shows; the EP circle's points against those needed.
+                    OtherScenes.labels(fx);
+                    if (fx is BossRewardEPCircleFX circle)
+                    {
+                        DataPrefabs.template(circle.XPText, "##1##/##2##");
+                    }
                     f.SetValue(screen, fx.GetComponent<Prefetchable>());
                 }
             }
@@ -190,6 +210,7 @@ namespace Player
             gameDB = Build.Obj<GameDBContext>("GameDBContext");
             gameDB.ServerError = Build.Screen<ServerSyncErrorScreen>();
             progress = Build.Wire(Build.Obj<GameProgressUI>("GameProgressUI"));
+            DataPrefabs.template(progress.SectorLabel, "##1##");
             Build.Obj<LevelBackgroundManager>("LevelBackgroundManager").ScrollingBackgroundPlane = Prefabs.BackgroundPlane;
             Hyperspeed hyperspeed = Build.Obj<Hyperspeed>("Hyperspeed");
             hyperspeed.Planes.Add(Build.Obj<MeshRenderer>("Plane", hyperspeed));
