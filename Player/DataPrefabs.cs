@@ -368,6 +368,9 @@ namespace Player
             entry.Button.name = "Ability";
             template(entry.SectorText, "Unlocks after sector ##1##");
             template(entry.CoolDown, "##1##s");
+            into(entry.LockedSectorGroup, entry.SectorText);
+            into(entry.StatsDisplay, entry.CoolDown, entry.Stats);
+            into(entry.UnlockedGroup, entry.StatsDisplay.transform);
             menu.AbilityEntry = entry.GetComponent<Prefetchable>();
             for (int i = 0; i < menu.Selection.Length; i++)
             {
