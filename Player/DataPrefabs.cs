@@ -127,7 +127,7 @@ namespace Player
             LevelBackgroundConfig background = Resources.Load<LevelBackgroundConfig>("Config/LevelBackgrounds/EventSpace");
             LocalNotificationConfig notification = Resources.Load<LocalNotificationConfig>("Config/Notifications/EventStarted");
             FieldInfo localNotification = typeof(EventConfig).GetField("localNotification", BindingFlags.Instance | BindingFlags.NonPublic);
-            foreach (string name in new[] { "Supernova", "DarkMoon" })
+            foreach (string name in new[] { "Supernova", "DarkMoon", "Christmas" })
             {
                 EventConfig config = Resources.Load<EventConfig>("Config/Events/" + name);
                 config.Rewards = Resources.Load<EventRewardListConfig>("Config/Events/" + name + "_Rewards");
@@ -135,9 +135,12 @@ namespace Player
                 config.BossRewards = Resources.Load<EventRewardListConfig>("Config/Events/" + name + "_BossRewards");
                 localNotification.SetValue(config, notification);
             }
-            EventBossConfig bosses = Resources.Load<EventBossConfig>("Config/Events/DarkMoon_Bosses");
-            bosses.Background = background;
-            Resources.Load<EventConfig>("Config/Events/DarkMoon").EventBossConfig = bosses;
+            foreach (string name in new[] { "DarkMoon", "Christmas" })
+            {
+                EventBossConfig bosses = Resources.Load<EventBossConfig>("Config/Events/" + name + "_Bosses");
+                bosses.Background = background;
+                Resources.Load<EventConfig>("Config/Events/" + name).EventBossConfig = bosses;
+            }
             EventMapConfig map = Resources.Load<EventMapConfig>("Config/Events/Supernova_Map");
             map.Background = background;
             map.Rewards = Resources.Load<EventRewardListConfig>("Config/Events/Supernova_BossRewards");
@@ -164,7 +167,7 @@ namespace Player
             starterPack.LoadingSpinner = Spinner;
             starterPack.BuyButton.name = "BuyStarterPack";
             Resources.Register("Promotions/StarterPackBanner", starterPack.GetComponent<Prefetchable>());
-            Resources.Register("Promotions/PromoNotification", Build.UiPrefab<PromoNotification>("PromoNotification").GetComponent<Prefetchable>());
+            PromoPrefabs.Register();
             PremiumItemExchangeConfig exchange = Resources.Load<PromotionConfig>("Config/Promotions/CrystalPromo").ExchangedPremiumItems[0];
             exchange.Original = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/Crystals_3");
             exchange.Replacement = Resources.Load<PremiumShopItemConfig>("Config/Shop/Premium/Crystals_3_Promo");
@@ -441,7 +444,7 @@ namespace Player
         }
 
         // The text a label shows, its values in place of ##1##, ##2##.
-        private static void template(LocalizableText label, string text)
+        internal static void template(LocalizableText label, string text)
         {
             label.LocalizedText.Texts = new[] { text };
         }
@@ -449,7 +452,7 @@ namespace Player
         // What the events (Config/Events) name by path: their banners, notification, chest box and screens.
         private static void eventScreens()
         {
-            foreach (string name in new[] { "Supernova", "DarkMoon" })
+            foreach (string name in new[] { "Supernova", "DarkMoon", "Christmas" })
             {
                 EventEliteBossButtonUI banner = Build.UiPrefab<EventEliteBossButtonUI>(name + "Banner");
                 banner.Button.name = name;
@@ -520,6 +523,7 @@ namespace Player
             RegularEventBossEntryUI row = Build.UiPrefab<RegularEventBossEntryUI>("EventBossEntry");
             row.XPIcon.sprite = Blank;
             bosses.MissionEntry = row.GetComponent<Prefetchable>();
+            ChristmasPrefabs.Register();
         }
 
         // The reward FX of the chest screen: three reward places, each with the clip that flies it to the HUD.
@@ -816,7 +820,7 @@ namespace Player
         }
 
         // A chest box shown by its own camera.
-        private static Prefetchable box3D(string name)
+        internal static Prefetchable box3D(string name)
         {
             ChristmasBox3D box = Build.Prefab<ChristmasBox3D>(name, name);
             box.Cam = Build.Obj<Camera>("Camera", box);

@@ -27,7 +27,10 @@ namespace Player
             camera();
             Lifecycle lifecycle = Build.Obj<Lifecycle>("Lifecycle");
             lifecycle.ExitGameScreen = Build.Screen<ExitGameScreen>();
-            lifecycle.DSVGOScreen = Build.Screen<DSGVOScreen>();
+            DSGVOScreen consent = Build.Screen<DSGVOScreen>();
+            // The privacy policy, the address that the options' privacy button (OptionsTeamUI) opens.
+            consent.PolicyLinkDE = consent.PolicyLinkEN = "https://www.iubenda.com/privacy-policy/8037777";
+            lifecycle.DSVGOScreen = consent;
             lifecycle.DSVGODeniedScreen = Build.Screen<DSGVODeclinedScreen>();
 
             Build.Wire(Build.Obj<CanvasFader>("CanvasFader"));
@@ -57,6 +60,8 @@ namespace Player
 
             NotificationsPanelUI notifications = Build.Wire(Build.Obj<NotificationsPanelUI>("NotificationsPanel"));
             DataPrefabs.NotificationIcons(notifications);
+            // The promotions' notifications, one shown at a time.
+            Build.Wire(Build.Obj<PromoNotificationsUI>("PromoNotificationsUI"));
             LevelNotifications levelNotifications = Build.Obj<LevelNotifications>("LevelNotifications");
             levelNotifications.Notifications = notifications;
             Build.Obj<BroadcastMessageManager>("BroadcastMessageManager").Notifications = notifications;

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using aldetor;
 using aldetor.config;
 using aldetor.transaction;
@@ -112,10 +113,18 @@ namespace Game.Tests
         public void ATapOnAFlyingChestOpensItsOfferAndTheWatchedAdPaysTheReward()
         {
             PlayerBoot.FreshToLevel();
-            // A chest flies only while an ad is ready for it; it crosses the middle of the field, where taps land.
+            // A chest flies only while an ad is ready for it, from sector 3 on (Config/Global), the first within the
+            // cooldown's variation (30 s of the clock); it crosses the middle of the field, where taps land.
             Player.Person.Do("ad ready");
             try
             {
+                touchUntil(() => sector == 3 || UnityEngine.Object.FindObjectOfType<Chest>() != null);
+                Assert.Equal(3, sector);
+                FrameLoop.RunUntil(() =>
+                {
+                    Thread.Sleep(20);
+                    return UnityEngine.Object.FindObjectOfType<Chest>() != null;
+                }, 2000);
                 touchUntil(() => ScreenController.MenuInstance.CurrentScreen is FlyingChestScreen, 600);
 
                 // The offer's buttons take taps from the next frame on (TutorialAwareButton.Start), as a person sees it.

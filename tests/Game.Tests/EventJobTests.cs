@@ -10,7 +10,8 @@ namespace Game.Tests
 {
     // The event jobs as a person plays them in the Player (Player.Person): the reminder, the boss map of the
     // Supernova event (Config/Events), its boss fight in the eventBosses scene (also with a friend's ship), its map chest,
-    // its event chest and its EP screen; the boss list of the Dark Moon event and its chest screen (HalloweenScreen).
+    // its event chest and its EP screen; the boss list of the Dark Moon event and its chest screen (HalloweenScreen); the
+    // boss chain of the Christmas event with its chest and EP screens.
     public class EventJobTests
     {
         // A fresh start in the level, in the second dimension (events open there; the jump itself is
@@ -128,6 +129,23 @@ namespace Game.Tests
             tap("tap TakeButton");
             Assert.Contains("TakeEventRewardTransaction", PlayerBoot.Log());
             Assert.Equal(1, TransactionDBManager.Instance.Statistics.events.GetTakenReward("event-darkmoon"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheChristmasBossChainsWinPaysTheGiftsThatItsChestScreenTakesAndItsEPScreenOpens()
+        {
+            startInDimension2();
+            win<ChristmasEventBossScreen>("tap EliteBossButton", "tap Christmas", "tap AttackButton", "tap AttackButton");
+            Assert.Equal(2, TransactionDBManager.Instance.Statistics.eventProgress.getEventProgress("event-christmas"));
+            tap("tap ProgressButton");
+            Assert.IsType<ChristmasEventEPScreen>(ScreenController.MenuInstance.CurrentOverlay);
+            ScreenController.MenuInstance.ClearScreens();
+            tap("tap MineralShopButton", "tap ChristmasChest");
+            Assert.IsType<ChristmasEventScreen>(ScreenController.MenuInstance.CurrentScreen);
+            tap("tap TakeButton");
+            Assert.Contains("TakeEventRewardTransaction_v2", PlayerBoot.Log());
+            Assert.Equal(1, TransactionDBManager.Instance.Statistics.events.GetTakenReward("event-christmas"));
             Assert.Empty(Engine.Exceptions);
         }
 

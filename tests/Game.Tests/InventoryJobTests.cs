@@ -195,13 +195,8 @@ namespace Game.Tests
         [Fact]
         public void AFreeCrystalAdClosedEarlyGrantsNothing()
         {
-            // An ad is ready, and the test's ad package offers three gifts (Config/Global has none).
-            startFresh(() =>
-            {
-                IronSource.Agent.StandInSetAdAvailable(true);
-                aldetor.config.GlobalConfig.Instance.AdPackageConfig.CrystalViewCount = 3;
-                aldetor.config.GlobalConfig.Instance.AdPackageConfig.TimeoutHours = 24;
-            });
+            // An ad is ready; the ad package (Config/Global) offers three gifts a day from sector 1.
+            startFresh(() => IronSource.Agent.StandInSetAdAvailable(true));
             try
             {
                 tap("FreeCrystalNotification");

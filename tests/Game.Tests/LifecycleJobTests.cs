@@ -29,6 +29,11 @@ namespace Game.Tests
             GameRestart.FreshDataFolder();
             PlayerBoot.Start();
             PlayerBoot.UntilConsent();
+            // The policy opens the privacy address that the options' privacy button opens; the choice stays.
+            Application.OpenedURLs.Clear();
+            Player.Person.Do("tap PolicyButton");
+            Assert.Equal(new[] { "https://www.iubenda.com/privacy-policy/8037777" }, Application.OpenedURLs);
+            Assert.IsType<DSGVOScreen>(menuScreen());
 
             Player.Person.Do("tap DenyButton");
             Assert.IsType<DSGVODeclinedScreen>(menuScreen());

@@ -229,7 +229,7 @@ namespace Game.Tests
             GameRestart.Restart();
             PlayerBoot.Start();
             FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.IdleReward && UnityEngine.Object.FindObjectOfType<IdleRewardScreen>() != null);
-            // The crystal promotion lasts a minute (Config/Promotions); two seconds here, so that its end comes within the test.
+            // The crystal promotion lasts a day (Config/Promotions); two seconds here, so that its end comes within the test.
             PromotionManager.Instance.GetById("promo-crystals").Duration = 2;
             Engine.RunFrames(200);
             Player.Person.Do("tap TakeButton");
@@ -247,6 +247,46 @@ namespace Game.Tests
             FrameLoop.RunUntil(() => log.Exists(t => t is DeactivatePromoTransaction), 100);
             PromotionManager.PromotionState left = Assert.Single(PromotionManager.Instance.ActivePromotions);
             Assert.Equal("promo-starterkit", left.PromotionId);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ThePromotionsDueBySector22ShowTheirBannersWhoseButtonsGoToTheStoreAndTheOneTimePackOpensFromTheHud()
+        {
+            PlayerBoot.FreshToLevel();
+            playedTo(22);
+            GameRestart.Restart();
+            PlayerBoot.Start();
+            FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.IdleReward && UnityEngine.Object.FindObjectOfType<IdleRewardScreen>() != null);
+            Engine.RunFrames(200);
+            Player.Person.Do("tap TakeButton");
+            FrameLoop.RunUntil(() => ScreenController.MenuInstance != null && ScreenController.MenuInstance.CurrentScreen is PromoScreen);
+
+            // The packs of the promo screen (their buttons take taps from the next frame on): each asks the store, which
+            // answers unpaid.
+            Player.Person.Do("wait 1");
+            Func<bool> failed = () => showing<PurchaseFailedScreen>(ScreenController.UiFxOverlayInstance) || showing<PurchaseFailedScreen>(ScreenController.MenuInstance);
+            foreach (string pack in new[] { "BuyDiscountCrystalPack", "BuyPermanentBoostPack" })
+            {
+                Player.Person.Do("tap " + pack);
+                FrameLoop.RunUntil(failed, 100);
+                Player.Person.Do("tap Button");
+                FrameLoop.RunUntil(() => !failed(), 100);
+            }
+            Player.Person.Do("tap BlackFridayPack");
+            Assert.IsType<PremiumShopScreen>(ScreenController.MenuInstance.CurrentScreen);
+            Player.Person.Do("tap ClickCatcher");
+            Player.Person.Do("tap CloseButton");
+            Assert.Null(ScreenController.MenuInstance.CurrentScreen);
+
+            // The HUD shows one promotion notification at a time; the one-time pack's opens its full-screen banner.
+            FrameLoop.RunUntil(() => Array.Exists(UnityEngine.Object.FindObjectsOfType<PromoNotification>(), n => n.TargetType == PromoNotification.Target.FullScreen), 1000);
+            Player.Person.Do("tap OneTimePackNotification");
+            Assert.IsType<BigPromoScreen>(ScreenController.MenuInstance.CurrentScreen);
+            Player.Person.Do("wait 1");
+            Player.Person.Do("tap BuyOneTimePack");
+            FrameLoop.RunUntil(failed, 100);
+            Assert.Empty(TransactionDBManager.Instance.Statistics.shop.BuyedPremiumPackages);
             Assert.Empty(Engine.Exceptions);
         }
 
