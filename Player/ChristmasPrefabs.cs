@@ -20,7 +20,8 @@ namespace Player
             bosses.RefillEnergy = 10;
             bosses.FriendsScreen = Build.Screen<ChristmasEventBossFriendListScreen>();
             DataPrefabs.template(bosses.EnergyCount, "##1##/##2##");
-            DataPrefabs.template(bosses.ResetTimer, "##1##");
+            DataPrefabs.template(bosses.ResetTimer, "Reset in ##1##");
+            bosses.ResetText.text = "Reset progress";
             ChristmasEventBossEntryUI row = Build.UiPrefab<ChristmasEventBossEntryUI>("ChristmasBossEntry");
             DataPrefabs.template(row.EntryNr, "##1##");
             bosses.MissionEntry = row.GetComponent<Prefetchable>();
