@@ -410,6 +410,14 @@ namespace Player
             template(screen.progressUI.TimerLabel, "##1## left");
             template(screen.ParentResearchDescription, "Needs ##1## at level ##2##");
             into(screen.ParentResearchNeededGroup, screen.ParentResearchDescription, screen.ParentResearchImage, screen.ParentResearchButton);
+            // The buttons sit in the groups that the screen switches: the speed-up (crystals or an ad) of a running
+            // research, the button row, the research running elsewhere and the way to more minerals.
+            into(screen.SpeedUpButton.gameObject, screen.SpeedUpCostLabel, screen.CrystalUI.transform, screen.FreeUI.transform);
+            into(screen.WatchButton.gameObject, screen.WatchLoadingspinnerUI.transform, screen.WatchTextUI.transform);
+            into(screen.SpeedUpGroup, screen.SpeedUpButton, screen.WatchButton);
+            into(screen.ButtonGroup, screen.UpgradeButton, screen.ClaimButton, screen.SpeedUpGroup.transform);
+            into(screen.ResearchInProgressGroup, screen.CurrentResearchImage, screen.CurrentResearchButton);
+            into(screen.MineralsNeededGroup, screen.MineralShopButton, screen.EventButton);
             for (int i = 0; i < 3; i++)
             {
                 screen.costUI.Resources.Add(resource("Cost" + (i + 1), screen.costUI, TechtreeUpgradeScreenResourceUI.ResourceType.Item, i));
