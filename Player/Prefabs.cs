@@ -254,11 +254,12 @@ namespace Player
             return storm.GetComponent<Prefetchable>();
         }
 
-        // The deflect shield: a shield around the ship that takes every hit for five seconds.
+        // The deflect shield: a shield around the ship that takes every hit for five seconds (a box on the Player layer
+        // around the ship's, where the enemies' missiles aimed at the shielded ship meet it).
         private static Prefetchable deflect(string id)
         {
             PlayerTimeShield shield = Build.Prefab<PlayerTimeShield>("Shield_Deflect", id);
-            shield.ColliderObj = Build.Add<BoxCollider>(shield.gameObject);
+            shield.ColliderObj = body(shield, "Player", new Vector3(6, 3, 5));
             shield.Time = 5;
             return shield.GetComponent<Prefetchable>();
         }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using aldetor.transaction.db;
 using UnityEngine;
 
@@ -234,7 +235,12 @@ namespace aldetor.transaction
 					if (transactions[i].DBVersion == ack.LatestTransaction &&
 						transactions[i].DBVersion + (ulong)transactions[i].DBIncrement <= _serverId)
 					{
-						ack.ReapplyTransaction(transactions[i]);
+						// A copy from the logged bytes, as the log's replay at the start reads it: the live instance
+						// would raise its wallet and progress events a second time.
+						MemoryStream copy = new MemoryStream();
+						TransactionV1Manager.Instance.Serialize(copy, transactions[i]);
+						copy.Position = 0;
+						ack.ReapplyTransaction(TransactionV1Manager.Instance.Deserialize(copy));
 					}
 				}
 			}

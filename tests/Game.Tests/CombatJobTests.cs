@@ -110,6 +110,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheDeflectShieldTakesTheEnemyMissilesThatWouldHitTheShip()
+        {
+            PlayerBoot.FreshToLevel();
+            // The shield unlocks after sector 10: put it into the first slot as the ability menu would then.
+            AbilityManager.Instance.AssignAbility(0, PlayerShipConfigManager.Instance.GetAbilityConfigById("ability-shield-deflect"), false);
+            FrameLoop.RunUntil(() => EnemyManager.Instance.GetAll().Count == 3 && !TimeManager.CutsceneActive);
+            Destructible ship = PlayerShipHelper.PlayerShip.Destructible;
+            Player.Person.Do("ability 0");
+            float health = ship.HealthPercentage;
+            // The missiles fired while the shield is on meet it; none is left to hit the ship once it is gone.
+            FrameLoop.RunUntil(() => !UnityEngine.Object.FindObjectOfType<PlayerShieldUI>().Container.activeSelf, 1000);
+            Player.Person.Do("wait 10");
+            Assert.True(ship.HealthPercentage >= health);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void ATapOnAFlyingChestOpensItsOfferAndTheWatchedAdPaysTheReward()
         {
             PlayerBoot.FreshToLevel();

@@ -143,7 +143,8 @@ namespace Game.Tests
             win<ChristmasEventBossScreen>("tap EliteBossButton", "tap Christmas", "tap AttackButton", "tap AttackButton");
             Assert.Equal(2, TransactionDBManager.Instance.Statistics.eventProgress.getEventProgress("event-christmas"));
             tap("tap ProgressButton");
-            Assert.IsType<ChristmasEventEPScreen>(ScreenController.MenuInstance.CurrentOverlay);
+            // The win paid the first tier (5 gifts), so the EP screen shows the next one.
+            Assert.Equal("Reward: 60", Assert.IsType<ChristmasEventEPScreen>(ScreenController.MenuInstance.CurrentOverlay).RewardAmount.text);
             ScreenController.MenuInstance.ClearScreens();
             tap("tap MineralShopButton", "tap ChristmasChest");
             Assert.IsType<ChristmasEventScreen>(ScreenController.MenuInstance.CurrentScreen);

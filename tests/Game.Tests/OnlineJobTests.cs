@@ -263,6 +263,13 @@ namespace Game.Tests
             Player.Person.Do("tap ClickCatcher");
             Assert.Equal(crystals + 50, TransactionDBManager.Instance.Inventory.Currencies.Crystals);
             Assert.Contains("DevMsgTransaction_v3", PlayerBoot.Log());
+
+            // The server's acknowledgement of the gift replays it onto the acknowledged DB without raising its wallet
+            // event again (the HUD would ease back to the acknowledged balance).
+            int raised = 0;
+            WalletManager.Instance.DiamondsIncreased += _amount => raised++;
+            server.WaitForSync();
+            Assert.Equal(0, raised);
             Assert.Empty(Engine.Exceptions);
         }
 
