@@ -62,26 +62,20 @@ namespace aldetor.ui
                 XPIcon.sprite = xpConfig.Image;
             }
 
-            // Progress is measured from the previous reward's threshold, so the circle restarts at
-            // each reward tier.
+            // Progress is the EP balance against the next reward's threshold; a paid reward spends
+            // its EP, so the circle restarts at each reward tier.
             int bossReward = TransactionDBManager.Instance.Statistics.eventProgress.GetTakenBossRewardIdx(config.EventConfig.Id);
             EventReward reward = config.EventConfig.GetEventBossReward(bossReward);
 
-            int minXP = 0;
-            if (bossReward > 0)
-            {
-                minXP = config.EventConfig.GetEventBossReward(bossReward - 1).NeededTokens;
-            }
-
             int balance = WalletManager.Instance.GetItemCount(config.EventConfig.XPItem);
 
-            // With thresholds 100 and 250 and a balance of 180, this shows 80 of 150.
-            XPText.SetText(balance - minXP, reward.NeededTokens - minXP);
+            // With a threshold of 250 and a balance of 180, this shows 180 of 250.
+            XPText.SetText(balance, reward.NeededTokens);
             RewardAmount.SetText((reward.Rewards[0].Amount).DoubleToFormatedString(false));
 
-            // Equal consecutive thresholds would divide by zero; the clamp below does not cover a
-            // NaN result.
-            float progress = (float)(balance - minXP) / (reward.NeededTokens - minXP);
+            // A threshold of zero with no EP would divide zero by zero; the clamp below does not
+            // cover a NaN result.
+            float progress = (float)balance / reward.NeededTokens;
 
             progress = Mathf.Clamp01(progress);
             // The circle uses only the MinXPCircle..MaxXPCircle fill range, so an empty meter

@@ -42,7 +42,7 @@ namespace Game.Tests
         {
             TransactionDBManager db = TransactionDBManager.Instance;
             FrameLoop.RunUntil(() => LatestTransaction(BrabeMexUserService.Instance.UserId) == db.LatestLiveTransaction
-                && db.LatestAckTransaction == db.LatestLiveTransaction);
+                && db.LatestAckTransaction == db.LatestLiveTransaction, TimeSpan.FromSeconds(30));
         }
 
         public void Dispose()

@@ -143,8 +143,10 @@ namespace Game.Tests
             win<ChristmasEventBossScreen>("tap EliteBossButton", "tap Christmas", "tap AttackButton", "tap AttackButton");
             Assert.Equal(2, TransactionDBManager.Instance.Statistics.eventProgress.getEventProgress("event-christmas"));
             tap("tap ProgressButton");
-            // The win paid the first tier (5 gifts), so the EP screen shows the next one.
-            Assert.Equal("Reward: 60", Assert.IsType<ChristmasEventEPScreen>(ScreenController.MenuInstance.CurrentOverlay).RewardAmount.text);
+            // The win paid the first tier (5 gifts) with its EP, so the EP screen shows the next one from zero.
+            ChristmasEventEPScreen ep = Assert.IsType<ChristmasEventEPScreen>(ScreenController.MenuInstance.CurrentOverlay);
+            Assert.Equal("Reward: 60", ep.RewardAmount.text);
+            Assert.Equal("EP: 0/300", ep.XPText.text);
             ScreenController.MenuInstance.ClearScreens();
             tap("tap MineralShopButton", "tap ChristmasChest");
             Assert.IsType<ChristmasEventScreen>(ScreenController.MenuInstance.CurrentScreen);

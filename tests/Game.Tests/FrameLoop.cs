@@ -17,5 +17,18 @@ namespace Game.Tests
             }
             Assert.True(condition(), "condition not reached within " + maxFrames + " frames");
         }
+
+        // Runs frames until the condition holds, bounded by wall-clock time: for waits on the server, whose
+        // answers the game spaces by real seconds, not by frames.
+        public static void RunUntil(Func<bool> condition, TimeSpan within)
+        {
+            DateTime end = DateTime.UtcNow + within;
+            while (DateTime.UtcNow < end && !condition())
+            {
+                Engine.Frame();
+                Thread.Sleep(1);
+            }
+            Assert.True(condition(), "condition not reached within " + within.TotalSeconds + " s");
+        }
     }
 }

@@ -168,7 +168,7 @@ namespace Game.Tests
             Player.Person.Do("tap SettingsButton");
             Text version = Object.FindObjectOfType<GameMenuVersionUI>().Version;
             Assert.DoesNotContain("(Not synced: 0)", version.text);
-            FrameLoop.RunUntil(() => version.text.EndsWith("(Not synced: 0)"));
+            FrameLoop.RunUntil(() => version.text.EndsWith("(Not synced: 0)"), System.TimeSpan.FromSeconds(30));
             Assert.Empty(Engine.Exceptions);
         }
 
