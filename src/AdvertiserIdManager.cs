@@ -63,14 +63,17 @@ namespace aldetor
             if (!retrievingId)
             {
                 retrievingId = true;
-                Application.RequestAdvertisingIdentifierAsync(advertiserIdCallback);
+                if (!Application.RequestAdvertisingIdentifierAsync(advertiserIdCallback))
+                {
+                    advertiserIdCallback(null, false, "Advertising id request not supported");
+                }
             }
         }
 
         public void RetrieveId(
             Action _callback)
         {
-            // While a request is running, the callback runs at once rather than being queued.
+            // While a request is running, the callback is queued for its result.
             if (!retrievingId)
             {
                 callbacks.Add(_callback);
@@ -78,7 +81,7 @@ namespace aldetor
             }
             else
             {
-                _callback();
+                callbacks.Add(_callback);
             }
         }
 
