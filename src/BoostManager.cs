@@ -286,7 +286,7 @@ namespace aldetor
 
 		public void TryMigrateState()
 		{
-			// The file is marked deleted whether or not CanApply accepted the transaction.
+			// The file is marked deleted only after CanApply accepted and the transaction was applied.
 			if (!TransactionDBManager.Instance.Statistics.migration.IsMigrated( "BOO" )
 			    && SaveGameUtil.ExistsFile( "BOO" ))
 			{
@@ -305,9 +305,8 @@ namespace aldetor
 				if (TransactionDBManager.Instance.CanApply( tx01 ))
 				{
 					TransactionDBManager.Instance.ApplyTransaction( tx01 );
+					SaveGameUtil.MarkFileDeleted( "BOO" );
 				}
-
-				SaveGameUtil.MarkFileDeleted( "BOO" );
 			}
 		}
 
@@ -902,7 +901,7 @@ namespace aldetor
 		{
 			List<PermanantBoostEntry> dataResult = new List<PermanantBoostEntry>();
 			
-			foreach (KeyValuePair<BoostType, int> pair in permanentBoosts)
+			foreach (KeyValuePair<BoostType, int> pair in TransactionDBManager.Instance.ShipData.boosts.PermanentBoosts)
 			{
 				dataResult.Add( new PermanantBoostEntry { type = pair.Key, level = pair.Value });
 			}
