@@ -54,13 +54,15 @@ namespace aldetor
         // Update is called once per frame
         void Update()
         {
-            // The callback fires on every frame that no animation plays. Only Reset clears it, not
-            // the first call.
+            // The callback fires once, on the first frame that no animation plays; it is cleared
+            // before the call.
             if (!animationComp.isPlaying)
             {
                 if (AnimEndedCallback != null)
                 {
-                    AnimEndedCallback();
+                    System.Action callback = AnimEndedCallback;
+                    AnimEndedCallback = null;
+                    callback();
                 }
             }
         }
