@@ -266,7 +266,7 @@ namespace aldetor {
 					_damage = 0;
 				}
 
-				double resoitance = 0;
+				double resoitance = _damage;
 				if (_ctx.DamageType == WeaponType.Projectile) {
 					resoitance = BoostHelper.CalculateBoostedValue(_damage, BoostQueryType.ProjectileResistance);
 				} else if (_ctx.DamageType == WeaponType.Bomb) {
@@ -301,7 +301,7 @@ namespace aldetor {
 			double totalInflicted = _damage;
 			double dmgInEntity = 0;
 			if (shield != null) {
-				totalInflicted += shield.TestUseCapacity(_damage);
+				totalInflicted = shield.TestUseCapacity(_damage);
 				dmgInEntity += (_damage - totalInflicted);
 			}
 			double healthInEntity = maxHealth - damage;
