@@ -137,6 +137,10 @@ namespace aldetor
         {
             active = false;
             state = State.None;
+            if (target != null)
+            {
+                target.Died -= onObjectDied;
+            }
             target = null;
             waitTimer = 0f;
         }
