@@ -14,6 +14,7 @@ public class EventBus {
 
 	Dictionary<Type, List<object>> handlers = new Dictionary<Type, List<object>>();
 	Dictionary<Type, object> lastEvents = new Dictionary<Type, object>();
+	int sending;
 
 	private EventBus() { }
 
@@ -39,6 +40,8 @@ public class EventBus {
 		if (handlers.ContainsKey(typeof(T))) {
 			List<object> ls = handlers[typeof(T)];
 
+			sending++;
+			try {
 			// Handlers registered for this type during dispatch are called in the same Send.
 			for (int i = 0; i < ls.Count; i++) {
 				EventBusHandler<T> handler = ls[i] as EventBusHandler<T>;
@@ -46,6 +49,14 @@ public class EventBus {
 					handler.Invoke(_event);
                 }
             }
+			} finally {
+				sending--;
+				if (sending == 0) {
+					foreach (List<object> l in handlers.Values) {
+						l.RemoveAll(h => h == null);
+					}
+				}
+			}
 
         }
     }
@@ -82,7 +93,12 @@ public class EventBus {
 
 	public void Unregister<T>(EventBusHandler<T> _handler) {
 		if (handlers.ContainsKey(typeof(T))) {
+			int idx = handlers[typeof(T)].IndexOf(_handler);
+			if (sending > 0 && idx >= 0) {
+				handlers[typeof(T)][idx] = null;
+			} else {
 			handlers[typeof(T)].Remove(_handler);
+			}
 		}
 	}
 
