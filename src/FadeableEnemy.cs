@@ -42,6 +42,7 @@ namespace aldetor
 
         private ValueEasing alphaEasing;
         private Action alphaFadeEndedCallback;
+        private MaterialPropertyBlock alphaBlock = new MaterialPropertyBlock();
 
         public void FadeOut(Action _callback)
         {
@@ -52,8 +53,9 @@ namespace aldetor
                     Material m = ShaderManager.Instance.GetEnemyFadingMaterial(materialIds[i]);
                     MeshRenderer[i].sharedMaterial = m;
                     // The swap uses sharedMaterial, so no per-renderer copy is made here. Alpha is
-                    // written to whatever material the manager returns for the id.
-                    m.SetFloat(ShaderManager.AlphaId, 1f);
+                    // written per renderer through a property block, not to the shared material.
+                    alphaBlock.SetFloat(ShaderManager.AlphaId, 1f);
+                    MeshRenderer[i].SetPropertyBlock(alphaBlock);
                 }
 
                 alphaEasing = new ValueEasing(1, 0f, 0.5f, SplineEasing.Linear);
@@ -66,10 +68,10 @@ namespace aldetor
             if (alphaEasing != null)
             {
                 alphaEasing.Increase(TimeManager.DeltaTime);
+                alphaBlock.SetFloat(ShaderManager.AlphaId, alphaEasing.Current);
                 for (int i=0; i<MeshRenderer.Count; ++i)
                 {
-                    Material m = ShaderManager.Instance.GetEnemyFadingMaterial(materialIds[i]);
-                    m.SetFloat(ShaderManager.AlphaId, alphaEasing.Current);
+                    MeshRenderer[i].SetPropertyBlock(alphaBlock);
                 }
 
                 if (alphaEasing.EndReached)
@@ -96,6 +98,7 @@ namespace aldetor
             for (int i=0; i<MeshRenderer.Count; ++i)
             {
                 MeshRenderer[i].sharedMaterial = ShaderManager.Instance.GetEnemyDefaultMaterial(materialIds[i]);
+                MeshRenderer[i].SetPropertyBlock(null);
             }
             alphaEasing = null;
             alphaFadeEndedCallback = null;

@@ -9,6 +9,8 @@ namespace UnityEngine
         // The copy that reading .material made for this renderer (not copied by Instantiate, as in Unity).
         private Material ownMaterial;
 
+        private MaterialPropertyBlock propertyBlock;
+
         public bool enabled
         {
             get { return m_Enabled; }
@@ -46,6 +48,11 @@ namespace UnityEngine
                 m_SharedMaterial = value;
                 ownMaterial = value;
             }
+        }
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            propertyBlock = properties;
         }
     }
 
