@@ -23,8 +23,6 @@ namespace aldetor {
         long playtime = 0;
         float elapsedTime = 0f;
 
-        string playerName = null;
-
         DateTime installDate;
 
         /// <summary>
@@ -518,8 +516,7 @@ namespace aldetor {
 
         public void SetPlayerName(string _name)
         {
-            playerName = _name;
-            saveState();
+            TransactionDBManager.Instance.ApplyTransaction(new SetPlayerNameTransaction(_name));
         }
 
         /// <summary>
