@@ -61,7 +61,7 @@ namespace aldetor
             {
                 // A drag is tracked only if it starts inside touchArea. Drags starting outside are
                 // ignored until the next touch.
-                this.isTrackingTouch = RectTransformUtility.RectangleContainsScreenPoint(this.touchArea, RectTransformUtility.WorldToScreenPoint(this.Camera2D, touchVector), this.Camera2D);
+                this.isTrackingTouch = RectTransformUtility.RectangleContainsScreenPoint(this.touchArea, touchVector, this.Camera2D);
                 this.lastTouchPositionSet = true;
                 this.lastTouchPosition = touchVector;
             }
