@@ -38,6 +38,8 @@ namespace aldetor
         public void AssignPart(string _id)
         {
             ShipPartConfig cfg = ShipPartManager.Instance.GetById(_id);
+            if (cfg == null)
+                return;
             ShipPartType type = cfg.Type;
 
             var partRef = cfg.Prefab;
