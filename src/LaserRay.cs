@@ -152,6 +152,7 @@ namespace aldetor {
 		/// </summary>
 		private void Update() {
 			if(enemy != null && !enemy.gameObject.activeInHierarchy) {
+				enemy.Died -= onTargetDied;
 				enemy = null;
 			}
 			if(state == State.Inactive) {
