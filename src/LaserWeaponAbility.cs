@@ -51,7 +51,7 @@ namespace aldetor {
 		//---------------------------------------------
 		public override void SetAbilityValue(double _val) {
 			// Boost applies to the DPS before it becomes per-beam damage in SetDPS.
-			double dmg = BoostHelper.CalculateBoostedValue(_val * DPSFactor, BoostQueryType.LaserAbilityDamage);
+			double dmg = isPlayerWeapon ? BoostHelper.CalculateBoostedValue(_val * DPSFactor, BoostQueryType.LaserAbilityDamage) : _val * DPSFactor;
 			Weapon.SetDPS(dmg);
 		}
 
