@@ -969,6 +969,10 @@ namespace aldetor
             }
             else
             {
+                var transaction = new CompleteSectorTransaction_v2();
+                transaction.SetBoss(false);
+                TransactionDBManager.Instance.ApplyTransaction(transaction);
+
                 switchToJumpSectorState();
             }
         }
