@@ -550,10 +550,13 @@ public class Lifecycle : MonoBehaviour
       // get install referrer and send to transaction database
       var platform = Application.platform.ToString();
 
-      AndroidJavaClass installReferrerClient = new AndroidJavaClass("com.altavo.branchsupport.InstallReferrerUtil");
-      if (installReferrerClient.CallStatic<bool>("HasReferrer"))
+      if (Application.platform == RuntimePlatform.Android)
       {
-        installReferrerClickData = installReferrerClient.CallStatic<string>("GetReferrer");
+        AndroidJavaClass installReferrerClient = new AndroidJavaClass("com.altavo.branchsupport.InstallReferrerUtil");
+        if (installReferrerClient.CallStatic<bool>("HasReferrer"))
+        {
+          installReferrerClickData = installReferrerClient.CallStatic<string>("GetReferrer");
+        }
       }
 
       var initTransaction = new InitGameTransaction_v3(1, installReferrer, platform, installReferrerClickData);
