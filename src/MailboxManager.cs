@@ -196,6 +196,12 @@ namespace aldetor
                     FriendRequest friendRequest = JsonUtility.FromJson<FriendRequest>(queueMsg.data);
                     friendRequest.SetMsgId(queueMsg);
 
+                    // A request after an abort replaces the aborted one from the same sender.
+                    if (abortedFriendRequests.Remove(friendRequest.UserId))
+                    {
+                        mailboxEntries.RemoveAll(_e => _e.GetType() == typeof(FriendRequest) && _e.UserId == friendRequest.UserId);
+                    }
+
                     // Only the first request per sender is kept, and none from someone who is
                     // already a friend.
                     bool receivedMultipleRequests = false;
