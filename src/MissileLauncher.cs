@@ -201,7 +201,7 @@ namespace aldetor {
 			var critFactor = getCritFactor();
 			mProjectile.SetDamage(damage*critFactor, critFactor > 1);
 			mProjectile.SetSpeed(80.0f);
-			mProjectile.SetDamageContext(damageContext);
+			mProjectile.SetDamageContext(damageContext.Clone());
 
 			var path = new List<Vector3>();
 			path.Add(transform.position);
