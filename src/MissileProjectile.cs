@@ -159,7 +159,7 @@ namespace aldetor {
 		public void onObjectReleased(GameObject _releasedObject) {
 
 			// A missile that never exploded gives back the damage it had claimed on its target.
-			if(target != null && !exploded)
+			if(target != null && !exploded && !disarmed)
 				target.ReduceFutureDamage(damage);
 
 			ProjectileManager.Instance.Unregister(this);
@@ -182,11 +182,11 @@ namespace aldetor {
 		//-------------------------------------------------------
 		//-------------------------------------------------------
 		public void Disarm() {
-			disarmed = true;
 			// A disarmed missile still flies and collides but deals no damage, so its claimed
 			// damage is returned now.
-			if(target)
+			if(target && !disarmed)
 				target.ReduceFutureDamage(damage);
+			disarmed = true;
 		}
 		//-------------------------------------------------------
 		//-------------------------------------------------------
@@ -239,6 +239,8 @@ namespace aldetor {
 			// return its claimed damage.
 			if (target != null && !target.gameObject.activeInHierarchy) {
 				target.ReduceFutureDamage(damage);
+				target.Died -= OnTargetDied;
+				target.ObjectReleased -= OnTargetReleased;
 				target = null;
 			}
 
