@@ -136,6 +136,12 @@ namespace aldetor
                     _seconds = 0;
                 }
                 
+                // sector not cleared yet
+                if (enemiesLeft > 0)
+                {
+                    break;
+                }
+
                 // BossFightResult
                 if (SectorBalancing.Instance.HasBoss(currentSector))
                 {
