@@ -260,6 +260,7 @@ namespace aldetor
 
                         timeLeft += bossTimeForWin;
                         ++currentSector;
+                        enemiesLeft = SectorBalancing.Instance.GetEnemyCountForSector(currentSector);
                     }
                     else // lost
                     {
@@ -276,6 +277,7 @@ namespace aldetor
                 else
                 {
                     ++currentSector;
+                    enemiesLeft = SectorBalancing.Instance.GetEnemyCountForSector(currentSector);
                 }
             }
         }
