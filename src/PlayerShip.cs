@@ -69,13 +69,15 @@ public class PlayerShip : MonoBehaviour, IPoolingAware
 
 	public void onObjectReleased(GameObject _releasedObject)
 	{
-		// ShipBoostChanged and Died are not removed here, so they stay attached until OnDestroy or
-		// onPlayerDied.
+		// Every handler that Reset attached is removed here, so a reused ship is not hooked up
+		// twice.
 		ShipManager.Instance.ShipPropertyUpgraded -= this.onShipPropertyUpgraded;
+		ShipManager.Instance.ShipBoostChanged -= this.onBoostsUpdated;
 		BoostManager.Instance.BoostsUpdated -= this.onBoostsUpdated;
 		// Sets the position back to the origin before the pooled object is reused.
 		this.transform.position = Vector3.zero;
 		this.destructible.BeforeLethalDamage -= this.onBeforeLethalDamage;
+		this.destructible.Died -= this.onPlayerDied;
 	}
 
 	void OnDestroy()
