@@ -108,7 +108,11 @@ namespace aldetor{
                 GameObject.Destroy(_obj);
             }else{
                 _obj.SetActive(false);
-                pool.Add(_obj);
+                // An idle object can be released again through a parent it still hangs under; it
+                // stays in the pool once.
+                if(!pool.Contains(_obj)){
+                    pool.Add(_obj);
+                }
             }
         }
 
