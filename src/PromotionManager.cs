@@ -359,8 +359,12 @@ namespace aldetor {
                 PromotionConfig     config  = promotionConfigs[i];
                 
                 if (activeIds.Contains(config.Id) == false) {
+                    if (config.Group != PromotionGroup.None && activeGroups.Contains(config.Group)) {
+                        continue;
+                    }
                     if (config.Condition.Evaluate(null) == true) {
                         addPromo.Add(config);
+                        activeGroups.Add(config.Group);
                     }
                 }
             }
