@@ -108,6 +108,11 @@ namespace aldetor
                 PooledObjectManager.Instance.ReleaseObject (gameObject);
                 return;
             }
+            // The trail starts at the first tick, once the projectile stands where it was fired.
+            if (this.trail == null && MissileTrail != null)
+            {
+                this.trail = PooledObjectManager.Instance.GetObject(MissileTrail, transform.position, transform.rotation);
+            }
             // For example, speed 80 at _dt 0.02 moves 1.6 units.
             myTransform.position += transform.rotation * Vector3.forward * this.speed * _dt;
             if (trail)
