@@ -37,6 +37,8 @@ namespace aldetor
         private MessagesJson messagesData;
         private MQMessages mqMessagesData;
         private UserJson userData;
+        private int pendingPartitions = 0;
+        private bool partitionFailed = false;
         private bool waitForSync = false;    
 		private	bool waitForApprovedCredentials = false;
 
@@ -136,6 +138,8 @@ namespace aldetor
             messagesData = null;
             mqMessagesData = null;
             userData = null;
+            pendingPartitions = 7;
+            partitionFailed = false;
 
 
             // Subscribes only once, because a failed partition can send the flow back through
@@ -159,9 +163,18 @@ namespace aldetor
         {
             Debug.Log(_status+ " " + _text);
 
+            pendingPartitions--;
             if (_status != 200)
             {
-                switchGameDBSyncState(GameDBState.ValidateSession);
+                partitionFailed = true;
+            }
+            if (partitionFailed)
+            {
+                if (pendingPartitions <= 0)
+                {
+                    switchGameDBSyncState(GameDBState.ValidateSession);
+                }
+                return;
             }
 
             // Every partition response is first read only for its partitionId. The same text is
