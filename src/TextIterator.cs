@@ -64,11 +64,10 @@ namespace aldetor
 					if (this.text.Substring(this.idx + 1, 1).Equals("/"))
 					{
 						int num = this.text.IndexOf(">", this.idx);
-						// Takes the '>' plus one more character, so a closing tag swallows the
-						// character that follows it.
-						text = this.text.Substring(this.idx, Mathf.Min(this.text.Length, num + 2) - this.idx);
+						// Takes the tag up to and including the '>'.
+						text = this.text.Substring(this.idx, Mathf.Min(this.text.Length, num + 1) - this.idx);
 						this.current.Append(text);
-						this.idx = num + 2;
+						this.idx = num + 1;
 						this.commandStack.RemoveAt(this.commandStack.Count - 1);
 					}
 					else
@@ -78,10 +77,10 @@ namespace aldetor
 						string text2 = this.text.Substring(this.idx + 1, this.text.IndexOf("=", this.idx) - this.idx - 1);
 						this.commandStack.Add(text2);
 						int num2 = this.text.IndexOf(">", this.idx);
-						// Like the closing branch, this also consumes one character after the '>'.
-						text = this.text.Substring(this.idx, num2 - this.idx + 2);
+						// Like the closing branch, this takes the tag up to and including the '>'.
+						text = this.text.Substring(this.idx, num2 - this.idx + 1);
 						this.current.Append(text);
-						this.idx = num2 + 2;
+						this.idx = num2 + 1;
 					}
 				}
 				else
