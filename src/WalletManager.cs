@@ -612,12 +612,13 @@ namespace aldetor
                     migrationTransaction.AddPremiumPurchase(premiumPurchase.Key, premiumPurchase.Value, lastPurchase);
                 }
                 
-                // The transaction is applied only if the DB accepts it, but the file below is
-                // marked deleted either way.
+                // The transaction is applied only if the DB accepts it, and only then is the file
+                // below marked deleted.
                 if (TransactionDBManager.Instance.CanApply(migrationTransaction))
+                {
                     TransactionDBManager.Instance.ApplyTransaction(migrationTransaction);
-                
-                SaveGameUtil.MarkFileDeleted("CUR");
+                    SaveGameUtil.MarkFileDeleted("CUR");
+                }
             }   
         }
         
