@@ -49,8 +49,8 @@ namespace aldetor
             }
             else
             {
-                // Measured as one day after the last use, counted from local now.
-                return _lastUsed.AddDays(1).Subtract(_now);
+                // Measured to the next day boundary, counted from local now.
+                return nextAvailableFreeSlot.AddDays(1).Subtract(_now);
             }
         }
     }
