@@ -304,8 +304,7 @@ namespace aldetor.brabemex
 		{
 			Debug.Log("sync response " + _status + " " + _text);
 
-			// Every 400 delivers null. Statuses other than 400 and 200 invoke nothing and leave
-			// the callback stored.
+			// Every status other than 200 delivers null.
 			if (_status == 400)
 			{
 				if (_text == "ERR_FB_TOKEN_VALIDATION_FAILED")
@@ -329,6 +328,10 @@ namespace aldetor.brabemex
 				{
 					callSyncCallback(null);
 				}
+			}
+			else
+			{
+				callSyncCallback(null);
 			}
 		}
 	}
