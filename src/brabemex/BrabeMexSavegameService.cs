@@ -259,7 +259,7 @@ namespace aldetor.brabemex
             }
         }
         void onSyncResponse(int _status, string _text) {
-            if (_status == 401) {
+            if (_status != 200) {
                 callSyncCallback(null);
             }
             else if (_status == 200) {
