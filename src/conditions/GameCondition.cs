@@ -181,6 +181,7 @@ namespace aldetor.conditions {
 		// Events
 
 		public void RegisterEvents() {
+			valueSet = false;
 			EventBus.Instance.Register<BossHealthChangedEvent>(healthChanged);
 			listeningToEventBus = true;
 		}
