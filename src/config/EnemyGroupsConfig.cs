@@ -61,6 +61,9 @@ namespace aldetor.config {
             else {
                 // The -1 and +1 keep the result 1-based. For sector 25 in the example above,
                 // 9%10+1 = 10, which lands at offset 6 of the 6-long block.
+                if(repeatingBlockLength == 0) {
+                    return false;
+                }
                 var tmpSector = (_sector - nonRepeatingBlockLength - 1) % repeatingBlockLength + 1;
                 for(var i = 0; i < EnemyBlocks.Count; i++) {
                     if(EnemyBlocks[i].Repeatable) {
