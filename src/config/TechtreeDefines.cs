@@ -203,21 +203,31 @@ namespace aldetor.config {
 
 		/// <summary>
 		/// Depth-first walk over the parents of every level, stopping at the first chain that leads
-		/// back to _startId. _path collects asset names for the warning.
+		/// back to _startId or to any entry already on the current chain. _path collects asset
+		/// names for the warning.
 		/// </summary>
 		private bool checkRecursive( string _startId, TechtreeEntryConfig _nextConfig, string _path ) {
+			return checkRecursive( _startId, _nextConfig, _path, new HashSet<TechtreeEntryConfig>() );
+		}
+
+		private bool checkRecursive( string _startId, TechtreeEntryConfig _nextConfig, string _path, HashSet<TechtreeEntryConfig> _onPath ) {
+			if ( !_onPath.Add( _nextConfig ) ) {
+				Debug.LogWarning( "Found Circular Path: " + _path );
+				return false;
+			}
 			foreach ( var item in _nextConfig.Levels ) {
 				foreach ( var p in item.Parents ) {
 					if ( p.Parent != null ) {
 						if ( p.Parent.Id == _startId ) {
 							Debug.LogWarning( "Found Circular Path: " + _path + " -> " + p.Parent.name );
 							return false;
-						} else if ( !checkRecursive( _startId, p.Parent, _path + " -> " + p.Parent.name ) ) {
+						} else if ( !checkRecursive( _startId, p.Parent, _path + " -> " + p.Parent.name, _onPath ) ) {
 							return false;
 						}
 					}
 				}
 			}
+			_onPath.Remove( _nextConfig );
 			return true;
 		}
 
