@@ -331,6 +331,9 @@ namespace aldetor.gpsm
                     callSyncCallback(null);
                 }
             }
+            else {
+                callSyncCallback(null);
+            }
         }
     }
     #endregion
