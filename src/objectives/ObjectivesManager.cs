@@ -115,7 +115,7 @@ namespace aldetor.objectives {
 			}
 			for (int i = 0; i < activeObjectives.Count; ++i) {
 				ObjectiveState state = activeObjectives [i];
-				if (state.Type == ObjectiveConfig.ObjectiveType.CollectCredits) {
+				if (state != null && state.Type == ObjectiveConfig.ObjectiveType.CollectCredits) {
 					state.Increment (_amount);
 				}
 			}
@@ -155,7 +155,7 @@ namespace aldetor.objectives {
 			}
 			for (int i = 0; i < activeObjectives.Count; ++i) {
 				ObjectiveState state = activeObjectives [i];
-				if (matchObjectiveToAbility (state.Type, _shipAbilityType)) {
+				if (state != null && matchObjectiveToAbility (state.Type, _shipAbilityType)) {
 					state.Increment (1);
 				}
 			}
@@ -186,7 +186,7 @@ namespace aldetor.objectives {
 			}
 			for (int i = 0; i < activeObjectives.Count; ++i) {
 				ObjectiveState state = activeObjectives [i];
-				if (matchObjectiveToShipProperty (state.Type, _shipPropertyType)) {
+				if (state != null && matchObjectiveToShipProperty (state.Type, _shipPropertyType)) {
 					state.Increment (1);
 				}
 			}
@@ -199,7 +199,7 @@ namespace aldetor.objectives {
 			}
 			for (int i = 0; i < activeObjectives.Count; ++i) {
 				ObjectiveState state = activeObjectives[i];
-				if (state.Type == ObjectiveConfig.ObjectiveType.DefeatBosses) {
+				if (state != null && state.Type == ObjectiveConfig.ObjectiveType.DefeatBosses) {
 					state.Increment (1);
 				}
 			}
@@ -211,7 +211,7 @@ namespace aldetor.objectives {
 			}
 			for (int i = 0; i < activeObjectives.Count; ++i) {
 				ObjectiveState state = activeObjectives[i];
-				if (state.Type == ObjectiveConfig.ObjectiveType.CompleteSectors) {
+				if (state != null && state.Type == ObjectiveConfig.ObjectiveType.CompleteSectors) {
 					state.Increment (1);
 				}
 			}
@@ -227,7 +227,7 @@ namespace aldetor.objectives {
 			}
 			for (int i = 0; i < activeObjectives.Count; ++i) {
 				ObjectiveState state = activeObjectives[i];
-				if (state.Type == ObjectiveConfig.ObjectiveType.DefeatEnemies) {
+				if (state != null && state.Type == ObjectiveConfig.ObjectiveType.DefeatEnemies) {
 					state.Increment (1);
 				}
 			}
@@ -289,7 +289,7 @@ namespace aldetor.objectives {
 		/// </summary>
 		public bool IsObjectiveCompleted (ObjectiveConfig.ObjectiveType _type) {
 			for (int i = 0; i < activeObjectives.Count; ++i) {
-				if (activeObjectives[i].Type == _type) {
+				if (activeObjectives[i] != null && activeObjectives[i].Type == _type) {
 					return activeObjectives[i].IsCompleted;
 				}
 			}
@@ -310,7 +310,9 @@ namespace aldetor.objectives {
 		private ObjectiveState generateNextObjective () {
 			HashSet<ObjectiveConfig.ObjectiveType> activeTypes = new HashSet<ObjectiveConfig.ObjectiveType> ();
 			for (int i = 0; i < activeObjectives.Count; ++i) {
-				activeTypes.Add (activeObjectives [i].Type);
+				if (activeObjectives [i] != null) {
+					activeTypes.Add (activeObjectives [i].Type);
+				}
 			}
 			
 			List<ObjectiveConfig> possibleObjectives = new List<ObjectiveConfig> ();
