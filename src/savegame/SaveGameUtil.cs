@@ -308,11 +308,17 @@ namespace aldetor.savegame
         {
             var path = Application.persistentDataPath + "/" + _filename + "-A.dat";
             if (File.Exists(path))
+            {
+                File.Delete(Application.persistentDataPath + "/" + _filename + "-A.old");
                 File.Move(path, Application.persistentDataPath + "/" + _filename + "-A.old");
+            }
 
             path = Application.persistentDataPath + "/" + _filename + "-B.dat";
             if (File.Exists(path))
+            {
+                File.Delete(Application.persistentDataPath + "/" + _filename + "-B.old");
                 File.Move(path, Application.persistentDataPath + "/" + _filename + "-B.old");
+            }
         }
 
         public static object LoadDataFromFile(string _filename)
