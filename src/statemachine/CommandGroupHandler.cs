@@ -47,8 +47,18 @@ namespace aldetor.statemachine
                 return;
             }
 
+            state = HandlerState.PrefetchingGroup;
+
             AssetCache.Instance.Ensure(_reference, () =>
             {
+                // We got a kill request while the reference was loading
+                if (state == HandlerState.Killing)
+                {
+                    afterPrefetchActions.Clear();
+                    processKillAction();
+                    return;
+                }
+
                 CommandGroup grp = AssetCache.Instance.GetObject<CommandGroup>(_reference);
                 activateGroup_int(grp, _reducedCount, _callback);
             });
