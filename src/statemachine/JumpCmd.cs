@@ -65,12 +65,12 @@ namespace aldetor.statemachine
 
         public IStateCmd Clone()
         {
-            // The condition list is shared with the copy, not duplicated.
-            return new JumpCmd
-            {
-                JumpLabel = JumpLabel,
-                Condition = Condition
-            };
+            // The condition list is duplicated for the copy, not shared.
+            SerializableData data = new SerializableData(1);
+            Condition.SerializeTo(data);
+            JumpCmd copy = new JumpCmd { JumpLabel = JumpLabel };
+            copy.Condition.DeserializeFrom(data);
+            return copy;
         }
 
         public List<IWeakReference> GetWeakReferences()
