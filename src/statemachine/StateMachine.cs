@@ -230,8 +230,8 @@ namespace aldetor.statemachine
         {
             _miniStateMachine.CommandCompleted -= onMiniStateMachineCompleted;
             completedMiniStateMachiens++;
-            // Counts against all runs created so far, so Completed fires once the last run ends.
-            if (completedMiniStateMachiens >= stateMachines.Count)
+            // Counts against the total number of runs, so Completed fires once the last run ends.
+            if (completedMiniStateMachiens >= getRepeatCount())
             {
                 if (Completed != null)
                 {
