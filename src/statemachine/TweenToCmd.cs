@@ -38,9 +38,11 @@ namespace aldetor.statemachine
                 Vector3 startPos = context.GetPosition();
                 Quaternion startRot = context.GetRotation();
                 positionEasing = new util.Vector3Easing(startPos, Position, Duration, Easing);
-                // Rotation is eased as Euler angles, not as a quaternion. The start angles come
-                // from Quaternion.eulerAngles, which lie in 0..360.
-                rotationEasing = new util.Vector3Easing(startRot.eulerAngles, Rotation, Duration, Easing);
+                // Rotation is eased as Euler angles, not as a quaternion. Each start angle is moved
+                // to lie within 180 degrees of its target so it turns the short way.
+                Vector3 startEuler = startRot.eulerAngles;
+                startEuler = Rotation + new Vector3(Mathf.DeltaAngle(Rotation.x, startEuler.x), Mathf.DeltaAngle(Rotation.y, startEuler.y), Mathf.DeltaAngle(Rotation.z, startEuler.z));
+                rotationEasing = new util.Vector3Easing(startEuler, Rotation, Duration, Easing);
             }
         }
 

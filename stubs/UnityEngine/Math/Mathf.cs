@@ -117,5 +117,11 @@ namespace UnityEngine
         {
             return a + (b - a) * Clamp01(t);
         }
+
+        // The shortest turn from current to target, in degrees within -180..180.
+        public static float DeltaAngle(float current, float target)
+        {
+            return ((target - current) % 360f + 540f) % 360f - 180f;
+        }
     }
 }
