@@ -15,7 +15,7 @@ namespace aldetor.tracking{
         }
 
         /// <summary>
-        /// Returns null when the stream reports it cannot be read. Otherwise it reads one full
+        /// Returns null when the stream reports it cannot be read or the type id is not registered. Otherwise it reads one full
         /// record.
         /// </summary>
         public static UBEvent Deserialize(DataStream _stream){
@@ -26,6 +26,9 @@ namespace aldetor.tracking{
 			// first int is type id of event
 			int eventid = _stream.ReadInt();
             Type type = UBEventRegistry.Lookup(eventid);
+            if (type == null) {
+                return null;
+            }
             // instance of registered type
 			UBEvent evt = (UBEvent) Activator.CreateInstance(type);
 			evt.Deserialize(_stream);
