@@ -68,11 +68,11 @@ namespace aldetor.transaction
 		}
 
 		/// <summary>
-		/// Always sets acceptance to true and ignores the stored accepted value.
+		/// Sets acceptance to the stored accepted value.
 		/// </summary>
 		public override void Apply(TransactionDB _db, bool _reapply)
 		{
-			_db.Statistics.meta.DSVGOAccepted = true;
+			_db.Statistics.meta.DSVGOAccepted = accepted;
 		}
 
 
