@@ -109,9 +109,10 @@ namespace aldetor.transaction
         public override void fromJson(string _json)
         {
             json json = JsonUtility.FromJson<json>(_json);
-            // The base fields are restored first and the assignments after. This method never
-            // reads dbi, so the merge count keeps its current value.
+            // The base fields are restored first and the assignments after. The merge count is
+            // read back from dbi.
             fromJson(json);
+            mergeCount = (byte)json.dbi;
 
             assignments.Clear();
             for (var i = 0; i < json.te.Count; i++)
