@@ -172,11 +172,12 @@ namespace aldetor.transaction {
         }
 
         /// <summary>
-        /// Unlike the other migrations, this one never calls fromJson(js), so the base transaction
-        /// fields are not restored from JSON here.
+        /// Like the other migrations, this one calls fromJson(js), so the base transaction
+        /// fields are restored from JSON here.
         /// </summary>
         public override void fromJson(string _json) {
             json js = JsonUtility.FromJson<json>(_json);
+            fromJson(js);
 
             credits = js.cr;
             crystals = js.cy;
