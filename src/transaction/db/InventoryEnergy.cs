@@ -155,7 +155,7 @@ namespace aldetor.transaction.db
 			}
 
 			// Example: maximum 10, current 7, RegenerationTime 60 gives 3 × 60 = 180 seconds.
-			float count = cfg.Maximum - GetEnergyCount(_type, _timestamp);
+			float count = Mathf.Max(0f, cfg.Maximum - GetEnergyCount(_type, _timestamp));
 			return TimeSpan.FromSeconds(count * cfg.RegenerationTime);
 		}
 
