@@ -307,9 +307,10 @@ namespace aldetor.transaction.db
 			public string currentChestId;
 			public jsonlong chestsOpened = new jsonlong();
 			/// <summary>
-			/// Private, so JsonUtility never reads or writes it; unless other code fills it,
-			/// Timestamps stays empty.
+			/// Private but marked SerializeField, so JsonUtility reads and writes it and
+			/// Timestamps reflects the stored values.
 			/// </summary>
+			[SerializeField]
 			private List<jsonStringInt> timestamps = new List<jsonStringInt>();
 
 			private bool open = true;
