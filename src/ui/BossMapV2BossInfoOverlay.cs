@@ -115,12 +115,12 @@ namespace aldetor.ui
          
             Button.Clicked -= onButtonClicked;
 
-            // The statObjects list is not cleared here, so every Show keeps adding to it and
-            // earlier entries are released again on the next release.
+            // Each stat object is released once, and the list is emptied for the next Show.
             for (int i = 0; i < statObjects.Count; i++)
             {
                 PooledObjectManager.Instance.ReleaseObject(statObjects[i]);
             }
+            statObjects.Clear();
         }
 
         public void Reset()
