@@ -65,6 +65,7 @@ namespace aldetor.ui
         public void Reset()
         {
             state = LoopingFXState.Ended;
+            fastForwardMode = false;
         }
 
         #endregion
