@@ -36,7 +36,10 @@ namespace aldetor.ui
 
 		void OnDestroy()
 		{
-			context.Remove( Type );
+			if( context.ContainsKey( Type ) && context[Type] == gameObject )
+			{
+				context.Remove( Type );
+			}
 		}
 	}
 }
