@@ -206,9 +206,10 @@ namespace aldetor.ui {
 				// shown after the old one fades out.
 				PermanentBoostShopEntry boost = BoostManager.Instance.OnPremanentBoostBought(_slot);
 				
-				// The old entry keeps its Clicked handler and the new one gets none until FadeIn
+				// The old entry loses its Clicked handler and the new one gets none until FadeIn
 				// ends, so the slot cannot be bought again mid-animation. The null checks cover a
 				// release during either fade.
+				entryUI[_slot].Clicked -= new Action<PermanentBoostShopEntry, int>(onEntryClicked);
 				entryUI[_slot].FadeOut(() => {
 					if (entryUI != null && entryUI[_slot] != null) {
 						UnityEngine.Object.Destroy(entryUI[_slot].gameObject);
