@@ -44,7 +44,8 @@ namespace aldetor.ui
 		{
 			FadeIn,
 			Loop,
-			FadeOut
+			FadeOut,
+			Ended
 		}
 		
 		private void Awake()
@@ -135,10 +136,11 @@ namespace aldetor.ui
 			} 
 			else if (state == States.FadeOut)
 			{
-				// The state stays FadeOut after the end clip, so EndedCallback fires on every
-				// frame until the screen is taken away.
+				// Once the end clip stops playing, the state changes so EndedCallback fires only
+				// once.
 				if (!animationComp.isPlaying)
 				{
+					state = States.Ended;
 					//Callback -- end of this flow
 					if (config != null && config.EndedCallback != null)
 					{
