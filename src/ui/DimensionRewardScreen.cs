@@ -134,6 +134,7 @@ namespace aldetor.ui
 			// out the dimension effect.
 			if (_fx.State == LoopingFXState.Ended)
 			{
+				dimensionFx.StateChanged -= dimmensionFxStateChanged;
 				PooledObjectManager.Instance.ReleaseObject(dimensionFx.gameObject);
 				dimensionFx = null;
 				
@@ -148,8 +149,9 @@ namespace aldetor.ui
 		{
 			if (_loopingFx.State == LoopingFXState.Ended)
 			{
-				// This handler stays subscribed on the pooled effect after release; only the
-				// BossSucceededScreen handlers unsubscribe.
+				// Unsubscribe before release so the pooled effect does not call back into this
+				// screen the next time it is used.
+				darkMatterFx.StateChanged -= darkMatterFxStateChanged;
 				PooledObjectManager.Instance.ReleaseObject(darkMatterFx.gameObject);
 				darkMatterFx = null;
 				
@@ -172,6 +174,7 @@ namespace aldetor.ui
 		{
 			if (_loopingFx.State == LoopingFXState.Ended)
 			{
+				missileStormFx.StateChanged -= missileStormFxStateChanged;
 				PooledObjectManager.Instance.ReleaseObject(missileStormFx.gameObject);
 				missileStormFx = null;
              
@@ -192,6 +195,7 @@ namespace aldetor.ui
 		{
 			if (_loopingFx.State == LoopingFXState.Ended) 
 			{
+				creditFx.StateChanged -= creditsFxStateChanged;
 				PooledObjectManager.Instance.ReleaseObject(creditFx.gameObject);
 				creditFx = null;
              
