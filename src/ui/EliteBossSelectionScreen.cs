@@ -83,7 +83,7 @@ namespace aldetor.ui
 
         /// <summary>
         /// Cleans up first because Show can run again without a release in between. The static
-        /// banners, however, gain another handler on each call.
+        /// banners drop any earlier handler before a new one is added.
         /// </summary>
         public override void Show(bool _firstTime)
         {
@@ -144,8 +144,11 @@ namespace aldetor.ui
                 EventEliteBossButtonUI s = StaticEvents[i].GetComponent<EventEliteBossButtonUI>();
                 if(s != null)
                 {
+                    s.Clicked -= onEventBannerClicked;
                     s.Clicked += onEventBannerClicked;
                 }
+                // onShow adds listeners too, so the earlier show is hidden first.
+                StaticEvents[i].onHide();
                 StaticEvents[i].onShow();
             }
         }
