@@ -346,6 +346,10 @@ namespace aldetor.ui
                 // The info is cached for the results so that other rows can fill themselves later.
                 UserInfoManager.Instance.RequestUserInfo(userIds);
             }
+            else if (_code == 200 && response != null)
+            {
+                searchResults = response.result;
+            }
             else
             {
                 searchResults = null;
