@@ -58,7 +58,7 @@ namespace aldetor.ui
             }
             else if (Action == ActionType.PlatformLink)
             {
-                Application.OpenURL (androidURL);
+                Application.OpenURL (Application.platform == RuntimePlatform.IPhonePlayer ? iosURL : androidURL);
             }
         }
     }
