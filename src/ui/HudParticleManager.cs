@@ -101,7 +101,7 @@ namespace aldetor.ui
                 info.timeElapsed += dt;
                 // Spawns as many icons as intervals have passed since the last one, so a slow
                 // frame catches up. With a single icon, it spawns on the first frame.
-                int shouldSpawn = Mathf.FloorToInt((info.timeElapsed - info.lastSpawn) / spawnDelta);
+                int shouldSpawn = Mathf.Min(Mathf.FloorToInt((info.timeElapsed - info.lastSpawn) / spawnDelta), info.Count - info.SpawnedCount);
 
                 if (info.Count == 1)
                 {
