@@ -19,6 +19,7 @@ namespace aldetor.ui {
         /// </summary>
         private Dictionary<HudPositionHelper.Type, int> referenceCounts = new Dictionary<HudPositionHelper.Type, int>();
         private Dictionary<HudPositionHelper.Type, GameObject> positions = new Dictionary<HudPositionHelper.Type, GameObject>();
+        private HashSet<HudPositionHelper.Type> reparented = new HashSet<HudPositionHelper.Type>();
 
         public static HudPositionManager Instance {
             get {
@@ -39,7 +40,7 @@ namespace aldetor.ui {
             // a single move. The count is added even when no helper was found, so pops still
             // balance.
             if (!referenceCounts.ContainsKey(_type)) {
-                ChangeParent(_type, HudParticleManager.Instance.gameObject.transform);
+                if (ChangeParent(_type, HudParticleManager.Instance.gameObject.transform)) reparented.Add(_type);
                 referenceCounts.Add(_type, 1);
             } else {
                 referenceCounts[_type]++;
@@ -51,8 +52,8 @@ namespace aldetor.ui {
         /// </summary>
         public void PopFromTop(HudPositionHelper.Type _type, bool _pulse) {
             // With a pulse, the decrement waits for the pulse to end. Pulse calls nothing back
-            // when the type has no live helper, so in that case the count stays as it is.
-            if (_pulse) {
+            // when the type has no live helper, so in that case the pop is done at once.
+            if (_pulse && Exists(_type)) {
                 Pulse(_type, () => {
                     // Pops with no matching push are ignored.
                     if (referenceCounts.ContainsKey(_type)) {
@@ -60,7 +61,7 @@ namespace aldetor.ui {
                         // The parent is restored only when the last outstanding push is popped.
                         if (referenceCounts[_type] == 0) {
                             referenceCounts.Remove(_type);
-                            RestoreOldParent(_type);
+                            if (reparented.Remove(_type)) RestoreOldParent(_type);
                         }
                     }
                 });
@@ -69,7 +70,7 @@ namespace aldetor.ui {
                     referenceCounts[_type]--;
                     if (referenceCounts[_type] == 0) {
                         referenceCounts.Remove(_type);
-                        RestoreOldParent(_type);
+                        if (reparented.Remove(_type)) RestoreOldParent(_type);
                     }
                 }
             }
