@@ -133,7 +133,7 @@ namespace aldetor.ui
                 this.UseButton.Button.image.sprite = this.ButtonEnabledSprite;
             }
 
-            float secondsLeft = HyperDriveContext.Instance.SecondsLeft;
+            float secondsLeft = HyperDriveContext.Instance != null ? HyperDriveContext.Instance.SecondsLeft : 0f;
             if (secondsLeft > 0f)
             {
                 this.TimeLeft.gameObject.SetActive(true);
