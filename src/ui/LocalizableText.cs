@@ -105,7 +105,7 @@ namespace aldetor.ui
             // the cached values are put back into the new template.
             if (cachedData == CachedDataType.none)
             {
-                this.text = getLocalizedText();
+                setTextInternal(getLocalizedText());
             }
             else if (cachedData == CachedDataType.int1)
             {
