@@ -129,7 +129,7 @@ namespace aldetor.ui
                 GameObject banner = eventChestBanner[i];
 
                 // The banner's hide hook runs only when the object carries this component type.
-                EventEliteBossButtonUI bannerUI = banner.GetComponent<EventEliteBossButtonUI>();
+                EventChestBannerButton bannerUI = banner.GetComponent<EventChestBannerButton>();
                 if (bannerUI != null)
                 {
                     bannerUI.onHide();
