@@ -47,11 +47,12 @@ namespace aldetor.ui
 
         void Update()
         {
-            // The stored callback stays set and is called on every frame after the clip ends,
-            // until Reset clears it.
+            // The stored callback is cleared and called once after the clip ends.
             if (!animationComp.isPlaying && AnimEndedCallback != null)
             {
-                AnimEndedCallback();
+                Action callback = AnimEndedCallback;
+                AnimEndedCallback = null;
+                callback();
             }
         }
 
