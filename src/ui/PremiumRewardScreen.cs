@@ -907,12 +907,12 @@ namespace aldetor.ui
 					FX.SetEP(epData.From, epData.Needed, epData.Increment, epData.EPItemType, doublerSprite);
 					bool epDoublerUsed = epData.EPDoublerUsed;
     				FX.SetEPDoubler(epDoublerUsed);
-					FX.SetTokenImage(epData.RewardImage, (int)config.GetAmount(AnimOrder.EPCircle, 0));
+					FX.SetTokenImage(epData.RewardImage, (int)config.GetAmount(AnimOrder.EPCircle, _subIdx));
 		    		FX.SetParticle(epData.Particle, epData.Target);
 		    		FX.SetTransaction(config.GetTransaction(AnimOrder.EPCircle, _subIdx));
 					if(epData.WithReward)
 					{
-	    				FX.SetReward((int)config.GetAmount(AnimOrder.EPCircle, 0));
+	    				FX.SetReward((int)config.GetAmount(AnimOrder.EPCircle, _subIdx));
 	    			}
 				}
 
