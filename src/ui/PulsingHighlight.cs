@@ -97,6 +97,7 @@ namespace aldetor.ui
 			if (_on && !active) {
 
 				active = true;
+				waiting = false;
 				gameObject.SetActive (true);
 
 				// Scale resets to one here; the first Update then jumps it to the MinScale end of
