@@ -79,6 +79,10 @@ namespace aldetor.ui
 			}
 			boxes.Clear ();
 
+			if (introFX != null) {
+				introFX.StateChanged -= introFXStateChanged;
+			}
+
 			ClickCatcher.onClick.RemoveAllListeners ();
 			eventsRegistered = false;
 		}
