@@ -60,7 +60,7 @@ namespace aldetor.ui
 			// or disabled by the time it arrives.
 			AssetCache.Instance.Ensure(_config.PartIcon, () =>
 			{
-                if (Image && Image.isActiveAndEnabled)
+                if (Image && Image.isActiveAndEnabled && this.config == _config)
                 {
                     Image.sprite = AssetCache.Instance.GetObject<Sprite>(_config.PartIcon);
                 }
