@@ -64,7 +64,7 @@ namespace aldetor.ui
 			// The sprite is applied when the asset is ready, and only if the image is still
 			// active, since a pooled box may have moved on.
 			AssetCache.Instance.Ensure (_shipPart.PartIcon, () => {
-				if (Image && Image.isActiveAndEnabled) {
+				if (Image && Image.isActiveAndEnabled && shipPartConfig == _shipPart) {
 					Image.sprite = AssetCache.Instance.GetObject<Sprite> (_shipPart.PartIcon);
 				}
 			});
@@ -111,9 +111,9 @@ namespace aldetor.ui
 					}
 				}
 
-				// State stays FadeOut, so FadedOut is raised on every frame after the clip ends.
+				// State returns to None, so FadedOut is raised once after the clip ends.
 				if (state == State.FadeOut) {
-					state = State.FadeOut;
+					state = State.None;
 					if (FadedOut != null) {
 						FadedOut ();
 					}
