@@ -87,7 +87,7 @@ namespace aldetor.ui
 
         private void updateCreditText()
         {
-            if (Config.ItemType == ShopItemConfig.ShopItemType.IdleCreditHour)
+            if (this.IdleCreditsAmount != null && Config.ItemType == ShopItemConfig.ShopItemType.IdleCreditHour)
             {
                 // ItemAmount is in hours, converted to seconds, e.g. 2 hours gives 7200.
                 double credits = OfflineProgressionHelper.GetTimedCredits(GameProgressManager.Instance.CurrentSector, Config.ItemAmount * 60 * 60);
