@@ -199,6 +199,12 @@ namespace aldetor.ui
 			if (changeOccured)
 			{
 				// Any change restarts rotation from the fade-out step.
+				for (int i = 0; i < bannerList.Count; i++)
+				{
+					var pn = getFromBannerList(i);
+					if (pn != null && pn.FadeState != PromoNotification.State.Off)
+						pn.FadeOut();
+				}
 				state = State.FadeOut;
 			}
 		}
