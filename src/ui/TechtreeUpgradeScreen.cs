@@ -88,6 +88,9 @@ namespace aldetor.ui {
 		/// </summary>
 		public void Reset ()
 		{
+			if ( confirmMode ) {
+				onButtonDiscard( );
+			}
 			confirmMode = false;
 			ConfirmUI.SetActive( false );
 			ConfirmLayer.gameObject.SetActive( false );
