@@ -205,6 +205,12 @@ namespace aldetor.ui
 			{
 				// Any add or remove restarts the rotation, which also revalidates bannerIdx
 				// against the new list.
+				for (int i = 0; i < bannerList.Count; i++)
+				{
+					var pn = getFromBannerList(i);
+					if (pn != null && pn.FadeState != PromoNotification.State.Off)
+						pn.FadeOut();
+				}
 				state = State.FadeOut;
 			}
 		}
