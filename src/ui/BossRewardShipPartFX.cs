@@ -70,7 +70,7 @@ namespace aldetor.ui
             ItemName.text = _shipPart.Name.LocalizedText;
             AssetCache.Instance.Ensure(new List<IWeakReference> { _shipPart.PartIcon }, () =>
             {
-                if (Image && Image.isActiveAndEnabled)
+                if (Image && Image.isActiveAndEnabled && shipPart == _shipPart)
                 {
                     Image.sprite = AssetCache.Instance.GetObject<Sprite>(_shipPart.PartIcon);
                 }
