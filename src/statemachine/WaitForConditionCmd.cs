@@ -66,9 +66,12 @@ namespace aldetor.statemachine
         }
 
         public IStateCmd Clone() {
-            return new WaitForConditionCmd {
-                Conditions = Conditions
-            };
+            // The condition list is duplicated for the copy, not shared.
+            SerializableData data = new SerializableData(1);
+            Conditions.SerializeTo(data);
+            WaitForConditionCmd copy = new WaitForConditionCmd();
+            copy.Conditions.DeserializeFrom(data);
+            return copy;
         }
 
         public List<IWeakReference> GetWeakReferences() {
