@@ -25,6 +25,8 @@ namespace aldetor {
         public void AssignPart(string _id) {
             // load new part
             aldetor.config.ShipPartConfig partCfg = ShipPartManager.Instance.GetById(_id);
+            if (partCfg == null)
+                return;
             ShipPartType type = partCfg.Type;
             Prefetchable prefab = partCfg.Prefab;
             // A part config without a prefab spawns nothing.
