@@ -970,6 +970,8 @@ namespace aldetor
 			
 			// get the total config for the assigned part of this type
 			ShipPartConfig part = ShipPartManager.Instance.GetById(id);
+			if (part == null)
+				return 0.0;
 			
 			return part.Modifier.GetBoostValue(_query, fragments);
 		}
