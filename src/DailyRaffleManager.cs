@@ -90,7 +90,7 @@ namespace aldetor
 
         /// <summary>
         /// Moves the legacy "DAILY_RAFFLE" file into the statistics once. The file is marked deleted
-        /// even when CanApply rejects the transaction, so the migration is not retried.
+        /// only once the transaction is applied.
         /// </summary>
         public void TryMigrateState()
         {
@@ -102,8 +102,8 @@ namespace aldetor
                 if (TransactionDBManager.Instance.CanApply(transaction))
                 {
                     TransactionDBManager.Instance.ApplyTransaction(transaction);
+                    SaveGameUtil.MarkFileDeleted("DAILY_RAFFLE");
                 }
-                SaveGameUtil.MarkFileDeleted("DAILY_RAFFLE");
             }
         }
 
