@@ -397,7 +397,7 @@ namespace aldetor {
 
         /// <summary>
         /// Runs only while the CTX migration is not recorded and the CTX file exists. The file is
-        /// marked deleted even when CanApply rejects the transaction.
+        /// marked deleted only once the transaction is applied.
         /// </summary>
         public void TryMigrateState()
         {
@@ -412,8 +412,8 @@ namespace aldetor {
 
                 if (TransactionDBManager.Instance.CanApply(trx)) {
                     TransactionDBManager.Instance.ApplyTransaction(trx);
+                    SaveGameUtil.MarkFileDeleted("CTX");
                 }
-                SaveGameUtil.MarkFileDeleted("CTX");
             }
         }
 
