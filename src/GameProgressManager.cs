@@ -95,12 +95,11 @@ namespace aldetor {
 				// Old saves count ascensions, but progress stores dimension (= ascensions + 1).
 				// For example, 2 ascensions becomes dimension 3.
 				MigrateProgressTransaction transaction = new MigrateProgressTransaction(converted.Sector, converted.HighestSector, converted.KilledEnemies, converted.Ascensions + 1);
+				// The file is marked deleted only once the transaction is applied.
 				if (TransactionDBManager.Instance.CanApply(transaction)) {
 					TransactionDBManager.Instance.ApplyTransaction(transaction);
+					SaveGameUtil.MarkFileDeleted("PROG");
 				}
-				
-				// The file is marked deleted even when CanApply refuses the transaction.
-				SaveGameUtil.MarkFileDeleted("PROG");
 			}
 
 		}
