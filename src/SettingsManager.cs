@@ -201,8 +201,8 @@ namespace aldetor {
         }
 
         /// <summary>
-        /// Migrates the legacy "SET" file once. The file is marked deleted even when CanApply
-        /// rejects the transaction, so the migration is not retried. capFps has no legacy field and
+        /// Migrates the legacy "SET" file once. The file is marked deleted only once the
+        /// transaction is applied. capFps has no legacy field and
         /// keeps its default.
         /// </summary>
         public void TryMigrateState() {
@@ -219,8 +219,8 @@ namespace aldetor {
                     txn.Set("preventSleepMode", data.PreventSleepMode);
                     if (TransactionDBManager.Instance.CanApply(txn)) {
                         TransactionDBManager.Instance.ApplyTransaction(txn);
+                        SaveGameUtil.MarkFileDeleted("SET");
                     }
-                    SaveGameUtil.MarkFileDeleted("SET");
                 }
             }
         }
