@@ -134,14 +134,12 @@ namespace aldetor
 					migrateTransaction.SetSelectedShipStyle(kvp.Key, kvp.Value);
 				}
 
+				// The old file is marked deleted only once the transaction is applied.
 				if(TransactionDBManager.Instance.CanApply(migrateTransaction))
 				{
 					TransactionDBManager.Instance.ApplyTransaction(migrateTransaction);
+					SaveGameUtil.MarkFileDeleted("SHIP");
 				}
-					
-				// The old file is marked deleted even when CanApply refuses the transaction, so
-				// the migration is never retried for this file.
-				SaveGameUtil.MarkFileDeleted("SHIP");
 			}
 		}
 
