@@ -88,7 +88,7 @@ namespace aldetor
 
 		/// <summary>
 		/// Moves the keys of the legacy "TUT" file into the tutorial data once. The file is marked
-		/// deleted even when CanApply rejects the transaction, so the migration is not retried.
+		/// deleted only once the transaction is applied.
 		/// </summary>
 		public void TryMigrateState()
 		{
@@ -104,8 +104,8 @@ namespace aldetor
 				if (TransactionDBManager.Instance.CanApply(transaction))
 				{
 					TransactionDBManager.Instance.ApplyTransaction(transaction);
+					SaveGameUtil.MarkFileDeleted("TUT");
 				}
-				SaveGameUtil.MarkFileDeleted("TUT");
 			}
 		}
 
