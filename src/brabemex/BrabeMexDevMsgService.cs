@@ -98,8 +98,7 @@ namespace aldetor.brabemex
 		public void TryMigrateState()
 		{
 			// Runs only while the legacy MF_DEVMSG file exists and the migration is unrecorded.
-			// The file is marked deleted even when the transaction cannot be applied, so that data
-			// is not retried.
+			// The file is marked deleted only once the transaction is applied.
 			if (!TransactionDBManager.Instance.Statistics.migration.IsMigrated("MF_DEVMSG") && SaveGameUtil.ExistsFile("MF_DEVMSG"))
 			{
 				SaveGameDataV3 existingData = SaveGameManager.Instance.GetState(this);
@@ -115,9 +114,8 @@ namespace aldetor.brabemex
 				if (TransactionDBManager.Instance.CanApply(transaction))
 				{
 					TransactionDBManager.Instance.ApplyTransaction(transaction);
+					SaveGameUtil.MarkFileDeleted("MF_DEVMSG");
 				}
-
-				SaveGameUtil.MarkFileDeleted("MF_DEVMSG");
 			}
 		}
 
