@@ -180,6 +180,12 @@ namespace Game.Tests
             tap("tap MineralShopButton", "tap SupernovaChest");
             Assert.IsType<NotEnoughKeysOverlay>(ScreenController.MenuInstance.CurrentOverlay);
             ScreenController.MenuInstance.ClearScreens();
+            // On the shop's next visit the chest's tap opens one overlay, which closes.
+            tap("tap MineralShopButton", "tap SupernovaChest");
+            Assert.Single(ScreenController.MenuInstance.GetComponentsInChildren<NotEnoughKeysOverlay>());
+            tap("tap CloseButton");
+            Assert.Null(ScreenController.MenuInstance.CurrentOverlay);
+            ScreenController.MenuInstance.ClearScreens();
 
             winFirstBoss();
             tap("tap MapEntry2", "tap TakeButton");

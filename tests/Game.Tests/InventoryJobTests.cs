@@ -170,6 +170,8 @@ namespace Game.Tests
                 return BountyRushContext.Instance.RushCount < 5;
             }, 6000);
             Assert.Equal(5, TransactionDBManager.Instance.Statistics.progress.CurrentSector);
+            // Every sector on the way is settled once: its enemies are counted once.
+            Assert.Equal((ulong)Enumerable.Range(1, 5).Sum(s => aldetor.balancing.SectorBalancing.Instance.GetEnemyCountForSector(s)), TransactionDBManager.Instance.Statistics.kills.enemies);
             Assert.Contains(TransactionManager.Instance.ReadTransactions(0), t => t is ReduceBountyRushTransaction);
             Assert.Empty(Engine.Exceptions);
         }

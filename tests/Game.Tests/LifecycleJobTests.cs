@@ -175,6 +175,8 @@ namespace Game.Tests
             GameRestart.FreshDataFolder();
             SaveGameUtil.SaveDataToFile(new WalletManager.SaveData_v12 { Credits = 1234, Diamonds = 7 }, "CUR");
             SaveGameUtil.SaveDataToFile(new GameProgressManager.SaveData_v06 { Sector = 3, HighestSector = 4, KilledEnemies = 2 }, "PROG");
+            // A file retired earlier is still there; it does not stop the retiring.
+            File.WriteAllText(Application.persistentDataPath + "/CUR-A.old", "");
             PlayerBoot.Start();
             PlayerBoot.UntilConsent();
             Player.Person.Do("tap AcceptButton");

@@ -330,5 +330,34 @@ namespace Game.Tests
                 Facebook.Unity.FB.StandInReset();
             }
         }
+
+        [Fact]
+        public void TakingTheFacebookAccountsCloudGameWhileTheServerFailsItsSyncBootsBackToTheLevel()
+        {
+            // The server knows the Facebook account as another player, then fails the sync of its saves.
+            int facebook = 0;
+            using LocalServer server = new LocalServer(path => path.EndsWith("/v2/auth") ? (200, "{\"userId\":\"user-0001\",\"password\":\"p\",\"sessionId\":\"s1\"}")
+                : path.EndsWith("/v2/facebook") && facebook++ == 0 ? (200, "{\"userId\":\"fb-1\",\"meta\":[]}") : (500, ""));
+            WWW.BackendUrl = server.Url;
+            fresh();
+            Facebook.Unity.FB.StandInSetAccount("token-1", "fb-1", "Zora");
+            try
+            {
+                menu("SettingsButton", () => ScreenController.MenuInstance.CurrentOverlay is OptionsScreen);
+                Player.Person.Do("tap LoginButton");
+                FrameLoop.RunUntil(() => BrabeMexFacebookService.Instance.HasAccountConflict);
+                // The notification takes clicks from the next frame on.
+                Player.Person.Do("wait 1");
+                Player.Person.Do("tap SyncNotification");
+                Player.Person.Do("tap UseCloudButton");
+                FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.SyncDown);
+                FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && EnemyManager.Instance.GetAll().Count > 0);
+                Assert.Empty(Engine.Exceptions);
+            }
+            finally
+            {
+                Facebook.Unity.FB.StandInReset();
+            }
+        }
     }
 }

@@ -180,7 +180,9 @@ namespace Game.Tests
             Assert.Equal(1, BoostManager.Instance.GetPermanentBoostCount(BoostType.MachineGunDamageInc, false));
             Assert.True(BoostHelper.CalculateBoostedValue(100, BoostQueryType.MachineGunDamage) > damage);
 
-            // The slot's next offer costs more than is left: nothing is bought.
+            // A second tap while the bought entry fades out, and the slot's next offer, costing more than is left: nothing
+            // is bought.
+            Player.Person.Do("tap BuyBoost 1");
             Engine.RunFrames(60);
             int logged = log.Count;
             Player.Person.Do("tap BuyBoost 1");

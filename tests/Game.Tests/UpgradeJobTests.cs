@@ -126,14 +126,18 @@ namespace Game.Tests
             Assert.Equal(1, mg.GetLevel(TransactionDBManager.Instance.ShipData));
             Assert.False(TransactionDBManager.Instance.Statistics.timers.HasEntry(category));
 
-            // 30 minutes: no ad to watch, so the watch button gives nothing; 13 crystals end it at once.
+            // 30 minutes: no ad to watch, so the watch button gives nothing; 13 crystals end it at once, also after a
+            // confirmation left with back.
             Person.Do("back");
             Person.Do("tap Missile_Damage");
             Person.Do("tap UpgradeButton");
             Assert.Equal(80, dust());
             Person.Do("tap WatchButton");
             Assert.True(TransactionDBManager.Instance.Statistics.timers.GetTimeLeft(category, DateTime.UtcNow).TotalMinutes > 29);
+            Person.Do("tap SpeedUpButton");
+            Person.Do("back");
             Assert.Equal(50, WalletManager.Instance.Crystals);
+            Person.Do("tap Missile_Damage");
             Person.Do("tap SpeedUpButton");
             Person.Do("tap SpeedUpButton");
             Assert.Equal(37, WalletManager.Instance.Crystals);
