@@ -100,7 +100,7 @@ namespace Game.Tests
             freshFolder();
             using BackendServer server = new BackendServer();
             boot();
-            FrameLoop.RunUntil(() => BrabeMexService.Instance.HasServerResponse);
+            FrameLoop.RunUntil(() => BrabeMexService.Instance.LastServerResponse.TotalMinutes < 10, TimeSpan.FromSeconds(30));
             gift(100, 50);
             TechtreeEntryConfig mg = TechtreeManager.Instance.GetById("techtree-mg-damage");
             TechtreeEntryConfig missile = TechtreeManager.Instance.GetById("techtree-missile-damage");
