@@ -10,7 +10,7 @@ using Item = aldetor.WalletManager.ConsumableItemType;
 
 namespace Game.Tests
 {
-    // The jobs of issue 14 as a person plays them in the Player: items from the inventory, free crystals by ad, the
+    // The inventory jobs as a person plays them in the Player: items from the inventory, free crystals by ad, the
     // wheel of fortune, the daily raffle and the achievements.
     public class InventoryJobTests
     {

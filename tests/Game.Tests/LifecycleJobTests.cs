@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The lifecycle jobs (issue 10) as a person plays them on the Player: consent, first start, restart, back button
+    // The lifecycle jobs as a person plays them on the Player: consent, first start, restart, back button
     // and exit, suspend and resume, legacy save files.
     public class LifecycleJobTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The options jobs (issue 17) as a person plays them on the Player: settings, language, player name, links, tutorial,
+    // The options jobs as a person plays them on the Player: settings, language, player name, links, tutorial,
     // notifications, FPS display, rating, tracking.
     public class OptionsJobTests
     {
