@@ -146,9 +146,8 @@ namespace aldetor.transaction
 
 			if( this.rewardType == 0 )
 			{
-				// Currency value 0 pays credits and feeds the credit sector statistic; other
-				// currencies have no statistic.
-				if( (int)this.currency == 0 )
+				// Credits feed the credit sector statistic; other currencies have no statistic.
+				if( this.currency == WalletManager.Currency.Credits )
 				{
 					_db.Inventory.Currencies.Credits += this.amount;
 					_db.Statistics.currencies.Credits.AddSectorValue( this.amount );

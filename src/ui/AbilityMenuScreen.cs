@@ -19,7 +19,7 @@ namespace aldetor.ui
 		public Transform ScrollContent;
 		public Prefetchable AbilityEntry;
 
-		public AbilitySelectionUI[] Selection = new AbilitySelectionUI[3];
+		public AbilitySelectionUI[] Selection = new AbilitySelectionUI[AbilityManager.SLOT_COUNT];
 
 		public IScreen SelectSlotScreen;
 
@@ -105,7 +105,7 @@ namespace aldetor.ui
 				{
 					// One ability can sit in only one slot: it is assigned to slot _id and removed
 					// from any other slot that already holds it.
-					for (int j = 0; j < 3; j++)
+					for (int j = 0; j < AbilityManager.SLOT_COUNT; j++)
 					{
 						if (j == _id)
 						{
