@@ -179,7 +179,7 @@ namespace aldetor
 
             public static SaveData_v01 Convert(object _obj)
             {
-                return (SaveData_v01)SaveGameUtil.ConvertSaveGame<SaveData_v01>(_obj, null);
+                return SaveGameUtil.ConvertSaveGame<SaveData_v01>(_obj, null);
             }
         }
 

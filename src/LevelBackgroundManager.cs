@@ -106,7 +106,7 @@ namespace aldetor
 		{
 			WeakScrollingBackgroundReference choosenBackgroundObject = _config.BackgroundObjects[UnityEngine.Random.Range(0, _config.BackgroundObjects.Count)];
 			
-			List<IWeakReference> references = new List<IWeakReference>() { (IWeakReference)choosenBackgroundObject,(IWeakReference)_config.BackgroundMaterial1 ,(IWeakReference)_config.BackgroundMaterial2 };
+			List<IWeakReference> references = new List<IWeakReference>() { choosenBackgroundObject,_config.BackgroundMaterial1 ,_config.BackgroundMaterial2 };
 			AssetCache assetCache = AssetCache.Instance;
 			assetCache.Ensure(references, () => {
 				if (!isAlive)

@@ -142,7 +142,7 @@ namespace aldetor.statemachine
                 {
                     // Only commands that implement IHasWeakReference contribute; others are
                     // ignored.
-                    res.AddRange((IEnumerable<IWeakReference>)((IHasWeakReference)Commands[i]).GetWeakReferences());
+                    res.AddRange(((IHasWeakReference)Commands[i]).GetWeakReferences());
                 }
             }
 

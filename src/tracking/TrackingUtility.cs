@@ -55,8 +55,8 @@ namespace aldetor.tracking
             // pass through getEventName.
             var data = new Dictionary<string, object>()
             {
-                {"sector", (int)_sector},
-                {"dimension", (int)_dimension},
+                {"sector", _sector},
+                {"dimension", _dimension},
                 {"type", _type}
             };
             FacebookManager.Instance.TrackEvent("premiumAscension", data);

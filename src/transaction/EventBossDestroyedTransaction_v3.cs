@@ -215,7 +215,7 @@ public class EventBossDestroyedTransaction_v3 : TransactionV1
 	    itemRewards.Clear();
 		foreach (var item in data.ir)
 	    {
-            itemRewards.Add((WalletManager.ConsumableItemType)item.k, (int)item.v);
+            itemRewards.Add((WalletManager.ConsumableItemType)item.k, item.v);
 	    }
 
 	    bossRewardInc = data.bri;

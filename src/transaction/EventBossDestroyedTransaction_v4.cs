@@ -225,7 +225,7 @@ public class EventBossDestroyedTransaction_v4 : TransactionV1
 	    itemRewards.Clear();
 		foreach (var item in data.ir)
 	    {
-            itemRewards.Add((WalletManager.ConsumableItemType)item.k, (int)item.v);
+            itemRewards.Add((WalletManager.ConsumableItemType)item.k, item.v);
 	    }
 		bossRewardId = data.brid;
 	    bossRewardInc = data.bri;

@@ -229,7 +229,7 @@ public class EventBossDestroyedTransaction_v5 : TransactionV1
 	    itemRewards.Clear();
 		foreach (var item in data.ir)
 	    {
-            itemRewards.Add((WalletManager.ConsumableItemType)item.k, (int)item.v);
+            itemRewards.Add((WalletManager.ConsumableItemType)item.k, item.v);
 	    }
 		bossRewardId = data.brid;
 	    bossRewardInc = data.bri;

@@ -65,7 +65,7 @@ namespace aldetor.transaction
             item = (WalletManager.ConsumableItemType)json.it;
             rushCount = json.co;
 
-            fromJson((TransactionV1Json)json);
+            fromJson(json);
         }
 
         public override bool CanBeMerged(TransactionV1 _other)

@@ -134,7 +134,7 @@ namespace aldetor.ui
 
     public override SerializableData Serialize()
     {
-      return new SerializableData((int)1);
+      return new SerializableData(1);
     }
 
     public override void Deserialize (SerializableData _data)

@@ -219,7 +219,7 @@ namespace aldetor.ui {
                             //Same reward and stuff you get from IAP.
                             var transaction = new RefillEnergyTransaction(RefillCrystals, InventoryEnergy.EnergyTypes.EventEnergy, RefillEnergy, DateTime.UtcNow);
                             TransactionDBManager.Instance.ApplyTransaction(transaction);
-                            var data2 = ShopHelper.Instance.CreateRewardConfig() as PremiumRewardScreen.Config;
+                            var data2 = ShopHelper.Instance.CreateRewardConfig();
                             data2.Intro = PremiumRewardScreen.IntroType.Purchase;
                             // The crystal decrease notification runs from the reward screen's
                             // callback rather than at once.

@@ -205,7 +205,7 @@ namespace aldetor.transaction.db
 			// write version
 			_stream.Write(1);
 
-			_stream.Write((int)lookup.Count);
+			_stream.Write(lookup.Count);
 			foreach (EnergyTypes key in lookup.Keys)
 			{
 				_stream.Write((int)key);

@@ -81,7 +81,7 @@ namespace aldetor.transaction.db
 			// 
 			_stream.Write(1);
 
-			_stream.Write((int)lookup.Count);
+			_stream.Write(lookup.Count);
 			foreach(string key in lookup.Keys)
 			{
 				_stream.Write(key);
