@@ -58,34 +58,34 @@ namespace aldetor
 		{
 			if (this.idx < this.text.Length)
 			{
-				string text = this.text.Substring(this.idx, 1);
-				if (text.Equals("<"))
+				string step = this.text.Substring(this.idx, 1);
+				if (step.Equals("<"))
 				{
 					if (this.text.Substring(this.idx + 1, 1).Equals("/"))
 					{
-						int num = this.text.IndexOf(">", this.idx);
+						int closingTagEnd = this.text.IndexOf(">", this.idx);
 						// Takes the tag up to and including the '>'.
-						text = this.text.Substring(this.idx, Mathf.Min(this.text.Length, num + 1) - this.idx);
-						this.current.Append(text);
-						this.idx = num + 1;
+						step = this.text.Substring(this.idx, Mathf.Min(this.text.Length, closingTagEnd + 1) - this.idx);
+						this.current.Append(step);
+						this.idx = closingTagEnd + 1;
 						this.commandStack.RemoveAt(this.commandStack.Count - 1);
 					}
 					else
 					{
 						// The tag name is read up to the next '=', so opening tags must carry a
 						// value such as color=...
-						string text2 = this.text.Substring(this.idx + 1, this.text.IndexOf("=", this.idx) - this.idx - 1);
-						this.commandStack.Add(text2);
-						int num2 = this.text.IndexOf(">", this.idx);
+						string tagName = this.text.Substring(this.idx + 1, this.text.IndexOf("=", this.idx) - this.idx - 1);
+						this.commandStack.Add(tagName);
+						int openingTagEnd = this.text.IndexOf(">", this.idx);
 						// Like the closing branch, this takes the tag up to and including the '>'.
-						text = this.text.Substring(this.idx, num2 - this.idx + 1);
-						this.current.Append(text);
-						this.idx = num2 + 1;
+						step = this.text.Substring(this.idx, openingTagEnd - this.idx + 1);
+						this.current.Append(step);
+						this.idx = openingTagEnd + 1;
 					}
 				}
 				else
 				{
-					this.current.Append(text);
+					this.current.Append(step);
 					this.idx++;
 				}
 				this.endReached = false;
