@@ -58,10 +58,10 @@ namespace aldetor.ui
 
 		private void Update()
 		{
-			// down and zero are declared outside the loop, so a touch in an unmatched phase reuses
+			// touchState and touchPosition are declared outside the loop, so a touch in an unmatched phase reuses
 			// the previous touch's state and position.
-			TouchState down = TouchState.None;
-			Vector2 zero = Vector2.zero;
+			TouchState touchState = TouchState.None;
+			Vector2 touchPosition = Vector2.zero;
 			if (Input.touchCount > 0)
 			{
 				for (int i = 0; i < Input.touchCount; i++)
@@ -75,33 +75,32 @@ namespace aldetor.ui
 					{
 						UserBehaviourTracker.Instance.TrackTapUp(touch.fingerId, this.cam.Main.ScreenToViewportPoint(touch.position));
 					}
-					Touch touch2 = Input.touches[i];
-					if (touch2.phase == TouchPhase.Began)
+					if (touch.phase == TouchPhase.Began)
 					{
-						down = TouchState.Down;
+						touchState = TouchState.Down;
 					}
-					else if (touch2.phase == TouchPhase.Moved || touch2.phase == TouchPhase.Stationary)
+					else if (touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary)
 					{
-						down = TouchState.Pressed;
+						touchState = TouchState.Pressed;
 					}
-					else if (touch2.phase == TouchPhase.Ended || touch2.phase == TouchPhase.Canceled)
+					else if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
 					{
-						down = TouchState.Up;
+						touchState = TouchState.Up;
 					}
-					if (down != TouchState.None)
+					if (touchState != TouchState.None)
 					{
-						zero = touch2.position;
+						touchPosition = touch.position;
 					}
 					// checkTouch runs once per touch per frame, so two fingers that begin in the
 					// same frame fire two taps.
-					this.checkTouch(zero, down);
+					this.checkTouch(touchPosition, touchState);
 				}
 			}
 		}
 
 		private void checkTouch(Vector2 _touchPosition, TouchState _touchState)
 		{
-			bool flag = false;
+			bool touchOnUI = false;
 			if (_touchState == TouchState.Down)
 			{
 				TouchTutorial.NotifyTouch();
@@ -111,34 +110,34 @@ namespace aldetor.ui
 			{
 				PointerEventData pointerEventData = new PointerEventData(EventSystem.current);
 				pointerEventData.position = _touchPosition;
-				List<RaycastResult> list = new List<RaycastResult>();
-				EventSystem.current.RaycastAll(pointerEventData, list);
-				if (list.Count > 0)
+				List<RaycastResult> raycastResults = new List<RaycastResult>();
+				EventSystem.current.RaycastAll(pointerEventData, raycastResults);
+				if (raycastResults.Count > 0)
 				{
-					flag = true;
+					touchOnUI = true;
 					if (_touchState == TouchState.Up)
 					{
-						List<RaycastResult> list2 = list.FindAll((RaycastResult _result) => _result.gameObject.GetComponent<Button>() != null);
+						List<RaycastResult> buttonHits = raycastResults.FindAll((RaycastResult _result) => _result.gameObject.GetComponent<Button>() != null);
 						// Sorted by descending depth so that index 0 is the frontmost button under
 						// the finger.
-						list2.Sort((RaycastResult _r1, RaycastResult _r2) => _r2.depth.CompareTo(_r1.depth));
-						if (list2.Count > 0)
+						buttonHits.Sort((RaycastResult _r1, RaycastResult _r2) => _r2.depth.CompareTo(_r1.depth));
+						if (buttonHits.Count > 0)
 						{
-							string text = list2[0].gameObject.name;
-							TutorialAwareButton component = list2[0].gameObject.GetComponent<TutorialAwareButton>();
+							string clickLabel = buttonHits[0].gameObject.name;
+							TutorialAwareButton tutorialButton = buttonHits[0].gameObject.GetComponent<TutorialAwareButton>();
 							// A non-empty TutorialId takes the place of the GameObject name as the
 							// tracked click label.
-							if (component != null && !string.IsNullOrEmpty(component.TutorialId))
+							if (tutorialButton != null && !string.IsNullOrEmpty(tutorialButton.TutorialId))
 							{
-								text = component.TutorialId;
+								clickLabel = tutorialButton.TutorialId;
 							}
-							UserBehaviourTracker.Instance.TrackUIClick(text, this.cam.Main.ScreenToViewportPoint(_touchPosition));
+							UserBehaviourTracker.Instance.TrackUIClick(clickLabel, this.cam.Main.ScreenToViewportPoint(_touchPosition));
 						}
 					}
 				}
 			}
 			// Only the Down phase fires, so holding or releasing a finger never launches again.
-			if (!this.ignoreTouches && !flag && _touchState == TouchState.Down)
+			if (!this.ignoreTouches && !touchOnUI && _touchState == TouchState.Down)
 			{
 				this.processTouch(_touchPosition);
 			}
@@ -177,19 +176,19 @@ namespace aldetor.ui
 					MissileLauncher missileLauncher = PlayerShipHelper.PlayerShip.missileLauncher;
 					if (missileLauncher != null)
 					{
-						GameObject gameObject = null;
+						GameObject target = null;
 						if (nearestEnemy != null)
 						{
-							gameObject = nearestEnemy.gameObject;
+							target = nearestEnemy.gameObject;
 						}
 						// The boost result is compared as a double, so a value of 2.5 gives three
 						// shots (i = 0, 1, 2).
-						double num = BoostHelper.CalculateBoostedValue(1.0, BoostQueryType.MissileMultiplicator, null);
-						for (int i = 0; i < num; i++)
+						double missileCount = BoostHelper.CalculateBoostedValue(1.0, BoostQueryType.MissileMultiplicator, null);
+						for (int i = 0; i < missileCount; i++)
 						{
-							// gameObject may be null when no enemy exists, and Shoot is still
+							// target may be null when no enemy exists, and Shoot is still
 							// called with it.
-							missileLauncher.Shoot(gameObject);
+							missileLauncher.Shoot(target);
 						}
 					}
 				}
