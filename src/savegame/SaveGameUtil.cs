@@ -325,13 +325,13 @@ namespace aldetor.savegame
         {
             var path = Application.persistentDataPath + "/" + _filename + "-A.dat";
             var bytes = loadDataRaw(path);
-            object obj1 = deserialize(bytes);
+            object copyA = deserialize(bytes);
 
             path = Application.persistentDataPath + "/" + _filename + "-B.dat";
             bytes = loadDataRaw(path);
-            object obj2 = deserialize(bytes);
+            object copyB = deserialize(bytes);
 
-            return chooseNewerObject(obj1, obj2);
+            return chooseNewerObject(copyA, copyB);
         }
 
         public static void SaveDataToFile(SaveGameV3Container _savegame, string _filename)
@@ -380,7 +380,6 @@ namespace aldetor.savegame
             var bytes2 = loadDataRaw(path);
 
             int choice = -1;
-            byte[] bytes = bytes1;
 
             if (choice == 0)
             {
