@@ -564,10 +564,10 @@ namespace aldetor
             
                 calculateBossReward(rewardConfig, transaction);            
             
-            var btie = new BossFightResultEvent();
-            btie.Won = true;
-            btie.RepairKitCount = RepairsUsed;
-            EventBus.Instance.Send(btie);     
+            var fightResult = new BossFightResultEvent();
+            fightResult.Won = true;
+            fightResult.RepairKitCount = RepairsUsed;
+            EventBus.Instance.Send(fightResult);     
 
             TutorialManager.Instance.TriggerTutorial();
 
@@ -734,10 +734,10 @@ namespace aldetor
             var bft = new BossFailedTransaction(BrabeMexGameDBService.Instance.SwapTimePassed(), true);
             TransactionDBManager.Instance.ApplyTransaction(bft);
 
-            var btie = new BossFightResultEvent();
-            btie.Won = false;
-            btie.RepairKitCount = RepairsUsed;
-            EventBus.Instance.Send(btie);
+            var fightResult = new BossFightResultEvent();
+            fightResult.Won = false;
+            fightResult.RepairKitCount = RepairsUsed;
+            EventBus.Instance.Send(fightResult);
 
             TimeManager.Instance.FadeTimeFactor(1.0f, 0.3f, SplineEasing.CubicOut);
             ScreenController.MenuInstance.ClearScreens();
