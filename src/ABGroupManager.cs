@@ -10,8 +10,7 @@ namespace aldetor
         public static string AssignABGroup()
         {
             var val = Random.value;
-            var GroupName = string.Empty;
-            return GroupName;
+            return string.Empty;
         }
     }
 }

@@ -56,8 +56,7 @@ namespace aldetor
         {
             if (lightReferences.ContainsKey(_type))
             {
-                Light temp = lightReferences[_type].Light;
-                return temp;
+                return lightReferences[_type].Light;
             }
 
             // Callers get null when no light of that type is registered or it was unregistered.

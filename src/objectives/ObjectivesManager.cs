@@ -26,8 +26,7 @@ namespace aldetor.objectives {
 		}
 
 		private SaveGameDataV3 getSaveGame () {
-			SaveData_v04 data = null;
-			return data;
+			return null;
 		}
 
 		private void saveState () {

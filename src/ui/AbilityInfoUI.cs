@@ -59,9 +59,7 @@ namespace aldetor.ui
 					// The ship's Abilities property is boosted first, then turned into this
 					// ability's final value, so the number shown already includes all boosts.
 					double boostValue = shipManager.GetShipPropertyValue(ShipPropertyType.Abilities);
-					double boostedValue = boostValue;
-
-					boostedValue = BoostHelper.CalculateBoostedValue(boostValue, BoostQueryType.AbilityValue);
+					double boostedValue = BoostHelper.CalculateBoostedValue(boostValue, BoostQueryType.AbilityValue);
 
 					var fullBoostedValue = ability.GetFinalAbilityValue(boostedValue);
 
