@@ -591,6 +591,17 @@ namespace aldetor.conditions {
 			}
 		}
 		
+		/// <summary>
+		/// A copy made through the serialized form, so it shares no condition with this list.
+		/// </summary>
+		public GameConditionList Clone() {
+			SerializableData data = new SerializableData(1);
+			SerializeTo(data);
+			GameConditionList copy = new GameConditionList();
+			copy.DeserializeFrom(data);
+			return copy;
+		}
+
 		public void DeserializeFrom(SerializableData _data) {
 			
 			SerializedConditions.Clear();

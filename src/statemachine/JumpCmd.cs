@@ -66,11 +66,11 @@ namespace aldetor.statemachine
         public IStateCmd Clone()
         {
             // The condition list is duplicated for the copy, not shared.
-            SerializableData data = new SerializableData(1);
-            Condition.SerializeTo(data);
-            JumpCmd copy = new JumpCmd { JumpLabel = JumpLabel };
-            copy.Condition.DeserializeFrom(data);
-            return copy;
+            return new JumpCmd
+            {
+                JumpLabel = JumpLabel,
+                Condition = Condition.Clone()
+            };
         }
 
         public List<IWeakReference> GetWeakReferences()

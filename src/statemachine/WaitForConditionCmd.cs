@@ -67,11 +67,9 @@ namespace aldetor.statemachine
 
         public IStateCmd Clone() {
             // The condition list is duplicated for the copy, not shared.
-            SerializableData data = new SerializableData(1);
-            Conditions.SerializeTo(data);
-            WaitForConditionCmd copy = new WaitForConditionCmd();
-            copy.Conditions.DeserializeFrom(data);
-            return copy;
+            return new WaitForConditionCmd {
+                Conditions = Conditions.Clone()
+            };
         }
 
         public List<IWeakReference> GetWeakReferences() {
