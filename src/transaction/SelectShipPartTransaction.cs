@@ -48,7 +48,7 @@ namespace aldetor.transaction {
 		public override void Serialize(DataStream _stream) {
 			base.Serialize(_stream);
 			// Each count is written before its entries so Deserialize knows how many pairs to
-			// read; parts must stay before colours in both methods.
+			// read; parts must stay before colours, and the merge count last, in both methods.
 			_stream.Write(selectedParts.Count);
 			foreach (KeyValuePair<ShipPartType, string> entry in selectedParts) {
 				_stream.Write((int)entry.Key);
@@ -59,6 +59,7 @@ namespace aldetor.transaction {
 				_stream.Write((int)entry.Key);
 				_stream.Write((int)entry.Value);
 			}
+			_stream.Write(mergeCount);
 		}
 
 		public override void Deserialize(DataStream _stream) {
@@ -79,6 +80,7 @@ namespace aldetor.transaction {
 				ShipColorStyle style = (ShipColorStyle)_stream.ReadInt();
 				selectedColors.Add(type, style);
 			}
+			mergeCount = _stream.ReadByte();
 		}
 
 		public override string ToJson() {

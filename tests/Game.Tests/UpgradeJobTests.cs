@@ -207,6 +207,7 @@ namespace Game.Tests
         public void TheHangarOpensFromSectorTwoWhereAPartAndAColourAreChosenAndKeptBackInTheLevel()
         {
             freshFolder();
+            using BackendServer server = new BackendServer();
             boot();
             Person.Do("tap SettingsButton");
             Person.Do("tap HangarButton");
@@ -221,8 +222,13 @@ namespace Game.Tests
             Person.Do("wait 2");
             Assert.True(ShipPartManager.Instance.HasNewPart(ShipPartType.Wing));
 
-            // The wing list: the standard wings, then the falcon wings; the colours: black, then blue.
+            // The wing list: the standard wings, then the falcon wings; the colours: black, then blue. Blue, black and
+            // blue again make one merged log entry, which the server's acknowledgement must count as three.
             Person.Do("tap ShipPart 2");
+            Person.Do("tap ShipColor 2");
+            Person.Do("wait 1");
+            Person.Do("tap ShipColor 1");
+            Person.Do("wait 1");
             Person.Do("tap ShipColor 2");
             Assert.Equal("Wing_Falcon", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Wing));
             Assert.Equal(ShipColorStyle.Blue, ShipManager.Instance.GetAssignedColorStyle(ShipPartType.Wing));
@@ -233,6 +239,7 @@ namespace Game.Tests
             FrameLoop.RunUntil(() => Lifecycle.Instance.State == Lifecycle.LifecycleState.Level && LevelContext.Instance != null);
             Assert.Equal("Wing_Falcon", ShipManager.Instance.GetAssignedShipPart(ShipPartType.Wing));
             Assert.Equal(ShipColorStyle.Blue, ShipManager.Instance.GetAssignedColorStyle(ShipPartType.Wing));
+            server.WaitForSync();
             Assert.Empty(Engine.Exceptions);
         }
     }
