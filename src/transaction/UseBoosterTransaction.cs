@@ -88,8 +88,8 @@ namespace aldetor.transaction
             _stream.Write(costs.Count);
             foreach (var item in costs)
             {
-                // Item types are stored as 4-byte ints here and part ids as strings. The write
-                // order must match Deserialize.
+                // Item types are stored as 4-byte ints here and part ids as strings, dbInc last. The
+                // write order must match Deserialize.
                 _stream.Write((Int32)item.Key);
                 _stream.Write(item.Value);
             }
@@ -100,6 +100,7 @@ namespace aldetor.transaction
                 _stream.Write(item.Key);
                 _stream.Write(item.Value);
             }
+            _stream.Write(dbInc);
         }
 
         public override void Deserialize(DataStream _stream)
@@ -123,6 +124,7 @@ namespace aldetor.transaction
                 int amount = _stream.ReadInt();
                 this.shipParts.Add(t, amount);
             }
+            dbInc = _stream.ReadByte();
         }
 
         public override string ToJson()

@@ -66,6 +66,7 @@ namespace Game.Tests
         [Fact]
         public void TheBoosterShopSellsABundleForCreditsTwoTapsConvertsScrapToTokensAndDrawsPartsOneOrTenAtATime()
         {
+            using BackendServer server = new BackendServer();
             PlayerBoot.FreshToLevel();
             FrameLoop.RunUntil(() =>
             {
@@ -107,6 +108,8 @@ namespace Game.Tests
             Assert.Equal(11, ShipManager.Instance.GetCollectedFragments("Wing_Advanced") + ShipManager.Instance.GetCollectedFragments("Jet_Rare"));
             Assert.IsType<UseBoosterTransaction>(log[log.Count - 1]);
             takeRewards();
+            // The two draws are one merged log entry, which the server's acknowledgement must count as two.
+            server.WaitForSync();
 
             // Bundles for crystals and for dark matter.
             gift(g =>
