@@ -10,7 +10,7 @@ namespace aldetor.ui
 	/// <summary>
 	/// Confirm dialog; CloseCallback gets true for use or buy and false for dismiss.
 	/// </summary>
-	public class InventoryConfirmBountyRushOverlay : IScreen
+	public class InventoryConfirmBountyRushOverlay : IScreen, IPoolingAware
 	{
 		public Button ClickCatcher;
 		public Text ItemCount;
