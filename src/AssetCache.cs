@@ -75,8 +75,8 @@ namespace aldetor
 						{
 							this.cache.Add(guid, loadedObject);
 						}
-						this.currentLoading = null;
 					}
+					this.currentLoading = null;
 					// Iterates backwards so RemoveAt does not skip entries; a callback runs only
 					// when its last GUID arrives.
 					for (int i = this.waitingCallbacks.Count - 1; i >= 0; i--)
