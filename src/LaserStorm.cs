@@ -28,8 +28,10 @@ namespace aldetor {
 					elapsedTime -= Delay;
 					Enemy enemy = EnemyManager.Instance.GetRandomEnemy();
 					if(enemy != null) {
-						GameObject ray = PooledObjectManager.Instance.GetObject(LaserRay);
+						GameObject ray = PooledObjectManager.Instance.GetObject(LaserRay, GameUtil.GetRandomScreenPosition(cachedCamera.Main), Quaternion.identity);
 						LaserRay rayScript = ray.GetComponent<LaserRay>();
+						rayScript.SetDamage(damage, false);
+						rayScript.SetTarget(enemy.Destructible);
 					}
 					else {
 						// With no enemies alive, the laser still spawns at a random screen point,
